@@ -1,0 +1,32 @@
+using System.CodeDom.Compiler;
+using System;
+using System.Xml.Serialization;
+
+namespace Onvif.Device.Management
+{
+    /// <remarks/>
+    [GeneratedCodeAttribute("svcutil", "4.0.30319.1")]
+    [SerializableAttribute()]
+    [XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public enum BacklightCompensationMode {
+        
+        /// <remarks/>
+        OFF,
+        
+        /// <remarks/>
+        ON,
+    }
+    
+    /// <remarks/>
+    [GeneratedCodeAttribute("svcutil", "4.0.30319.1")]
+    [SerializableAttribute()]
+    [XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public enum AutoFocusMode {
+        
+        /// <remarks/>
+        AUTO,
+        
+        /// <remarks/>
+        MANUAL,
+    }
+}
