@@ -19,34 +19,6 @@ namespace DiscoveryTool
 {
     public partial class BulkCameraConfigurationForm : Form
     {
-        private bool iAPITemplateHasChanged = false;
-        private bool continueAndSetConfigurationSettings = false;
-        private bool isPasswordPredefined = false;
-        private bool isAdminPasswordAdded = false;
-        private bool isAdminUsernameAdded = false;
-        private bool isEnhancedSecurityAdded = false;
-        private bool isEnhancedSecurityEnabled = false;
-
-        /// <summary>
-        /// Set after the first GetResolution call, so the supported-resolution query runs at most
-        /// once.
-        /// </summary>
-        private bool getResolutionOnce = false;
-        private System.ComponentModel.IContainer components;
-        private ListView listView_iAPIcmds;
-        private ComboBox comboBox_iAPIKey;
-        private TextBox txtBox_iAPIValue;
-        private List<iAPIDevice> iAPIDevices;
-        private List<string> overallResolutions;
-        private List<string> productCodes;
-        /// <summary>
-        /// Last stream number taken from a "Stream Configuration" tag. It is passed to the
-        /// resolution helper.
-        /// </summary>
-        private string previousStreamNumber;
-        // Default users settings
-        UsersStreamConfigurationSettings usersStreamConfigSettings;
-
         private void SortSettingsList()
         {
             // Add list of settings keys to a List

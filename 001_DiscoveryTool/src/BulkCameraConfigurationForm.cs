@@ -43,13 +43,22 @@ namespace DiscoveryTool
         private List<string> listOfAllTemplateKeys = new List<string>();
         private List<string> listOfAllIAPICMDs = new List<string>();
         private List<iAPIDevice> devicesToUpdated = new List<iAPIDevice>();
+        // templateFileNames stores whole template file names with extensions.
+        // Mainly used for checkng template file name collision when the user tries to save new template,
+        // and for tryin gto remove name from the list or name on the combobox when the corresponding name can not be found
         private List<string> templateFileNames = new List<string>();
         private List<iAPIDevice> iAPIDevices = new List<iAPIDevice>();
         private List<Device> devicesList = new List<Device>();
         private List<string> timeZoneToolTipList = new List<string>();
+        // userFriendlyKeys stores all currently added keys in user friendly format.
+        // It only includes keys of commands of Active Configure List.
+        // It is supposed to store all commands in exactly same order as it was in Active Configure List.
         private List<string> currentUserFriendlyKeys = new List<string>();
         private List<string> overallResolutions = new List<string>();
         private List<string> productCodes = new List<string>();
+        // This file path stores acFilePath file path for updating Ace and Dome cameras with acf extention.
+        // This will be used when the acf file needs to be uploaded to Ace and Dome cameras, while other cameras will use
+        // server file path.
         private string acFilePath = String.Empty;
         private Hashtable[] groupTables;
         private string masterUserName = "";
@@ -74,13 +83,22 @@ namespace DiscoveryTool
         private bool isBlueGain_Specified;
         private bool isRedGain_Specified;
         private bool cancelInPlaceEditing;
+        /// <summary>
+        /// Set after the first GetResolution call, so the supported-resolution query runs at most
+        /// once.
+        /// </summary>
         private bool getResolutionOnce;
+        // In BULKCAMERACONFIGURTION, SHOULD NOT MIX DEVICES with iAPI2 And iAPI3 devices
         private bool areThereAnyIAPI3_3Devices;
         private bool areThereAnyIAPI3AndIAPI2Devices;
         private bool isFirstParameterAddedToTemplateList;
         private bool inPlaceEditingTextBox_IsSuccessful;
         private bool isValidationMethodCalled;
         private string selectedKey = "";
+        /// <summary>
+        /// Last stream number taken from a "Stream Configuration" tag. It is passed to the
+        /// resolution helper.
+        /// </summary>
         private string previousStreamNumber = "";
         private int timeZone_TempIndexNumber;
         private int selectedProperty;
@@ -89,9 +107,20 @@ namespace DiscoveryTool
         private ToolTip iAPIKeyToolTips = new ToolTip();
         private ToolTip dynamicToolTip = new ToolTip();
         private ImageList devicesImageList = new ImageList();
+        // Default users settings
+        // From 3.4 onwards, multiple steam configuration moved to specific list on the bulk configure page,
+        // so that the UserStreamConfiguration does not need to be exported as txt file any more.
+        // Instead, it will be added to device configuration dictionary after translating the values into iAPI commands,
+        // so that it will be uploaded together with template or other bulk configuraiton list and check boxes.
+        // UserStreamConfigurationSettings is a class with 4 properties: Name, Codec, Resolution, Rate Control
+        // as it represents single line of multi stream configuration
         private UsersStreamConfigurationSettings usersStreamConfigSettings = new UsersStreamConfigurationSettings();
         private UsersMotionDetectionSettings usersMDSettings = new UsersMotionDetectionSettings();
         private List<string> motionDetectionCMDList = new List<string>();
+        // These commands can vary for each camera's serial number in the update section,
+        // So this section is to take them into considartion as class variables.
+        // Values won't be effect by the changes in View, so they are not required to be sent as arguments for
+        // many different methods.
         private string cmd_MotionDetectionSettings = "";
         private string cmd_MotionDetectionMask = "";
         private string cmd_MotionDetectionEvent_Record = "";
