@@ -6,7 +6,7 @@ using System.Net.NetworkInformation;
 using System.Threading;
 using System.Windows.Forms;
 using DiscoveryTool.Properties;
-using IAPIManager;
+using static DiscoveryTool.IAPIManager;
 
 namespace DiscoveryTool
 {
@@ -17,7 +17,7 @@ namespace DiscoveryTool
 
         private IAPIHelper apiHelper;
 
-        private IAPIManager.IAPIManager iAPIManager = new IAPIManager.IAPIManager();
+        private IAPIManager iAPIManager = new IAPIManager();
 
         private AutoConfiguration.ConfigurationType currentAcStep;
 

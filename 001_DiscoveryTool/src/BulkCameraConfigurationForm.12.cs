@@ -459,7 +459,7 @@ namespace DiscoveryTool
             }
         }
 
-        private static class DrawingControl
+        internal static class DrawingControl
         {
             [global::System.Runtime.InteropServices.DllImport("user32.dll")]
             public static extern int SendMessage(IntPtr hWnd, int wMsg, bool wParam, int lParam);

@@ -538,7 +538,7 @@ namespace DiscoveryTool {
                 tooltip += String.Format(Properties.Resources.TOOLTIP_MODEL_FORMAT, dev.Model);
             }
 
-            if (!DiscoveryHelper.IsIllustraConnectDevice(dev.UrnUuid)) {
+            if (!DiscoveryHelper.IsRalraViaDevice(dev.UrnUuid)) {
                 tooltip += Environment.NewLine + Properties.Resources.TOOLTIP_NOT_CALRANIA;
             }
             if (!dev.IsVisibleFromNic) {

@@ -1021,7 +1021,7 @@ namespace DiscoveryTool
                     // Any other credentials type is not handled and returns an empty string.
                     iAPIManager.HTTPReadRequest(iAPIdevice, iAPIcmd, masterUserName, masterPassword, out httpReadRequestResult, false);
                 }
-                else if (iAPIdevice.CredentialsType == CredentialsType.Unknown)
+                else if (iAPIdevice.CredentialsType == CredentialsType.UnknownCredentials)
                 {
                     // For an unknown device, the shared master credentials are tried. A non-empty
                     // reply marks the device as using them, so later calls skip this probe. An

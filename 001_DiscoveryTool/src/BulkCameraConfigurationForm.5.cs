@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Configuration;
-using Renvenor.Galberex.ApplicationTools.Shared;
 using System.Security.Cryptography;
 using System.IO;
 
@@ -504,7 +503,7 @@ namespace DiscoveryTool
                         //============================================================================================================================
                         // Retrieve Time and Date
                         //============================================================================================================================
-                        if (selectedKeylist.ElementAt(i) == "Time" && dev.IAPIVersion == Renvenor.Galberex.ApplicationTools.Shared.IAPIType.iAPI3)
+                        if (selectedKeylist.ElementAt(i) == "Time" && dev.IAPIVersion == IAPIType.iAPI3)
                         {
                             timeSpecificResult = IAPITimeAndDateConvertion("Time", dev, m_ipmgr);
                             // "Time=::" is what comes back when all three parts are empty. That
@@ -515,7 +514,7 @@ namespace DiscoveryTool
                             }
                             continue;
                         }
-                        else if (selectedKeylist.ElementAt(i) == "Date" && dev.IAPIVersion == Renvenor.Galberex.ApplicationTools.Shared.IAPIType.iAPI3)
+                        else if (selectedKeylist.ElementAt(i) == "Date" && dev.IAPIVersion == IAPIType.iAPI3)
                         {
                             timeSpecificResult = IAPITimeAndDateConvertion("Date", dev, m_ipmgr);
                             if (timeSpecificResult != "Date=//")
@@ -531,11 +530,11 @@ namespace DiscoveryTool
                         else if (selectedKeylist.ElementAt(i) == "ImageSource.Device.ICR.Mode"
                               || selectedKeylist.ElementAt(i) == "ImageSource.Device.DayNight.Mode")
                         {
-                            if (dev.IAPIVersion == Renvenor.Galberex.ApplicationTools.Shared.IAPIType.iAPI2)
+                            if (dev.IAPIVersion == IAPIType.iAPI2)
                             {
                                 timeSpecificResult = TDNModeConvertion_IAPI2_Multiline(dev, m_ipmgr);
                             }
-                            else if (dev.IAPIVersion == Renvenor.Galberex.ApplicationTools.Shared.IAPIType.iAPI3)
+                            else if (dev.IAPIVersion == IAPIType.iAPI3)
                             {
                                 timeSpecificResult = TDNModeConvertion_IAPI3_Multiline(dev, m_ipmgr);
                             }

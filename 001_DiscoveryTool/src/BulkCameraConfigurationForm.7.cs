@@ -482,7 +482,7 @@ namespace DiscoveryTool
                     // selectedKey holds the key part of the translated tag rather than the display
                     // text, so later lookups use the tag key.
                     selectedKey = comboBox_iAPIKey.SelectedItem.ToString();
-                    selectedKey = GetKeyPartFromTag(TranslateKeyToTag(selectedKey)); // put translated tag as key!
+                    selectedKey = GetKeyPartFromTag(TranslateKeyToTag(selectedKey, string.Empty)); // put translated tag as key!
 
                     // The input length limit and tooltip depend on selectedKey, so they must be
                     // set after it.

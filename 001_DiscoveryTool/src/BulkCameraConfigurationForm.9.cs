@@ -438,20 +438,20 @@ namespace DiscoveryTool
                 case "Stream Frame Rate":                    
                     // The range limits pair with the MaxLength set in SetInputLenghtLimitation.
                     // The 2 characters allowed here cover the range 1 to 30.
-                    result = ValidationRangeCheck(1, 30);
+                    result = ValidationRangeCheck(1, 30, false);
                     break;
                 case "Stream CBR Bit Rate":
-                    result = ValidationRangeCheck(16, 10000);
+                    result = ValidationRangeCheck(16, 10000, false);
                     break;
                 case "Stream CVBR Max Bit Rate":
-                    result = ValidationRangeCheck(500, 10000);
+                    result = ValidationRangeCheck(500, 10000, false);
                     break;
                 case "Stream MJPEG Quality":
-                    result = ValidationRangeCheck(1, 100);
+                    result = ValidationRangeCheck(1, 100, false);
                     break;
                 case "Manual White Balance: Blue":
                 case "Manual White Balance: Red":
-                    result = ValidationRangeCheck(1, 100);
+                    result = ValidationRangeCheck(1, 100, false);
                     break;
                 case "NTP Server":                   
                     // Accepts either a valid IP address or any text Uri.CheckHostName sees as a
@@ -489,7 +489,7 @@ namespace DiscoveryTool
                     result = true;
                     break;
                 case "Stream GOP Length":
-                    result = ValidationRangeCheck(1, 150);
+                    result = ValidationRangeCheck(1, 150, false);
                     break;
                 case "IPv4 Address":
                 case "Default Gateway":

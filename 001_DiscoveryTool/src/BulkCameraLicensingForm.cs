@@ -106,7 +106,7 @@ namespace DiscoveryTool
                             iAPIManager.HTTPReadRequest(incomingDevice, command, masterUserName, masterPassword, out result, -1);
                         }
                     }
-                    else if (incomingDevice.CredentialsType == CredentialsType.Unknown)
+                    else if (incomingDevice.CredentialsType == CredentialsType.UnknownCredentials)
                     {
                         if (incomingDevice.Authentication == Authentication.Digest)
                         {
@@ -173,7 +173,7 @@ namespace DiscoveryTool
                         iAPIManager.HTTPReadRequest(dev, command, DEFAULT_USERNAME, DEFAULT_PASSWORD, out result, -1);
                     }
                 }
-                else if (dev.CredentialsType == CredentialsType.Unknown)
+                else if (dev.CredentialsType == CredentialsType.UnknownCredentials)
                 {
                     if (dev.Authentication == Authentication.Digest)
                     {
@@ -246,7 +246,7 @@ namespace DiscoveryTool
                             iAPIManager.HTTPReadRequest(incomingDevice, command, masterUserName, masterPassword, out result, -1);
                         }
                     }
-                    else if (incomingDevice.CredentialsType == CredentialsType.Unknown)
+                    else if (incomingDevice.CredentialsType == CredentialsType.UnknownCredentials)
                     {
                         if (incomingDevice.Authentication == Authentication.Digest)
                         {

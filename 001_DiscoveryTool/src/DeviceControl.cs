@@ -306,6 +306,30 @@ namespace DiscoveryTool
         }
         #endregion public virtual string DefaultUsername {get;}
 
+        #region public virtual int SpotCheckMachineCode(Device device)
+        /// <summary>
+        /// The CGI control overrides this: it asks the camera itself. Reaching the base version is
+        /// logged as an error and yields the unknown code 0.
+        /// </summary>
+        public virtual int SpotCheckMachineCode(Device device)
+        {
+            DiagnosticHelper.AlwaysWriteLine("{0}: error: SpotCheckMachineCode in base class returning 0", DiagnosticHelper.CurrentLocation);
+            return 0;
+        }
+        #endregion public virtual int SpotCheckMachineCode(Device device)
+
+        #region public virtual string SpotCheckFirmwareVersion(Device device)
+        /// <summary>
+        /// The CGI control overrides this: it asks the camera itself. Reaching the base version is
+        /// logged as an error and yields an empty version.
+        /// </summary>
+        public virtual string SpotCheckFirmwareVersion(Device device)
+        {
+            DiagnosticHelper.AlwaysWriteLine("{0}: error: SpotCheckFirmwareVersion in base class returning String.Empty", DiagnosticHelper.CurrentLocation);
+            return string.Empty;
+        }
+        #endregion public virtual string SpotCheckFirmwareVersion(Device device)
+
         #region public string GetDefaultUsername(Device device)
         /// <summary>
         /// Dispatches on the device's class, so a null or unknown device throws.
@@ -718,7 +742,7 @@ namespace DiscoveryTool
                 else if (DiscoveryHelper.IsMelralinDevice(device.DeviceType))
                 {
                     MelralinDevice appDevice = (MelralinDevice)device;
-                    singleton_MelralinControl.UpdateTimeInfo(appDevice);
+                    rv = singleton_MelralinControl.UpdateTimeInfo(appDevice);
                 }
                 else
                 {

@@ -605,7 +605,7 @@ namespace DiscoveryTool
 		/// <returns>
 		/// 	<c>true</c> if [is illustra connect device] [the specified UUID]; otherwise, <c>false</c>.
 		/// </returns>
-		public static bool IsIllustraConnectDevice(string uuid)
+		public static bool IsRalraViaDevice(string uuid)
 		{
 			if (string.IsNullOrEmpty(uuid))
 				return false;
@@ -747,7 +747,7 @@ namespace DiscoveryTool
 
             // A MAC is taken only from ids whose prefix is in the known list; any other id gives
             // an empty string.
-            if (IsIllustraConnectDevice(uuid))
+            if (IsRalraViaDevice(uuid))
             {
                 // Indexes the last slash/dash
                 int lastIndex = uuid.LastIndexOf(UuidSeparator);

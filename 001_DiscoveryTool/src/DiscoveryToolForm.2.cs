@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using TORLEVO.Enterprise;
+using DrawingControl = DiscoveryTool.BulkCameraConfigurationForm.DrawingControl;
 using OVT.Interfaces.NetworkCamera;
 
 namespace DiscoveryTool
@@ -1308,7 +1309,7 @@ namespace DiscoveryTool
                 // Runs on every path, including early return and exceptions, so the pause at the
                 // top is always undone.
                 DelayedUpdateList(ignoreNewDevice);
-                this.deviceControl.RestartQueueProcessing(restartUpdateThread: true);
+                this.deviceControl.RestartQueueProcessing(true);
             }
         }
     }

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 
 using TORLEVO.Enterprise;
 using DiscoveryTool.Properties;
+using DrawingControl = DiscoveryTool.BulkCameraConfigurationForm.DrawingControl;
 
 namespace DiscoveryTool
 {
@@ -301,7 +302,7 @@ namespace DiscoveryTool
                                     DeviceControl.Instance.WaitOnThreadProgressForm.RemoveFromText(d.IpAddress);
                                     DeviceControl.Instance.WaitOnThreadProgressForm.AppendLineToText(d.IpAddress);
                                 }
-                                internal_PopulateDevice(d);
+                                internal_PopulateDevice(d.IpAddress, d);
                                 if (null != DeviceControl.Instance.WaitOnThreadProgressForm)
                                 {
                                     DeviceControl.Instance.WaitOnThreadProgressForm.RemoveFromText(

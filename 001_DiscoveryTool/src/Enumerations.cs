@@ -19,7 +19,11 @@ namespace DiscoveryTool
         /// <summary>
         /// Offline is value 0, so a new DeviceStatus field starts as Offline until set.
         /// </summary>
-        Offline, Online, DeviceConflict, WsDiscoveryConflict, UpgradingFirmware
+        Offline, Online, DeviceConflict, WsDiscoveryConflict, UpgradingFirmware,
+        /// <summary>
+        /// Found but not yet spoken to; a new Device starts here.
+        /// </summary>
+        Detected
     }
 
     /// <summary>
@@ -74,7 +78,11 @@ namespace DiscoveryTool
     /// </summary>
     public enum CredentialsType
     {
-        UnknownCredentials, DefaultCredentials, MasterCredentials
+        UnknownCredentials, DefaultCredentials, MasterCredentials,
+        /// <summary>
+        /// The camera requires a password to be set before use.
+        /// </summary>
+        Configure
     }
 
     /// <summary>
@@ -111,7 +119,11 @@ namespace DiscoveryTool
     /// </summary>
     public enum TimeConfigurationResult
     {
-        Pending, Success, DateTimeFailure, NtpFailure, GenericFailure, NotSupported, TimeZoneNotSupported, InvalidUsernamePassword
+        Pending, Success, DateTimeFailure, NtpFailure, GenericFailure, NotSupported, TimeZoneNotSupported, InvalidUsernamePassword,
+        /// <summary>
+        /// Not tried yet.
+        /// </summary>
+        Unknown
     }
 
     /// <summary>
@@ -124,5 +136,36 @@ namespace DiscoveryTool
         /// range.
         /// </summary>
         False, True, Unknown
+    }
+
+    /// <summary>
+    /// Security of a device as compared by number with SecurityType; the values are those of
+    /// SecurityType.
+    /// </summary>
+    public enum DeviceSecurityType
+    {
+        Unknown = (int)SecurityType.Unknown,
+        None = (int)SecurityType.None,
+        DefaultCredentials = (int)SecurityType.DefaultCredentials,
+        MasterCredentials = (int)SecurityType.MasterCredentials,
+        OverriddenCredentials = (int)SecurityType.OverriddenCredentials
+    }
+
+    /// <summary>
+    /// Result images of a list row, in the order they are added to the image list.
+    /// </summary>
+    public enum StatusImageType
+    {
+        Clear, Fail, Success
+    }
+
+    /// <summary>
+    /// Status icons of the device list: a block of four, repeated +4 without PTZ and +8 with
+    /// security (16 icons). A device not queried yet shows the first icon, which is also the
+    /// "no snapshot" image of the snapshot list.
+    /// </summary>
+    public enum ListViewImageIndex
+    {
+        NotQueriedYet = 0, Online = 0, Conflicted = 1, Offline = 2, UpgradingFirmware = 3
     }
 }

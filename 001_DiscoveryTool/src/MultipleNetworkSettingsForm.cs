@@ -425,7 +425,7 @@ namespace DiscoveryTool
             // FoundOnLatestSearch is cleared only after a successful change.
             if (success)
             {
-                device.UsesDhcp = useDHCP ? BooleanFlag.Yes : BooleanFlag.No;
+                device.UsesDhcp = useDHCP ? BooleanFlag.True : BooleanFlag.False;
                 device.DnsUsesDhcp = useDHCP;
 
                 // Under DHCP the device picks its own address, so the recorded address, mask,

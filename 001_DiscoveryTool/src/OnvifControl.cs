@@ -1105,7 +1105,7 @@ namespace DiscoveryTool
             backupFiles = new DeviceNamedFile[0];
             message = string.Empty;
             OnvifDeviceMgmtService deviceMgmtService = new OnvifDeviceMgmtService(DeviceControl.MasterUsername, DeviceControl.MasterPassword);
-            OnvifDeviceMgmtService.OnvifBackupFile[] onvifBackupFiles;
+            OnvifBackupFile[] onvifBackupFiles;
             result = deviceMgmtService.GetSystemBackup(device as OnvifDevice, out onvifBackupFiles, out message);
             if (result == 0 && onvifBackupFiles.Length > 0)
             {
@@ -1143,10 +1143,10 @@ namespace DiscoveryTool
             }
 
             OnvifDeviceMgmtService deviceMgmtService = new OnvifDeviceMgmtService(DeviceControl.MasterUsername, DeviceControl.MasterPassword);
-            OnvifDeviceMgmtService.OnvifBackupFile[] onvifBackupFiles = new OnvifDeviceMgmtService.OnvifBackupFile[backupFiles.Files.Length];
+            OnvifBackupFile[] onvifBackupFiles = new OnvifBackupFile[backupFiles.Files.Length];
             for (int i = 0; i < backupFiles.Files.Length; i++)
             {
-                onvifBackupFiles[i] = new OnvifDeviceMgmtService.OnvifBackupFile();
+                onvifBackupFiles[i] = new OnvifBackupFile();
                 onvifBackupFiles[i].FileName = backupFiles.Files[i].FileName;
                 onvifBackupFiles[i].FileId = backupFiles.Files[i].FileId;
                 onvifBackupFiles[i].FileType = backupFiles.Files[i].FileType;
@@ -1164,7 +1164,7 @@ namespace DiscoveryTool
             logFile = new DeviceFile();
             message = string.Empty;
             OnvifDeviceMgmtService deviceMgmtService = new OnvifDeviceMgmtService(DeviceControl.MasterUsername, DeviceControl.MasterPassword);
-            OnvifDeviceMgmtService.OnvifMixedFile onvifMixedFile = new OnvifDeviceMgmtService.OnvifMixedFile();
+            OnvifMixedFile onvifMixedFile = new OnvifMixedFile();
             result = deviceMgmtService.GetSystemLog(device as OnvifDevice, accessLog, out onvifMixedFile, out message);
             if (result == 0)
             {
@@ -1185,7 +1185,7 @@ namespace DiscoveryTool
             supportFile = new DeviceFile();
             message = string.Empty;
             OnvifDeviceMgmtService deviceMgmtService = new OnvifDeviceMgmtService(DeviceControl.MasterUsername, DeviceControl.MasterPassword);
-            OnvifDeviceMgmtService.OnvifMixedFile onvifMixedFile = new OnvifDeviceMgmtService.OnvifMixedFile();
+            OnvifMixedFile onvifMixedFile = new OnvifMixedFile();
             result = deviceMgmtService.GetSystemSupportInformation(device as OnvifDevice, out onvifMixedFile, out message);
             if (result == 0)
             {

@@ -986,7 +986,7 @@ namespace DiscoveryTool
 										out squem, out suinfo, out shost, out sport, out spath, out squery, out sparam, out sfrag, out sresidue))
 									{
 										MetaData.ListenUris[i] = TORLEVO.Enterprise.NetUtilities.RebuildUri(
-											TORLEVO.Enterprise.NetUtilities.CanonicalUri(squem, suinfo, shost, value, spath, squery, sparam, sfrag, sresidue));
+											TORLEVO.Enterprise.NetUtilities.CanonicalUri(squem, suinfo, value, sport, spath, squery, sparam, sfrag, sresidue));
 
 										Dbg.DebugTrace("Changed  {0} to {1} in {2}", oldIpAddress, value, MetaData.ListenUris[i]);
 									}

@@ -29,6 +29,12 @@ namespace TORLEVO.Enterprise {
         Local5,
         Local6,
         Local7,
+
+        // Spellings some callers use for the members above; they add no codes.
+        user = User,
+        LOG_USER = User,
+        Application = User,
+        application = User,
     }
 
     /// <summary>
@@ -44,5 +50,10 @@ namespace TORLEVO.Enterprise {
         Notice,
         Information,
         Debug,
+
+        // Spellings some callers use for the members above; they add no codes.
+        Informational = Information,
+        informational = Information,
+        error = Error,
     }
 }

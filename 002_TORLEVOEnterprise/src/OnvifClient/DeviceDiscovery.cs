@@ -874,6 +874,72 @@ namespace TORLEVO.Enterprise.OnvifClient
                     FireDiscoveredDevice(dd);
                 }
             }
+            /// <summary> Turns an SSDP packet (NOTIFY, M-SEARCH, reply or description XML) into a DiscoveredDevice and fires it.</summary>
+            private void ReflectSsdpDiscovery(object sender, SsdpDiscoveryEventArgs e)
+            {
+                FireRawEventArgs(e);
+
+                SsdpPacket packet = e.ParsedDeviceData as SsdpPacket;
+                if (null == packet || !packet.IsValid)
+                {
+                    Dbg.WarningTrace("Tossing byte[{0}] from {1} as unrecognizable SSDP.", e.DeviceData.Length, e.RemoteIPEndPoint);
+                    return;
+                }
+
+                // Same mapping as the SSDP merge in DiscoveredDeviceCollection: a multicast Host
+                // marks an announcement or search to all, a unicast one a direct answer or request.
+                bool isMulticast = NetUtilities.IsMulticast(packet.Headers["Host"]);
+                DiscoveryMessage message = DiscoveryMessage.ProbeMatch;
+                if (packet.IsNotifyPacket)
+                {
+                    message = isMulticast ? DiscoveryMessage.Hello : DiscoveryMessage.ProbeMatch;
+                }
+                else if (packet.IsSearchPacket)
+                {
+                    message = isMulticast ? DiscoveryMessage.Probe : DiscoveryMessage.Resolve;
+                }
+                else if (packet.IsReplyPacket && !packet.IsXmlPacket)
+                {
+                    message = isMulticast ? DiscoveryMessage.ProbeMatch : DiscoveryMessage.ResolveMatch;
+                }
+
+                DiscoveredDevice dd = new DiscoveredDevice(e.DeviceData, packet,
+                    DiscoveryProtocol.Ssdp, message,
+                    e.RemoteIPEndPoint.Address,
+                    NetUtilities.PhysicalAddressFromMACAddress(e.RemoteMacAddress),
+                    e.LocalIPEndPoint.Address,
+                    SsdpNode.GetUuid(packet) ?? string.Empty);
+
+                dd.SetProperty("ConnectUrl", packet.Headers["Location"] ?? packet.Headers["XmlURL"] ?? string.Empty);
+                dd.SetProperty("Category", packet.Headers["NT"] ?? packet.Headers["ST"] ?? string.Empty);
+                dd.SetProperty("Status", DiscoveryMessage.Probe == message || DiscoveryMessage.Resolve == message ? string.Empty : "Up");
+                dd.SetProperty("RemoteIPEndPoint", e.RemoteIPEndPoint);
+                dd.SetProperty("LocalIPEndPoint", e.LocalIPEndPoint);
+                dd.SetProperty("TypeName", e.TypeName);
+
+                FireDiscoveredDevice(dd);
+            }
+
+            /// <summary> Mango debug packets (multicast to port 12345): raw event, and the sender as a Mango device.</summary>
+            private void ReflectDebugDiscovery(object sender, RawDiscoveryEventArgs e)
+            {
+                FireRawEventArgs(e);
+
+                Dbg.DebugTrace("Mango from {0} via {1}: {2}", e.RemoteIPEndPoint, e.LocalIPEndPoint, Encoding.ASCII.GetString(e.DeviceData));
+
+                DiscoveredDevice dd = new DiscoveredDevice(e.DeviceData, e.ParsedDeviceData,
+                    DiscoveryProtocol.Mango, DiscoveryMessage.Hello,
+                    e.RemoteIPEndPoint.Address,
+                    NetUtilities.PhysicalAddressFromMACAddress(e.RemoteMacAddress),
+                    e.LocalIPEndPoint.Address,
+                    string.Empty);
+
+                dd.SetProperty("Status", "Up");
+                dd.SetProperty("RemoteIPEndPoint", e.RemoteIPEndPoint);
+                dd.SetProperty("LocalIPEndPoint", e.LocalIPEndPoint);
+
+                FireDiscoveredDevice(dd);
+            }
             #endregion Reflect raw discovery events
         }
     }

@@ -189,7 +189,9 @@ namespace TORLEVO.Enterprise.OnvifClient
                 // sniffer.
                 if (null == _udpSniffer)
                 {
-                    _udpSniffer = new UdpSniffer();
+                    // Mono: no promiscuous raw receive (ReceiveMessageFrom is not implemented), so the
+                    // sniffer listens with plain UDP sockets on the discovery ports added below.
+                    _udpSniffer = new UdpSnifferFilteredByPort();
                     _udpSniffer.DefaultTTL = DefaultTTL;
                     _udpSniffer.UdpSnifferEvent += OnUdpSnifferEvent;
 
@@ -240,7 +242,19 @@ namespace TORLEVO.Enterprise.OnvifClient
                 {
                     _ndpSniffer = new NdpSniffer();
                     _ndpSniffer.NdpSnifferEvent += OnNdpSnifferEvent;
-                    _ndpSniffer.Start();
+                    try
+                    {
+                        _ndpSniffer.Start();
+                    }
+                    catch (Exception ex)
+                    {
+                        // Mono cannot create IPv6 raw sockets: NDP is lost, UDP discovery goes on.
+                        Dbg.ReportException(ex, "StartDiscovery: NdpSniffer.Start()");
+                        if (Dbg.ContainsThreadAbortException(ex))
+                        {
+                            throw;
+                        }
+                    }
                 }
 
                 return;

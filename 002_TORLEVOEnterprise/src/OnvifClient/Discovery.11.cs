@@ -43,7 +43,8 @@ namespace TORLEVO.Enterprise.OnvifClient
             Ssdp,
             Dhcp,
             Dns,
-            Slp
+            Slp,
+            ICMP
         };
 
         public enum DiscoveryMessage

@@ -374,8 +374,6 @@ namespace TORLEVO.Enterprise.OnvifClient	/* Assembly "onvifClient" */
 			public PhysicalAddress RemoteMAC { get; set; }
 		}	// end class: NdpSnifferEventArgs
 
-		public delegate void NdpSnifferEventHandler(object s, NdpSnifferEventArgs e);
-
 		public partial class NdpSniffer : IDisposable
 		{
 			#region Constructors & Finalizer

@@ -591,6 +591,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             #region MoreDataMembers
 
             private static DeviceDiscovery _instance;
+            private static object _syncInstance = new object();
 
             private Task _pacedProbeJob;
             private bool _abortPacedProbeJob;

@@ -1113,6 +1113,57 @@ namespace TORLEVO.Enterprise.OnvifClient
             }   // ToEndpointDiscoveryMetadata()
 
             /// <summary>
+            /// Reads the SOAP 1.2 (Code/Value, Subcode/Value, Reason/Text) or SOAP 1.1 (faultcode,
+            /// faultstring) Fault of a UDP packet.
+            /// </summary>
+            /// <param name="udpPacket">raw XML bytes from the UDP packet</param>
+            /// <param name="text">the packet as UTF-8 text</param>
+            /// <returns>null when the packet holds no SOAP Fault, or the fault</returns>
+            public static FaultException ToSoapFaultException( byte[] udpPacket, out string text )
+            {
+                text = (null == udpPacket) ? string.Empty : Encoding.UTF8.GetString(udpPacket);
+                try
+                {
+                    XElement fault = XDocument.Parse(text).Descendants().FirstOrDefault(X => X.Name.LocalName == "Fault");
+                    if (null == fault)
+                        return null;
+
+                    XElement code = Child(fault, "Code");
+                    XElement codeValue = (null != code) ? Child(code, "Value") : Child(fault, "faultcode");
+                    XElement subcode = (null != code) ? Child(code, "Subcode") : null;
+                    XElement subValue = (null != subcode) ? Child(subcode, "Value") : null;
+                    XElement reason = fault.Descendants().FirstOrDefault(X => X.Name.LocalName == "Text" || X.Name.LocalName == "faultstring");
+
+                    FaultReason faultReason = new FaultReason((null != reason) ? reason.Value.Trim() : string.Empty);
+                    FaultCode faultCode = ToFaultCode(codeValue, ToFaultCode(subValue, null));
+                    return (null != faultCode) ? new FaultException(faultReason, faultCode) : new FaultException(faultReason);
+                }
+                catch (Exception e)
+                {
+                    Dbg.DebugTrace("not a SOAP Fault: {0}: {1}", e.GetType().Name, e.Message);
+                    if (Dbg.ContainsThreadAbortException(e))
+                        throw;
+                }
+                return null;
+            }
+
+            private static XElement Child( XElement parent, string localName )
+            {
+                return parent.Elements().FirstOrDefault(X => X.Name.LocalName == localName);
+            }
+
+            /// <summary>"prefix:Name" text of a Code/Subcode Value, with the prefix resolved where it stands.</summary>
+            private static FaultCode ToFaultCode( XElement value, FaultCode subCode )
+            {
+                string qname = (null != value) ? value.Value.Trim() : string.Empty;
+                if (string.IsNullOrEmpty(qname))
+                    return null;
+                int colon = qname.IndexOf(':');
+                XNamespace ns = (0 < colon) ? value.GetNamespaceOfPrefix(qname.Substring(0, colon)) : null;
+                return new FaultCode(qname.Substring(colon + 1), (null != ns) ? ns.NamespaceName : string.Empty, subCode);
+            }
+
+            /// <summary>
             /// Compares two EndpointDiscoveryMetadata by address, listeners,
             /// contract type names and scopes.
             /// </summary>
@@ -1216,6 +1267,27 @@ namespace TORLEVO.Enterprise.OnvifClient
                     list2.Add(i.AbsoluteUri);
                 }
                 return CompareListString(list1, list2, orderInsensitive);
+            }
+
+            /// <summary>
+            /// Ordinal comparison item by item (after sorting both copies when orderInsensitive);
+            /// when one list is a prefix of the other, the shorter sorts first.
+            /// </summary>
+            private static int CompareListString( List<string> list1, List<string> list2, bool orderInsensitive )
+            {
+                List<string> a = new List<string>(list1);
+                List<string> b = new List<string>(list2);
+                if (orderInsensitive)
+                {
+                    a.Sort(StringComparer.Ordinal);
+                    b.Sort(StringComparer.Ordinal);
+                }
+                for (int i = 0; i < a.Count && i < b.Count; ++i)
+                {
+                    int res = string.CompareOrdinal(a[i], b[i]);
+                    if (0 != res) return res;
+                }
+                return a.Count.CompareTo(b.Count);
             }
         }   // class ZalvoLix
         #endregion

@@ -9,14 +9,8 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Discovery;
 using System.Xml;
 using System.Xml.Serialization;
-using Onvif.Device.Analyticsdevice;
 using Onvif.Device.Management;
-using Onvif.Events;
-using Onvif.Imaging;
-using Onvif.Media;
-using Onvif.Media.Xml;
-using Onvif.Ptz;
-using Onvif.Security;
+using IPAddress = System.Net.IPAddress;
 
 namespace TORLEVO.Enterprise.OnvifClient
 {

@@ -11,15 +11,9 @@ using System.Management;
 using System.Collections.Generic;
 using Microsoft.Web.Services3.Design;
 using Onvif.Device.Management;
-using Onvif.Events;
-using Media = Onvif.Media.Client;
-using AcdDevice = Onvif.Device.Management.DeviceClient;
-using Onvif.NVT.Ptz.Management;
-using Onvif.Device.Imaging;
-using onvif.applications.Exposed;
 using System.ServiceModel.Discovery;
 using System.Linq;
-using Utilities;
+using static TORLEVO.Enterprise.Utilities;
 
 namespace TORLEVO.Enterprise.OnvifClient
 {

@@ -16,6 +16,8 @@ using System.ServiceModel.PeerResolvers;
 using System.ServiceModel.Discovery;
 using System.Xml.Linq;
 using Onvif.Device.Management;
+using IPAddress = System.Net.IPAddress;
+using DateTime = System.DateTime;
 
 #endregion Using DLLs
 
@@ -300,6 +302,10 @@ namespace TORLEVO.Enterprise.OnvifClient
             // receives the same credentials that chose the HTTP scheme above.
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(username, password);
             deviceClient.Endpoint.Behaviors.Add(behavior);
+            // Mono's HTTP transport reads the Digest user from ClientCredentials.UserName and throws before sending without it.
+            deviceClient.ClientCredentials.UserName.UserName = username;
+            deviceClient.ClientCredentials.UserName.Password = password;
+            deviceClient.ClientCredentials.HttpDigest.ClientCredential = new NetworkCredential(username, password);
             #endregion Add WS-Security password digest authentication
 
             // mostRecentException is cleared only after the client is fully built. An exception in
@@ -372,6 +378,10 @@ namespace TORLEVO.Enterprise.OnvifClient
             #region Add WS-Security password digest authentication
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(username, password);
             deviceClient.Endpoint.Behaviors.Add(behavior);
+            // Mono's HTTP transport reads the Digest user from ClientCredentials.UserName and throws before sending without it.
+            deviceClient.ClientCredentials.UserName.UserName = username;
+            deviceClient.ClientCredentials.UserName.Password = password;
+            deviceClient.ClientCredentials.HttpDigest.ClientCredential = new NetworkCredential(username, password);
             #endregion Add WS-Security password digest authentication
 
             mostRecentException = null;
@@ -436,6 +446,10 @@ namespace TORLEVO.Enterprise.OnvifClient
             #region Add WS-Security password digest authentication
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(username, password);
             deviceClient.Endpoint.Behaviors.Add(behavior);
+            // Mono's HTTP transport reads the Digest user from ClientCredentials.UserName and throws before sending without it.
+            deviceClient.ClientCredentials.UserName.UserName = username;
+            deviceClient.ClientCredentials.UserName.Password = password;
+            deviceClient.ClientCredentials.HttpDigest.ClientCredential = new NetworkCredential(username, password);
             #endregion Add WS-Security password digest authentication
 
             mostRecentException = null;
@@ -487,6 +501,10 @@ namespace TORLEVO.Enterprise.OnvifClient
             #region Add WS-Security password digest authentication
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(username, password);
             mediaClient.Endpoint.Behaviors.Add(behavior);
+            // Mono's HTTP transport reads the Digest user from ClientCredentials.UserName and throws before sending without it.
+            mediaClient.ClientCredentials.UserName.UserName = username;
+            mediaClient.ClientCredentials.UserName.Password = password;
+            mediaClient.ClientCredentials.HttpDigest.ClientCredential = new NetworkCredential(username, password);
             #endregion Add WS-Security password digest authentication
 
             mostRecentException = null;
@@ -537,6 +555,10 @@ namespace TORLEVO.Enterprise.OnvifClient
             #region Add WS-Security password digest authentication
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(username, password);
             ptzClient.Endpoint.Behaviors.Add(behavior);
+            // Mono's HTTP transport reads the Digest user from ClientCredentials.UserName and throws before sending without it.
+            ptzClient.ClientCredentials.UserName.UserName = username;
+            ptzClient.ClientCredentials.UserName.Password = password;
+            ptzClient.ClientCredentials.HttpDigest.ClientCredential = new NetworkCredential(username, password);
             #endregion Add WS-Security password digest authentication
 
             mostRecentException = null;

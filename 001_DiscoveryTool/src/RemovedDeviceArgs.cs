@@ -1,0 +1,9 @@
+using System;
+
+namespace DiscoveryTool
+{
+    public class RemovedDeviceArgs : System.EventArgs
+    {
+        public string uuid;
+    }
+}
