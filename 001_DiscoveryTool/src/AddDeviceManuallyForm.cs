@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using OVT.LoginUtilities;
 using DiscoveryTool.Properties;
 using TORLEVO.Enterprise;
 using System.Net;

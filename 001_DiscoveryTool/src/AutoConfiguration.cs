@@ -1,6 +1,5 @@
 using DiscoveryTool.Properties;
 
-using OVT;
 
 using TORLEVO.Enterprise.OnvifClient;
 

@@ -12,7 +12,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.IO;
 using System.Xml;
-using onvifClient;
 using System.ServiceModel.Discovery;
 using System.ServiceModel;
 using System.Text;

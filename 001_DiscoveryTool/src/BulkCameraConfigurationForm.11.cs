@@ -13,7 +13,6 @@ using System.Web.Configuration;
 using System.Web;
 using System.Web.UI;
 
-using onvifClient;
 
 namespace DiscoveryTool
 {

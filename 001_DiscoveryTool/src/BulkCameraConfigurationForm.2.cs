@@ -8,8 +8,6 @@ namespace DiscoveryTool {
     using TORLEVO.Enterprise;
     using System.Net;
     using System.Collections;
-    using onvifClient.Service.Environment.Devices;
-    using onvifClient.Service.Analytics;
 
     public partial class BulkCameraConfigurationForm : Form {
 

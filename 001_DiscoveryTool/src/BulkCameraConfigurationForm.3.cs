@@ -14,9 +14,6 @@ using System.ServiceModel.Discovery;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
-using DiscoveryTool.DataLogging;
-using iAPI;
-using Device_Config_Tool.onvif.media;
 using DiscoveryTool.Properties;
 
 #endregion

@@ -4,8 +4,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Net;
 
-using DiscoveryTool.Automation;
-using DiscoveryTool.Camera;
 using DiscoveryTool.Properties;
 
 namespace DiscoveryTool

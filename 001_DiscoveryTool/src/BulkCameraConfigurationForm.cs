@@ -16,7 +16,6 @@ namespace DiscoveryTool
     using System.Security.Cryptography;
     using System.ServiceModel.Channels;
     using System.Diagnostics;
-    using onvif.services;
 
     public partial class BulkCameraConfigurationForm : Form
     {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DiscoveryTool.IntelliView_Analytics_SDK;
 
 
 namespace DiscoveryTool

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using TORLEVO.Enterprise;
 using DrawingControl = DiscoveryTool.BulkCameraConfigurationForm.DrawingControl;
-using OVT.Interfaces.NetworkCamera;
 
 namespace DiscoveryTool
 {

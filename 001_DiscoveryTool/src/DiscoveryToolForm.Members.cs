@@ -201,6 +201,8 @@ namespace DiscoveryTool
                 Resources.FILTER_STATUS,
                 Resources.FILTER_UUID });
             filterToolStripComboBox.SelectedIndex = 0;
+            // Mono lays a ToolStripTextBox out as wide as its text; the minimum keeps the designed width.
+            filterToolStripTextBox.Control.MinimumSize = filterToolStripTextBox.Size;
 
             DeviceControl.DeviceAddedEvent += OnNewDeviceDetected;
             DeviceControl.DeviceRemovedEvent += OnDeviceRemoved;
@@ -251,8 +253,6 @@ namespace DiscoveryTool
                     Dbg.WarningTrace("no usable NIC selected: {0}", string.Join(", ", deviceData.selectedSubNets));
                 }
                 groupByProtocolToolStripMenuItem.Checked = GroupsEnabled;
-                displaySnapshotsToolStripMenuItem.Checked = (View.LargeIcon == devicesListView.View);
-                highlightRalraViaDevicesToolStripMenuItem.Checked = highlightRalraViaDevices;
 
                 DeviceControl.MasterUsername = deviceData.Username;
                 DeviceControl.MasterPassword = deviceData.Password;
@@ -488,6 +488,9 @@ namespace DiscoveryTool
                     }
                     foreach (var dev in shown)
                     {
+                        // Rows follow their device's property changes (device_PropertyChanged).
+                        dev.PropertyChanged -= device_PropertyChanged;
+                        dev.PropertyChanged += device_PropertyChanged;
                         AddDeviceToListView(dev, false);
                     }
                     if (null != devicesListView.ListViewItemSorter)

@@ -57,7 +57,15 @@ namespace DiscoveryTool
         private Dictionary<string, string> Read(Device device, string username, string password, params string[] keys)
         {
             string reply;
-            if (!iapi.HTTPReadRequest(device, string.Join(IAPIProperties.IAPI3_ACTION_GROUP, keys), username, password, out reply)
+            string iAPIValue = string.Join(IAPIProperties.IAPI3_ACTION_GROUP, keys);
+            // IAPIManager takes an iAPI3 read naming "=Time.ServerTime." or "=Time.ServerDate." as
+            // a ready URL (host and path included), as the bulk configuration builds it.
+            if (IAPIType.iAPI2 != device.IAPIVersion && (iAPIValue.Contains("=Time.ServerTime.") || iAPIValue.Contains("=Time.ServerDate.")))
+            {
+                string host = NetUtilities.IsIPv6(device.IpAddress) ? "[" + device.IpAddress + "]" : device.IpAddress;
+                iAPIValue = host + IAPIProperties.IAPI3_CGI_ELEMENT + IAPIProperties.IAPI3_ACTION_READ + iAPIValue;
+            }
+            if (!iapi.HTTPReadRequest(device, iAPIValue, username, password, out reply)
                 || reply.IndexOf("error", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 Dbg.WarningTrace("read( {0}, [{1}] ) failed: {2}", device, string.Join(", ", keys), reply);
@@ -101,13 +109,24 @@ namespace DiscoveryTool
 
         /// <summary>
         /// Asks the camera unauthenticated which HTTP authentication it wants and whether it
-        /// speaks iAPI3 or (502 from the iAPI3 path) iAPI2. False when it does not answer.
+        /// speaks iAPI3 or (502 from the iAPI3 path) iAPI2. HTTPS is used when the options say so,
+        /// or when the camera does not answer plain HTTP. False when it does not answer.
         /// </summary>
         private static bool ProbeAuthentication(Device device)
         {
+            if (HttpMethodType.Https == HttpMethod)
+            {
+                device.IsHttpsOnly = true;
+            }
             bool tryAgain, is502Error;
             IAPIManager.CustomDigestAuth probe = new IAPIManager.CustomDigestAuth(IAPIManager.CgiType.Element, IAPIManager.ActionType.Read, device);
             IAPIManager.AuthType authType = probe.GetAuthenticationType(out tryAgain, out is502Error);
+            if (tryAgain && !device.IsHttpsOnly)
+            {
+                probe.UpdateHttpProtocol(IAPIManager.CommunicationType.Https);
+                authType = probe.GetAuthenticationType(out tryAgain, out is502Error);
+                device.IsHttpsOnly = !tryAgain;
+            }
             IAPIType version = IAPIType.iAPI3;
             if (is502Error)
             {
@@ -365,7 +384,7 @@ namespace DiscoveryTool
             if (rv)
             {
                 Dictionary<string, string> network = Read(device,
-                    Key(device, IAPIProperties.IAPI3_CMD_HOSTNAME, IAPIProperties.IAPI3_CMD_HOSTNAME),
+                    IAPIProperties.IAPI3_CMD_HOSTNAME,
                     IAPIProperties.IAPI3_CMD_IPV4_DHCP, IAPIProperties.IAPI3_CMD_SUBNET_MASK,
                     IAPIProperties.IAPI3_CMD_GATEWAY, IAPIProperties.IAPI3_CMD_DNS_SERVER);
                 if (null != network)
@@ -442,6 +461,11 @@ namespace DiscoveryTool
                     iapi.SetSpecificIAPIVersion(IAPIProperties.IAPI3_CMD_IAPI_VERSION + "=" + version, device);
                 }
                 device.IconsType = iapi.CheckPasswordStrength(device, candidate.Item3);
+                // "HTTPS if possible": a camera with a certificate is used over HTTPS from now on.
+                if (HttpMethodType.HttpsIfPossible == HttpMethod && !device.IsHttpsOnly)
+                {
+                    device.IsHttpsOnly = iapi.SSLCertCheck(device, candidate.Item2, candidate.Item3);
+                }
                 device.CredentialsType = SecurityType.MasterCredentials == securityType ? CredentialsType.MasterCredentials
                     : SecurityType.DefaultCredentials == securityType ? CredentialsType.DefaultCredentials : CredentialsType.UnknownCredentials;
                 Dbg.DebugTrace("( {0} ) == {1} as {2}", device, securityType, candidate.Item2);
@@ -511,7 +535,7 @@ namespace DiscoveryTool
         /// <summary>
         /// Sets time zone, then either the camera's clock (manual, written as local time of the
         /// zone) or NTP. The time zone goes as "(UTC±hh:mm)", which IAPIManager turns into the
-        /// value of the camera's iAPI version.
+        /// value of the camera's iAPI version, or without DST as the zone's standard-time rule.
         /// </summary>
         public TimeConfigurationResult SetDateTime(string nicAddress, string ipAddress, int httpPort, bool manualDateTime, DateTime utcTime, TimeZoneInfo timezone,
             bool usesDst, bool ntpUsesDhcp, string ntpServer, string username, string password, string macAddress, bool isIVA)
@@ -534,9 +558,16 @@ namespace DiscoveryTool
             }
 
             TimeSpan offset = timezone.BaseUtcOffset;
-            string utcName = TimeSpan.Zero == offset ? "(UTC)"
+            string zoneValue = TimeSpan.Zero == offset ? "(UTC)"
                 : string.Format("(UTC{0}{1:hh\\:mm})", offset < TimeSpan.Zero ? "-" : "+", offset.Duration());
-            if (!Update(device, Key(device, IAPIProperties.IAPI3_CMD_TIME_ZONE, IAPI2_CMD_TIME_ZONE_KEY) + "=" + utcName))
+            // Without DST an iAPI3 camera gets the zone's standard-time POSIX rule directly (a
+            // value holding "UTC" would be rewritten by IAPIManager, so those keep the "(UTC..)" form).
+            string standardOnly = DiscoveryHelper.GetPosixStandardTimeOnlyFromTimeZoneInfo(timezone);
+            if (!usesDst && IAPIType.iAPI2 != device.IAPIVersion && !string.IsNullOrEmpty(standardOnly) && !standardOnly.Contains("UTC"))
+            {
+                zoneValue = standardOnly;
+            }
+            if (!Update(device, Key(device, IAPIProperties.IAPI3_CMD_TIME_ZONE, IAPI2_CMD_TIME_ZONE_KEY) + "=" + zoneValue))
             {
                 return TimeConfigurationResult.TimeZoneNotSupported;
             }

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.Sockets;
-using OVT.MediaTool;
 using System.Windows.Forms;
-using OVT.TrackMultiplexer;
 
 namespace DiscoveryTool
 {

@@ -12,8 +12,8 @@ using System.ServiceModel.Discovery;
 
 using TORLEVO.Enterprise;
 using TORLEVO.Enterprise.OnvifClient;
-using TORLEVO.Enterprise.OnvifClient.Discovery;
-using TORLEVO.Enterprise.ArpUtilities;
+using static TORLEVO.Enterprise.OnvifClient.Discovery;
+using static TORLEVO.Enterprise.ArpUtilities;
 
 namespace DiscoveryTool
 {

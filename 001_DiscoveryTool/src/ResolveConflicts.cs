@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using onvif.services;
 using System.Net.NetworkInformation;
 using System.Security.Principal;
 using IPAddressControlLib;

@@ -10,8 +10,6 @@ using System.Windows.Forms;
 using System.Xml;
 
 using TORLEVO.Enterprise;
-using DiscoveryTool.Helpers;
-using DiscoveryTool.Models;
 
 namespace DiscoveryTool
 {

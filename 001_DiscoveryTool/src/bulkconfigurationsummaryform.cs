@@ -1,7 +1,5 @@
-using TORLEVO.CustomControls;
 using TORLEVO.Enterprise;
 using DiscoveryTool.Properties;
-using onvifDiscoverySample.VersionCheck;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -11,7 +9,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
-using vigiClient;
 
 namespace DiscoveryTool
 {

@@ -200,6 +200,8 @@ namespace TORLEVO.Enterprise
                                             {
                                                 Dbg.ReportException(e, "getting IPv6.Index of {0}", address);
                                                 if (Dbg.ContainsThreadAbortException(e)) throw;
+                                                // Mono has no GetIPv6Properties(); its IPv4 properties carry the same interface index.
+                                                idx = IPProps.GetIPv4Properties().Index;
                                                 if (IPAddress.IsLoopback(address))
                                                 {
                                                     // set the Loopback IPv6 NIC index if we can't get it from the system.

@@ -261,20 +261,19 @@ namespace TORLEVO.Enterprise
         /// </summary>
         public static string SoapFaultCode(string soapText)
         {
-            if (string.IsNullOrEmpty(soapText))
-                return string.Empty;
-            string rest;
-            string code = XmlUtilities.ExtractSubstring(soapText, "Code", out rest);
-            if (null == code)
-                return (XmlUtilities.ExtractSubstring(soapText, "faultcode", out rest) ?? string.Empty).Trim();
+            string rest, element;
+            string code = XmlUtilities.ExtractSubstring(soapText, "Code", out rest, out element);
+            if (string.IsNullOrEmpty(element))
+                return XmlUtilities.ExtractSubstring(soapText, "faultcode", out rest).Trim();
             var codes = new StringBuilder();
-            string value;
-            while (null != (value = XmlUtilities.ExtractSubstring(code, "Value", out rest)))
+            while (true)
             {
+                string value = XmlUtilities.ExtractSubstring(code, "Value", out code, out element);
+                if (string.IsNullOrEmpty(element))
+                    break;
                 if (codes.Length > 0)
                     codes.Append(' ');
                 codes.Append(value.Trim());
-                code = rest;
             }
             return codes.ToString();
         }

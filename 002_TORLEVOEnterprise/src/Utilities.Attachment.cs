@@ -89,7 +89,7 @@ namespace TORLEVO.Enterprise
             /// The id without "cid:", angle brackets or %-escapes, e.g. "cid:fw%20v2.bin" gives
             /// "fw v2.bin".
             /// </summary>
-            public static string BareId(string id)
+            static string BareId(string id)
             {
                 id = (id ?? string.Empty).Trim().Trim('<', '>');
                 if (id.StartsWith("cid:", StringComparison.OrdinalIgnoreCase))

@@ -18,7 +18,6 @@ using System.Xml.Linq; // for functional construction
 using System.Xml.Serialization;
 
 using TORLEVO.Enterprise.OnvifClient;
-using Microsoft.Web.Services3.Design; // from WSE3.0 in the Gac.
 
 namespace TORLEVO.Enterprise.OnvifClient 
 {
@@ -48,6 +47,12 @@ namespace TORLEVO.Enterprise.OnvifClient
                 throw new ArgumentNullException("urnUuid", @"If you don't know the ""urn:uuid:..."", then it can't be resolved.");
 
             string xAddrs = String.Empty;
+
+            // Mono: DiscoveryClient opens its UDP channel on a thread-pool thread, where a socket
+            // error (no route to the group, closed port) ends the process; resolve through the
+            // library's own UDP discovery engine instead.
+            if (null != Type.GetType("Mono.Runtime"))
+                return ResolveUrnUuidByDeviceDiscovery(nicAddress, urnUuid);
 
             try
             {
@@ -148,6 +153,33 @@ namespace TORLEVO.Enterprise.OnvifClient
                     throw;
             }
 
+            return xAddrs;
+        }
+
+        /// <summary>
+        /// ResolveUrnUuid through DeviceDiscovery: a WS-Discovery Resolve from the NIC (all NICs when
+        /// empty), waiting up to 5 s for the device's match; its XAddrs joined by single spaces, or
+        /// an empty string.
+        /// </summary>
+        private static string ResolveUrnUuidByDeviceDiscovery( string nicAddress, string urnUuid )
+        {
+            string xAddrs = String.Empty;
+            try
+            {
+                DeviceDiscovery discovery = onvifDiscovery.Discover(String.IsNullOrEmpty(nicAddress) ? null : new string[] { nicAddress });
+                IAsyncResult ar = discovery.BeginResolve(urnUuid, String.IsNullOrEmpty(nicAddress) ? null : NetUtilities.ParseIPAddress(nicAddress), null, null);
+                ar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5));
+                DiscoveredDevice dd;
+                if (discovery.EndResolve(ar, out dd) && dd.ParsedData is EndpointDiscoveryMetadata)
+                    xAddrs = String.Join(" ", ((EndpointDiscoveryMetadata)dd.ParsedData).ListenUris);
+                Dbg.AlwaysWriteLine("{0}: debug: ResolveUrnUuid( {1}, {2} ) == {3}", Dbg.CurrentLocation, nicAddress, urnUuid, xAddrs);
+            }
+            catch (Exception e)
+            {
+                Dbg.ReportException(e, "ResolveUrnUuid( {0}, {1} )", nicAddress, urnUuid);
+                if (Dbg.ContainsThreadAbortException(e))
+                    throw;
+            }
             return xAddrs;
         }
 
@@ -588,7 +620,7 @@ namespace TORLEVO.Enterprise.OnvifClient
                 // document order. The first match wins, and null means no match.
                 foreach (XElement xElement in this.Extensions)
                 {
-                    if (xElement.Name.Equals(tag))
+                    if (xElement.Name.LocalName == tag)
                         return xElement.Value;
 
                     // Attempt to deal with XML extension encoding where the
@@ -629,7 +661,7 @@ namespace TORLEVO.Enterprise.OnvifClient
                 // The result is never null; with no extensions it is an empty array.
                 foreach (XElement xElement1 in this.Extensions)
                 {
-                    if (xElement1.Name.Equals(tag2))
+                    if (xElement1.Name.LocalName == tag2)
                     {
                         guts = xElement1.Value;
                         if (!string.IsNullOrEmpty(guts))

@@ -297,10 +297,6 @@ namespace TORLEVO.Enterprise.OnvifClient
 
                 public byte[] Bytes { get; private set; }
                 public bool IsRequest { get { return 1 == ((Bytes[6] << 8) | Bytes[7]); } }
-                public PhysicalAddress SenderMAC { get { return new PhysicalAddress(Utilities.Slice(Bytes, 8, 6)); } }
-                public IPAddress SenderIP { get { return new IPAddress(Utilities.Slice(Bytes, 14, 4)); } }
-                public PhysicalAddress TargetMAC { get { return new PhysicalAddress(Utilities.Slice(Bytes, 18, 6)); } }
-                public IPAddress TargetIP { get { return new IPAddress(Utilities.Slice(Bytes, 24, 4)); } }
 
                 public static byte[] BuildPacket(bool isRequest, PhysicalAddress senderMAC, IPAddress senderIP, PhysicalAddress targetMAC, IPAddress targetIP)
                 {

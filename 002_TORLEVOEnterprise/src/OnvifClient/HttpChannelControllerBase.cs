@@ -63,7 +63,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             using (var stream = new MemoryStream())
             {
                 Message copy = buffer.CreateMessage();
-                // Mono writes the action of an AddressingVersion.None message as a header; HTTP carries it here.
+                // Mono writes the action of an AddressingVersion.None message as a header; here it travels in the HTTP headers.
                 int actionHeader = copy.Headers.FindHeader("Action", "http://schemas.microsoft.com/ws/2005/05/addressing/none");
                 if (actionHeader >= 0)
                 {

@@ -9,7 +9,7 @@ namespace TORLEVO.Enterprise.OnvifClient
     /// <summary>
     /// Sends the request as MTOM/XOP: a multipart/related body whose root part is the SOAP
     /// envelope and whose other parts are the attachments, each under the Content-ID that its
-    /// xop:Include href names ("cid:x" is sent as Content-ID &lt;x&gt;).
+    /// xop:Include href names ("cid:x" is sent as Content-ID &lt;x&gt;, x as written).
     /// </summary>
     public class HttpMtomChannelController : HttpChannelControllerBase
     {
@@ -35,10 +35,11 @@ namespace TORLEVO.Enterprise.OnvifClient
             body.Write(envelope, 0, envelope.Length);
             foreach (Utilities.Attachment attachment in Attachments)
             {
+                string id = (attachment.ContentID ?? string.Empty).Trim('<', '>');
                 string headers = crlf + "--" + boundary + crlf
                     + "Content-Type: " + (attachment.ContentType ?? "application/octet-stream") + crlf
                     + "Content-Transfer-Encoding: " + (attachment.ContentTransferEncoding ?? "binary") + crlf
-                    + "Content-ID: <" + Utilities.Attachment.BareId(attachment.ContentID) + ">" + crlf;
+                    + "Content-ID: <" + (id.StartsWith("cid:", StringComparison.OrdinalIgnoreCase) ? id.Substring(4) : id) + ">" + crlf;
                 foreach (string name in attachment.Headers.AllKeys)
                 {
                     headers += name + ": " + attachment.Headers[name] + crlf;

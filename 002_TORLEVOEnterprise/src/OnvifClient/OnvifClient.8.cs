@@ -6,8 +6,6 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Description;
 using TORLEVO.Enterprise.OnvifClient;
-using Microsoft.Web.Services3.Messaging;
-using Microsoft.Web.Services3.Design;
 
 namespace TORLEVO.Enterprise.OnvifClient
 {

@@ -289,7 +289,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             /// <summary>
             /// The NIC channel a sender on a shared port socket was heard through: the NIC that has
             /// the sender's address (own packets), else the first whose subnet (or IPv6 scope)
-            /// holds it.
+            /// holds it, else the only NIC of the sender's family.
             /// </summary>
             private Channel NicThatSees(IPAddress sender)
             {
@@ -297,7 +297,8 @@ namespace TORLEVO.Enterprise.OnvifClient
                 {
                     List<Channel> nics = _channels.Where(X => null != X.Nic && X.Address.AddressFamily == sender.AddressFamily).ToList();
                     return nics.FirstOrDefault(X => 0 == NetUtilities.CompareIPAddress(X.Address, sender))
-                        ?? nics.FirstOrDefault(X => X.Nic.CanSee(sender));
+                        ?? nics.FirstOrDefault(X => X.Nic.CanSee(sender))
+                        ?? ((1 == nics.Count) ? nics[0] : null);
                 }
             }
 

@@ -9,7 +9,6 @@ using System.ServiceModel.Security;
 using System.Xml.XPath;
 using System.Management;
 using System.Collections.Generic;
-using Microsoft.Web.Services3.Design;
 using Onvif.Device.Management;
 using System.ServiceModel.Discovery;
 using System.Linq;

@@ -14,9 +14,7 @@ namespace TORLEVO.Enterprise.OnvifClient
 	using System.Security.Principal;
 	using System.Security.Cryptography;
 	using System.Text;
-    using TORLEVO.Enterprise.OnvifClient.WsdlHacks;
     using System.Net.NetworkInformation;
-    using TORLEVO.Enterprise.CommonCore;   //  For SyslogClient
 
 
     /// <summary>

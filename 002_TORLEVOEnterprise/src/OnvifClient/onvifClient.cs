@@ -302,7 +302,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             // receives the same credentials that chose the HTTP scheme above.
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(username, password);
             deviceClient.Endpoint.Behaviors.Add(behavior);
-            // Mono's HTTP transport reads the Digest user from ClientCredentials.UserName and throws before sending without it.
+            // HTTP Digest credentials: .NET reads HttpDigest; Mono reads UserName and throws before sending without it.
             deviceClient.ClientCredentials.UserName.UserName = username;
             deviceClient.ClientCredentials.UserName.Password = password;
             deviceClient.ClientCredentials.HttpDigest.ClientCredential = new NetworkCredential(username, password);
@@ -378,7 +378,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             #region Add WS-Security password digest authentication
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(username, password);
             deviceClient.Endpoint.Behaviors.Add(behavior);
-            // Mono's HTTP transport reads the Digest user from ClientCredentials.UserName and throws before sending without it.
+            // HTTP Digest credentials: .NET reads HttpDigest; Mono reads UserName and throws before sending without it.
             deviceClient.ClientCredentials.UserName.UserName = username;
             deviceClient.ClientCredentials.UserName.Password = password;
             deviceClient.ClientCredentials.HttpDigest.ClientCredential = new NetworkCredential(username, password);
@@ -446,7 +446,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             #region Add WS-Security password digest authentication
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(username, password);
             deviceClient.Endpoint.Behaviors.Add(behavior);
-            // Mono's HTTP transport reads the Digest user from ClientCredentials.UserName and throws before sending without it.
+            // HTTP Digest credentials: .NET reads HttpDigest; Mono reads UserName and throws before sending without it.
             deviceClient.ClientCredentials.UserName.UserName = username;
             deviceClient.ClientCredentials.UserName.Password = password;
             deviceClient.ClientCredentials.HttpDigest.ClientCredential = new NetworkCredential(username, password);
@@ -501,7 +501,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             #region Add WS-Security password digest authentication
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(username, password);
             mediaClient.Endpoint.Behaviors.Add(behavior);
-            // Mono's HTTP transport reads the Digest user from ClientCredentials.UserName and throws before sending without it.
+            // HTTP Digest credentials: .NET reads HttpDigest; Mono reads UserName and throws before sending without it.
             mediaClient.ClientCredentials.UserName.UserName = username;
             mediaClient.ClientCredentials.UserName.Password = password;
             mediaClient.ClientCredentials.HttpDigest.ClientCredential = new NetworkCredential(username, password);
@@ -555,7 +555,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             #region Add WS-Security password digest authentication
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(username, password);
             ptzClient.Endpoint.Behaviors.Add(behavior);
-            // Mono's HTTP transport reads the Digest user from ClientCredentials.UserName and throws before sending without it.
+            // HTTP Digest credentials: .NET reads HttpDigest; Mono reads UserName and throws before sending without it.
             ptzClient.ClientCredentials.UserName.UserName = username;
             ptzClient.ClientCredentials.UserName.Password = password;
             ptzClient.ClientCredentials.HttpDigest.ClientCredential = new NetworkCredential(username, password);

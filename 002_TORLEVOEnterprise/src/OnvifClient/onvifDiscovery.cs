@@ -202,7 +202,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             }
             string[] nics = String.IsNullOrEmpty(nicAddress) ? null : new string[] { nicAddress };
             Discovery.DeviceDiscovery discovery = Discover(nics);
-            IPAddress local = NicList(nics, discovery).Select(X => X.Value).FirstOrDefault();
+            IPAddress local = (null == nics) ? null : NicList(nics, discovery).Select(X => X.Value).FirstOrDefault();
 
             EndpointDiscoveryMetadata found = null;
             ManualResetEvent answered = new ManualResetEvent(false);
@@ -244,7 +244,7 @@ namespace TORLEVO.Enterprise.OnvifClient
         /// The discovery engine, running and sending from (and listening on) the given NICs;
         /// Scanport is always handled so that CGI cameras answer the same probes.
         /// </summary>
-        private static Discovery.DeviceDiscovery Discover(string[] nics)
+        internal static Discovery.DeviceDiscovery Discover(string[] nics)
         {
             Discovery.DeviceDiscovery discovery = Discovery.DeviceDiscovery.Instance;
             lock (_sync)

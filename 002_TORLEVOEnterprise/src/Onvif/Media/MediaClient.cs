@@ -1,8 +1,8 @@
 using System.CodeDom.Compiler;
-using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Xml.Serialization;
+using System;
 
 namespace Onvif.Media
 {
@@ -13,9 +13,7 @@ namespace Onvif.Media
     {
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/media/wsdl/GetProfiles", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        [return: MessageParameterAttribute(Name="Profiles")]
-        [return: XmlElementAttribute("Profiles")]
-        Profile[] GetProfiles();
+        GetProfilesResponse GetProfiles(GetProfilesRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/media/wsdl/GetStreamUri", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -43,9 +41,14 @@ namespace Onvif.Media
         {
         }
 
+        GetProfilesResponse Media.GetProfiles(GetProfilesRequest request)
+        {
+            return base.Channel.GetProfiles(request);
+        }
+
         public Profile[] GetProfiles()
         {
-            return base.Channel.GetProfiles();
+            return ((Media)(this)).GetProfiles(new GetProfilesRequest()).Profiles;
         }
 
         public MediaUri GetStreamUri(StreamSetup StreamSetup, string ProfileToken)
@@ -57,6 +60,23 @@ namespace Onvif.Media
         {
             return base.Channel.GetSnapshotUri(ProfileToken);
         }
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetProfiles", WrapperNamespace="http://www.onvif.org/ver10/media/wsdl", IsWrapped=true)]
+    public partial class GetProfilesRequest
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetProfilesResponse", WrapperNamespace="http://www.onvif.org/ver10/media/wsdl", IsWrapped=true)]
+    public partial class GetProfilesResponse
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/media/wsdl", Order=0)]
+        [XmlElementAttribute("Profiles")]
+        public Profile[] Profiles;
     }
 
     /// <remarks/>

@@ -17,20 +17,15 @@ namespace Onvif.Device.Management
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/GetCapabilities", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        [return: MessageParameterAttribute(Name="Capabilities")]
-        Capabilities GetCapabilities([XmlElementAttribute("Category")] CapabilityCategory[] Category);
+        GetCapabilitiesResponse GetCapabilities(GetCapabilitiesRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/GetSystemUris", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        [return: MessageParameterAttribute(Name="SystemLogUris")]
-        [return: XmlArrayItemAttribute("SystemLog", Namespace="http://www.onvif.org/ver10/schema", IsNullable=false)]
-        SystemLogUri[] GetSystemUris(out string SupportInfoUri, out string SystemBackupUri, out GetSystemUrisResponseExtension Extension);
+        GetSystemUrisResponse GetSystemUris(GetSystemUrisRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/GetNetworkInterfaces", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        [return: MessageParameterAttribute(Name="NetworkInterfaces")]
-        [return: XmlElementAttribute("NetworkInterfaces")]
-        NetworkInterface[] GetNetworkInterfaces();
+        GetNetworkInterfacesResponse GetNetworkInterfaces(GetNetworkInterfacesRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/SetNetworkInterfaces", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -58,7 +53,7 @@ namespace Onvif.Device.Management
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/SetDNS", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        void SetDNS(bool FromDHCP, [XmlElementAttribute("SearchDomain", DataType="token")] string[] SearchDomain, [XmlElementAttribute("DNSManual")] IPAddress[] DNSManual);
+        SetDNSResponse SetDNS(SetDNSRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/GetNetworkDefaultGateway", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -67,7 +62,7 @@ namespace Onvif.Device.Management
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/SetNetworkDefaultGateway", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        void SetNetworkDefaultGateway([XmlElementAttribute("IPv4Address", DataType="token")] string[] IPv4Address, [XmlElementAttribute("IPv6Address", DataType="token")] string[] IPv6Address);
+        SetNetworkDefaultGatewayResponse SetNetworkDefaultGateway(SetNetworkDefaultGatewayRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/UpgradeSystemFirmware", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -81,7 +76,7 @@ namespace Onvif.Device.Management
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/SetNTP", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        void SetNTP(bool FromDHCP, [XmlElementAttribute("NTPManual")] NetworkHost[] NTPManual);
+        SetNTPResponse SetNTP(SetNTPRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/GetSystemDateAndTime", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -94,39 +89,35 @@ namespace Onvif.Device.Management
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/GetScopes", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        [return: MessageParameterAttribute(Name="Scopes")]
-        [return: XmlElementAttribute("Scopes")]
-        Scope[] GetScopes();
+        GetScopesResponse GetScopes(GetScopesRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/SetScopes", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        void SetScopes([XmlElementAttribute("Scopes", DataType="anyURI")] string[] Scopes);
+        SetScopesResponse SetScopes(SetScopesRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/AddScopes", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        void AddScopes([XmlElementAttribute("ScopeItem", DataType="anyURI")] string[] ScopeItem);
+        AddScopesResponse AddScopes(AddScopesRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/RemoveScopes", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        void RemoveScopes([XmlElementAttribute("ScopeItem", DataType="anyURI")] ref string[] ScopeItem);
+        RemoveScopesResponse RemoveScopes(RemoveScopesRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/GetUsers", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        [return: MessageParameterAttribute(Name="User")]
-        [return: XmlElementAttribute("User")]
-        User[] GetUsers();
+        GetUsersResponse GetUsers(GetUsersRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/CreateUsers", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        void CreateUsers([XmlElementAttribute("User")] User[] User);
+        CreateUsersResponse CreateUsers(CreateUsersRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/DeleteUsers", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        void DeleteUsers([XmlElementAttribute("Username")] string[] Username);
+        DeleteUsersResponse DeleteUsers(DeleteUsersRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/SetUser", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        void SetUser([XmlElementAttribute("User")] User[] User);
+        SetUserResponse SetUser(SetUserRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/SetSystemFactoryDefault", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -134,13 +125,11 @@ namespace Onvif.Device.Management
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/GetSystemBackup", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        [return: MessageParameterAttribute(Name="BackupFiles")]
-        [return: XmlElementAttribute("BackupFiles")]
-        BackupFile[] GetSystemBackup();
+        GetSystemBackupResponse GetSystemBackup(GetSystemBackupRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/RestoreSystem", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
-        void RestoreSystem([XmlElementAttribute("BackupFiles")] BackupFile[] BackupFiles);
+        RestoreSystemResponse RestoreSystem(RestoreSystemRequest request);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/GetSystemLog", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
@@ -155,12 +144,12 @@ namespace Onvif.Device.Management
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/StartFirmwareUpgrade", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
         [return: MessageParameterAttribute(Name="UploadUri")]
-        string StartFirmwareUpgrade([XmlElementAttribute(DataType="duration")] out string UploadDelay, [XmlElementAttribute(DataType="duration")] out string ExpectedDownTime);
+        string StartFirmwareUpgrade(out string UploadDelay, out string ExpectedDownTime);
 
         [OperationContractAttribute(Action="http://www.onvif.org/ver10/device/wsdl/StartSystemRestore", ReplyAction="*")]
         [XmlSerializerFormatAttribute(SupportFaults=true)]
         [return: MessageParameterAttribute(Name="UploadUri")]
-        string StartSystemRestore([XmlElementAttribute(DataType="duration")] out string ExpectedDownTime);
+        string StartSystemRestore(out string ExpectedDownTime);
     }
 
     /// <remarks/>
@@ -183,19 +172,38 @@ namespace Onvif.Device.Management
             return base.Channel.GetDeviceInformation(out Model, out FirmwareVersion, out SerialNumber, out HardwareId);
         }
 
+        GetCapabilitiesResponse Device.GetCapabilities(GetCapabilitiesRequest request)
+        {
+            return base.Channel.GetCapabilities(request);
+        }
+
         public Capabilities GetCapabilities(CapabilityCategory[] Category)
         {
-            return base.Channel.GetCapabilities(Category);
+            return ((Device)(this)).GetCapabilities(new GetCapabilitiesRequest { Category = Category }).Capabilities;
+        }
+
+        GetSystemUrisResponse Device.GetSystemUris(GetSystemUrisRequest request)
+        {
+            return base.Channel.GetSystemUris(request);
         }
 
         public SystemLogUri[] GetSystemUris(out string SupportInfoUri, out string SystemBackupUri, out GetSystemUrisResponseExtension Extension)
         {
-            return base.Channel.GetSystemUris(out SupportInfoUri, out SystemBackupUri, out Extension);
+            GetSystemUrisResponse retVal = ((Device)(this)).GetSystemUris(new GetSystemUrisRequest());
+            SupportInfoUri = retVal.SupportInfoUri;
+            SystemBackupUri = retVal.SystemBackupUri;
+            Extension = retVal.Extension;
+            return retVal.SystemLogUris;
+        }
+
+        GetNetworkInterfacesResponse Device.GetNetworkInterfaces(GetNetworkInterfacesRequest request)
+        {
+            return base.Channel.GetNetworkInterfaces(request);
         }
 
         public NetworkInterface[] GetNetworkInterfaces()
         {
-            return base.Channel.GetNetworkInterfaces();
+            return ((Device)(this)).GetNetworkInterfaces(new GetNetworkInterfacesRequest()).NetworkInterfaces;
         }
 
         public bool SetNetworkInterfaces(string InterfaceToken, NetworkInterfaceSetConfiguration NetworkInterface)
@@ -223,9 +231,14 @@ namespace Onvif.Device.Management
             return base.Channel.GetDNS();
         }
 
+        SetDNSResponse Device.SetDNS(SetDNSRequest request)
+        {
+            return base.Channel.SetDNS(request);
+        }
+
         public void SetDNS(bool FromDHCP, string[] SearchDomain, IPAddress[] DNSManual)
         {
-            base.Channel.SetDNS(FromDHCP, SearchDomain, DNSManual);
+            ((Device)(this)).SetDNS(new SetDNSRequest { FromDHCP = FromDHCP, SearchDomain = SearchDomain, DNSManual = DNSManual });
         }
 
         public NetworkGateway GetNetworkDefaultGateway()
@@ -233,9 +246,14 @@ namespace Onvif.Device.Management
             return base.Channel.GetNetworkDefaultGateway();
         }
 
+        SetNetworkDefaultGatewayResponse Device.SetNetworkDefaultGateway(SetNetworkDefaultGatewayRequest request)
+        {
+            return base.Channel.SetNetworkDefaultGateway(request);
+        }
+
         public void SetNetworkDefaultGateway(string[] IPv4Address, string[] IPv6Address)
         {
-            base.Channel.SetNetworkDefaultGateway(IPv4Address, IPv6Address);
+            ((Device)(this)).SetNetworkDefaultGateway(new SetNetworkDefaultGatewayRequest { IPv4Address = IPv4Address, IPv6Address = IPv6Address });
         }
 
         public string UpgradeSystemFirmware(AttachmentData Firmware)
@@ -248,9 +266,14 @@ namespace Onvif.Device.Management
             return base.Channel.GetNTP();
         }
 
+        SetNTPResponse Device.SetNTP(SetNTPRequest request)
+        {
+            return base.Channel.SetNTP(request);
+        }
+
         public void SetNTP(bool FromDHCP, NetworkHost[] NTPManual)
         {
-            base.Channel.SetNTP(FromDHCP, NTPManual);
+            ((Device)(this)).SetNTP(new SetNTPRequest { FromDHCP = FromDHCP, NTPManual = NTPManual });
         }
 
         public SystemDateTime GetSystemDateAndTime()
@@ -263,44 +286,84 @@ namespace Onvif.Device.Management
             base.Channel.SetSystemDateAndTime(DateTimeType, DaylightSavings, TimeZone, UTCDateTime);
         }
 
+        GetScopesResponse Device.GetScopes(GetScopesRequest request)
+        {
+            return base.Channel.GetScopes(request);
+        }
+
         public Scope[] GetScopes()
         {
-            return base.Channel.GetScopes();
+            return ((Device)(this)).GetScopes(new GetScopesRequest()).Scopes;
+        }
+
+        SetScopesResponse Device.SetScopes(SetScopesRequest request)
+        {
+            return base.Channel.SetScopes(request);
         }
 
         public void SetScopes(string[] Scopes)
         {
-            base.Channel.SetScopes(Scopes);
+            ((Device)(this)).SetScopes(new SetScopesRequest { Scopes = Scopes });
+        }
+
+        AddScopesResponse Device.AddScopes(AddScopesRequest request)
+        {
+            return base.Channel.AddScopes(request);
         }
 
         public void AddScopes(string[] ScopeItem)
         {
-            base.Channel.AddScopes(ScopeItem);
+            ((Device)(this)).AddScopes(new AddScopesRequest { ScopeItem = ScopeItem });
+        }
+
+        RemoveScopesResponse Device.RemoveScopes(RemoveScopesRequest request)
+        {
+            return base.Channel.RemoveScopes(request);
         }
 
         public void RemoveScopes(ref string[] ScopeItem)
         {
-            base.Channel.RemoveScopes(ref ScopeItem);
+            ScopeItem = ((Device)(this)).RemoveScopes(new RemoveScopesRequest { ScopeItem = ScopeItem }).ScopeItem;
+        }
+
+        GetUsersResponse Device.GetUsers(GetUsersRequest request)
+        {
+            return base.Channel.GetUsers(request);
         }
 
         public User[] GetUsers()
         {
-            return base.Channel.GetUsers();
+            return ((Device)(this)).GetUsers(new GetUsersRequest()).User;
+        }
+
+        CreateUsersResponse Device.CreateUsers(CreateUsersRequest request)
+        {
+            return base.Channel.CreateUsers(request);
         }
 
         public void CreateUsers(User[] User)
         {
-            base.Channel.CreateUsers(User);
+            ((Device)(this)).CreateUsers(new CreateUsersRequest { User = User });
+        }
+
+        DeleteUsersResponse Device.DeleteUsers(DeleteUsersRequest request)
+        {
+            return base.Channel.DeleteUsers(request);
         }
 
         public void DeleteUsers(string[] Username)
         {
-            base.Channel.DeleteUsers(Username);
+            ((Device)(this)).DeleteUsers(new DeleteUsersRequest { Username = Username });
+        }
+
+        SetUserResponse Device.SetUser(SetUserRequest request)
+        {
+            return base.Channel.SetUser(request);
         }
 
         public void SetUser(User[] User)
         {
-            base.Channel.SetUser(User);
+            ((Device)(this)).SetUser(new SetUserRequest { User = User });
         }
 
         public void SetSystemFactoryDefault(FactoryDefaultType FactoryDefault)
@@ -308,14 +371,24 @@ namespace Onvif.Device.Management
             base.Channel.SetSystemFactoryDefault(FactoryDefault);
         }
 
+        GetSystemBackupResponse Device.GetSystemBackup(GetSystemBackupRequest request)
+        {
+            return base.Channel.GetSystemBackup(request);
+        }
+
         public BackupFile[] GetSystemBackup()
         {
-            return base.Channel.GetSystemBackup();
+            return ((Device)(this)).GetSystemBackup(new GetSystemBackupRequest()).BackupFiles;
+        }
+
+        RestoreSystemResponse Device.RestoreSystem(RestoreSystemRequest request)
+        {
+            return base.Channel.RestoreSystem(request);
         }
 
         public void RestoreSystem(BackupFile[] BackupFiles)
         {
-            base.Channel.RestoreSystem(BackupFiles);
+            ((Device)(this)).RestoreSystem(new RestoreSystemRequest { BackupFiles = BackupFiles });
         }
 
         public SystemLog GetSystemLog(SystemLogType LogType)
@@ -337,5 +410,311 @@ namespace Onvif.Device.Management
         {
             return base.Channel.StartSystemRestore(out ExpectedDownTime);
         }
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetCapabilities", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetCapabilitiesRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("Category")]
+        public CapabilityCategory[] Category;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetCapabilitiesResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetCapabilitiesResponse
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute()]
+        public Capabilities Capabilities;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetSystemUris", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetSystemUrisRequest
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetSystemUrisResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetSystemUrisResponse
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlArrayItemAttribute("SystemLog", Namespace="http://www.onvif.org/ver10/schema", IsNullable=false)]
+        public SystemLogUri[] SystemLogUris;
+
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=1)]
+        [XmlElementAttribute(DataType="anyURI")]
+        public string SupportInfoUri;
+
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=2)]
+        [XmlElementAttribute(DataType="anyURI")]
+        public string SystemBackupUri;
+
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=3)]
+        [XmlElementAttribute()]
+        public GetSystemUrisResponseExtension Extension;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetNetworkInterfaces", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetNetworkInterfacesRequest
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetNetworkInterfacesResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetNetworkInterfacesResponse
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("NetworkInterfaces")]
+        public NetworkInterface[] NetworkInterfaces;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="SetDNS", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class SetDNSRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute()]
+        public bool FromDHCP;
+
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=1)]
+        [XmlElementAttribute("SearchDomain", DataType="token")]
+        public string[] SearchDomain;
+
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=2)]
+        [XmlElementAttribute("DNSManual")]
+        public IPAddress[] DNSManual;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="SetDNSResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class SetDNSResponse
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="SetNetworkDefaultGateway", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class SetNetworkDefaultGatewayRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("IPv4Address", DataType="token")]
+        public string[] IPv4Address;
+
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=1)]
+        [XmlElementAttribute("IPv6Address", DataType="token")]
+        public string[] IPv6Address;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="SetNetworkDefaultGatewayResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class SetNetworkDefaultGatewayResponse
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="SetNTP", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class SetNTPRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute()]
+        public bool FromDHCP;
+
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=1)]
+        [XmlElementAttribute("NTPManual")]
+        public NetworkHost[] NTPManual;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="SetNTPResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class SetNTPResponse
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetScopes", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetScopesRequest
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetScopesResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetScopesResponse
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("Scopes")]
+        public Scope[] Scopes;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="SetScopes", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class SetScopesRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("Scopes", DataType="anyURI")]
+        public string[] Scopes;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="SetScopesResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class SetScopesResponse
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="AddScopes", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class AddScopesRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("ScopeItem", DataType="anyURI")]
+        public string[] ScopeItem;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="AddScopesResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class AddScopesResponse
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="RemoveScopes", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class RemoveScopesRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("ScopeItem", DataType="anyURI")]
+        public string[] ScopeItem;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="RemoveScopesResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class RemoveScopesResponse
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("ScopeItem", DataType="anyURI")]
+        public string[] ScopeItem;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetUsers", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetUsersRequest
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetUsersResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetUsersResponse
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("User")]
+        public User[] User;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="CreateUsers", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class CreateUsersRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("User")]
+        public User[] User;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="CreateUsersResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class CreateUsersResponse
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="DeleteUsers", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class DeleteUsersRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("Username")]
+        public string[] Username;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="DeleteUsersResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class DeleteUsersResponse
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="SetUser", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class SetUserRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("User")]
+        public User[] User;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="SetUserResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class SetUserResponse
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetSystemBackup", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetSystemBackupRequest
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="GetSystemBackupResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class GetSystemBackupResponse
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("BackupFiles")]
+        public BackupFile[] BackupFiles;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="RestoreSystem", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class RestoreSystemRequest
+    {
+        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/device/wsdl", Order=0)]
+        [XmlElementAttribute("BackupFiles")]
+        public BackupFile[] BackupFiles;
+    }
+
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [MessageContractAttribute(WrapperName="RestoreSystemResponse", WrapperNamespace="http://www.onvif.org/ver10/device/wsdl", IsWrapped=true)]
+    public partial class RestoreSystemResponse
+    {
     }
 }
