@@ -356,7 +356,7 @@ namespace DiscoveryTool
             /// Arguments for DProbeJob, which runs on its own thread. WaitForm may be null.
             /// NeedUpdate is the result the job writes back for the caller to read.
             /// </summary>
-            public WaitForm WaitForm { get; set; }
+            public WaitOnThreadProgressForm WaitForm { get; set; }
             public bool NeedUpdate { get; set; }
             public List<Device> Pending { get; set; }
         }

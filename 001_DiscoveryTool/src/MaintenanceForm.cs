@@ -12,6 +12,7 @@ using System.Xml.Serialization;
 
 using DiscoveryTool.Properties;
 using TORLEVO.Enterprise;
+using OnvifClient = TORLEVO.Enterprise.OnvifClient;
 
 namespace DiscoveryTool
 {

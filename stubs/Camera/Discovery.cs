@@ -13,7 +13,7 @@ public sealed class Discovery
 {
     static readonly IPAddress Group = IPAddress.Parse("239.255.255.250");
     static readonly XNamespace Wsd2005 = "http://schemas.xmlsoap.org/ws/2005/04/discovery", Wsa2004 = "http://schemas.xmlsoap.org/ws/2004/08/addressing",
-        Soap12 = "http://www.w3.org/2003/05/soap-envelope", NetWsdl = "http://www.onvif.org/ver10/network/wsdl", DevWsdl = "http://www.onvif.org/ver10/device/wsdl";
+        Soap12 = "http://www.w3.org/2003/05/soap-envelope", NetWsdl = "http://www.onvif.org/ver10/network/wsdl", DevWsdl = "http://www.onvif.org/ver10/device/wsdl", Ext = "urn:camera-stand-in:discovery";
     static readonly long InstanceId = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
     static int messageNumber;
 
@@ -168,9 +168,10 @@ public sealed class Discovery
         new XElement(wsd + "Scopes", string.Join(" ", cam.State.Scopes(cam.S).Select(s => s.Item))),
         new XElement(wsd + "XAddrs", cam.ServiceUri("device_service")),
         new XElement(wsd + "MetadataVersion", cam.State.MetadataVersion),
+        new XElement(Ext + "MACAddress", cam.S.Mac.ToUpperInvariant()),
     };
 
-    /// <summary>The type prefixes dn and tds are declared on the Envelope, where the program's parser looks them up.</summary>
+    /// <summary>The type prefixes dn, tds and the extension prefix x are declared on the Envelope, where the program's parser looks them up.</summary>
     static string Envelope(XNamespace soap, XNamespace wsa, XNamespace wsd, string action, string relatesTo, XElement body)
     {
         string anonymous = wsa == Wsa2004 ? Wsa2004.NamespaceName + "/role/anonymous" : "http://www.w3.org/2005/08/addressing/anonymous";
@@ -184,7 +185,7 @@ public sealed class Discovery
         var env = new XElement(soap + "Envelope",
             new XAttribute(XNamespace.Xmlns + "s", soap.NamespaceName), new XAttribute(XNamespace.Xmlns + "a", wsa.NamespaceName),
             new XAttribute(XNamespace.Xmlns + "d", wsd.NamespaceName), new XAttribute(XNamespace.Xmlns + "dn", NetWsdl.NamespaceName),
-            new XAttribute(XNamespace.Xmlns + "tds", DevWsdl.NamespaceName), header, new XElement(soap + "Body", body));
+            new XAttribute(XNamespace.Xmlns + "tds", DevWsdl.NamespaceName), new XAttribute(XNamespace.Xmlns + "x", Ext.NamespaceName), header, new XElement(soap + "Body", body));
         return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + env.ToString(SaveOptions.DisableFormatting);
     }
 

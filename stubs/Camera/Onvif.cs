@@ -160,7 +160,7 @@ public sealed class Onvif
     {
         XElement fault;
         if (soap.NamespaceName.Contains("2003/05"))
-            fault = new XElement(soap + "Fault",
+            fault = new XElement(soap + "Fault", new XAttribute(XNamespace.Xmlns + "ter", TER.NamespaceName),
                 new XElement(soap + "Code", new XElement(soap + "Value", f.Sender ? "env:Sender" : "env:Receiver"),
                     new XElement(soap + "Subcode", new XElement(soap + "Value", f.Subcode))),
                 new XElement(soap + "Reason", new XElement(soap + "Text", new XAttribute(XNamespace.Xml + "lang", "en"), f.Message)));
@@ -168,7 +168,8 @@ public sealed class Onvif
             fault = new XElement(soap + "Fault", new XElement("faultcode", f.Sender ? "env:Client" : "env:Server"), new XElement("faultstring", f.Message));
         outAttachments.Clear();
         cam.State.AddLog("ONVIF fault " + f.Subcode + ": " + f.Message);
-        return WriteEnvelope(ctx, soap, fault, f.Sender ? 400 : 500, dime);
+        // HTTP 500 for every fault (SOAP 1.2 would give 400 to Sender faults): Mono's client drops the body of a 4xx reply.
+        return WriteEnvelope(ctx, soap, fault, 500, dime);
     }
 
     static string V(XElement e, string name) => e?.Elements().FirstOrDefault(x => x.Name.LocalName == name)?.Value.Trim();

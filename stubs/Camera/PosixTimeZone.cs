@@ -11,9 +11,10 @@ public sealed class PosixTimeZone
     bool hasDst;
     Rule start, end;
 
-    struct Rule { public int Month, Week, Day; public TimeSpan Time; }
+    // Mm.w.d (day d of week w of month m), Jn (day 1-365, no February 29) or n (day 0-365)
+    struct Rule { public int Month, Week, Day; public char Kind; public TimeSpan Time; }
 
-    static readonly Regex Form = new(@"^(?<std><[^>]+>|[A-Za-z]{3,})(?<so>[+-]?\d{1,2}(:\d{2}){0,2})(?:(?<dst><[^>]+>|[A-Za-z]{3,})(?<do>[+-]?\d{1,2}(:\d{2}){0,2})?(?:,(?<r1>M\d{1,2}\.\d\.\d(/[+-]?\d{1,3}(:\d{2}){0,2})?),(?<r2>M\d{1,2}\.\d\.\d(/[+-]?\d{1,3}(:\d{2}){0,2})?))?)?$");
+    static readonly Regex Form = new(@"^(?<std><[^>]+>|[A-Za-z]{3,})(?<so>[+-]?\d{1,2}(:\d{2}){0,2})(?:(?<dst><[^>]+>|[A-Za-z]{3,})(?<do>[+-]?\d{1,2}(:\d{2}){0,2})?(?:,(?<r1>(?:M\d{1,2}\.\d\.\d|J?\d{1,3})(/[+-]?\d{1,3}(:\d{2}){0,2})?),(?<r2>(?:M\d{1,2}\.\d\.\d|J?\d{1,3})(/[+-]?\d{1,3}(:\d{2}){0,2})?))?)?$");
 
     public static PosixTimeZone Parse(string tz)
     {
@@ -40,13 +41,18 @@ public sealed class PosixTimeZone
 
     static Rule RuleOf(string text)
     {
-        string[] at = text.Substring(1).Split('/');
+        char kind = char.IsDigit(text[0]) ? 'n' : text[0];
+        string[] at = text.Substring(kind == 'n' ? 0 : 1).Split('/');
         string[] p = at[0].Split('.');
-        return new Rule { Month = int.Parse(p[0]), Week = int.Parse(p[1]), Day = int.Parse(p[2]), Time = at.Length > 1 ? Offset(at[1]) : TimeSpan.FromHours(2) };
+        TimeSpan time = at.Length > 1 ? Offset(at[1]) : TimeSpan.FromHours(2);
+        return kind == 'M' ? new Rule { Kind = 'M', Month = int.Parse(p[0]), Week = int.Parse(p[1]), Day = int.Parse(p[2]), Time = time }
+                           : new Rule { Kind = kind, Day = int.Parse(p[0]), Time = time };
     }
 
     static DateTime Occurrence(int year, Rule r)
     {
+        if (r.Kind == 'J') return new DateTime(year, 1, 1).AddDays(r.Day - 1 + (DateTime.IsLeapYear(year) && r.Day >= 60 ? 1 : 0)).Add(r.Time);
+        if (r.Kind == 'n') return new DateTime(year, 1, 1).AddDays(r.Day).Add(r.Time);
         var first = new DateTime(year, r.Month, 1);
         int day = 1 + ((r.Day - (int)first.DayOfWeek) + 7) % 7 + (r.Week - 1) * 7;
         while (day > DateTime.DaysInMonth(year, r.Month)) day -= 7;
