@@ -20,6 +20,7 @@ TOOL_IF=dt-veth-t
 CAM_IF=dt-veth-c
 CAMERA_DLL=${CAMERA_DLL:-$ROOT/stubs/Camera/bin/Debug/net10.0/Camera.dll}
 TOOL_EXE=${TOOL_EXE:-$ROOT/001_DiscoveryTool/bin/Debug/net48/DiscoveryTool.exe}
+CAM_PID=
 
 exists() { ip netns list | grep -qw "$1"; }
 
@@ -80,22 +81,21 @@ start() {
     [ -f "$TOOL_EXE" ] || { echo "build the program first: dotnet build (missing $TOOL_EXE)" >&2; exit 1; }
     up
     camera_dll
-    local log cam_pid
-    log=$(mktemp)
-    trap 'kill $cam_pid 2>/dev/null; wait $cam_pid 2>/dev/null; down; rm -f "$log"' EXIT
+    LOG=$(mktemp)
+    trap 'kill $CAM_PID 2>/dev/null; wait $CAM_PID 2>/dev/null; down; rm -f "$LOG"' EXIT
     ip netns exec $CAM_NS dotnet "$CAMERA_DLL" \
         --camera ip=10.77.0.11/24 kind=onvif name="Lobby" model=IPC-2000 ptz=1 gateway=10.77.0.2 \
         --camera ip=10.77.0.12/24 kind=onvif name="Car Park" model=IPC-3000 auth=basic gateway=10.77.0.2 \
         --camera ip=10.77.0.13/24 kind=cgi name="Stairs" model=CGI-1000 gateway=10.77.0.2 \
-        < /dev/null > "$log" 2>&1 &
-    cam_pid=$!
+        < /dev/null > "$LOG" 2>&1 &
+    CAM_PID=$!
     for _ in $(seq 1 60); do
-        grep -q "ALL READY" "$log" && break
-        kill -0 $cam_pid 2>/dev/null || { cat "$log" >&2; exit 1; }
+        grep -q "ALL READY" "$LOG" && break
+        kill -0 $CAM_PID 2>/dev/null || { cat "$LOG" >&2; exit 1; }
         sleep 0.5
     done
-    grep -q "ALL READY" "$log" || { cat "$log" >&2; echo "cameras did not start" >&2; exit 1; }
-    grep READY "$log"
+    grep -q "ALL READY" "$LOG" || { cat "$LOG" >&2; echo "cameras did not start" >&2; exit 1; }
+    grep READY "$LOG"
     cd "$(dirname "$TOOL_EXE")"
     if [[ "${DISPLAY:-}" == :* ]]; then
         ip netns exec $TOOL_NS env DISPLAY="$DISPLAY" mono "$TOOL_EXE"

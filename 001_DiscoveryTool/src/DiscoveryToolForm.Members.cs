@@ -203,6 +203,9 @@ namespace DiscoveryTool
             filterToolStripComboBox.SelectedIndex = 0;
             // Mono lays a ToolStripTextBox out as wide as its text; the minimum keeps the designed width.
             filterToolStripTextBox.Control.MinimumSize = filterToolStripTextBox.Size;
+            // Mono sizes the top tool strip panel as if menu and tool bar shared one row whenever the
+            // tool bar is narrower than the window; the minimum keeps the tool bar row visible.
+            toolStripContainer1.TopToolStripPanel.MinimumSize = new Size(0, mainToolStrip.Bottom);
 
             DeviceControl.DeviceAddedEvent += OnNewDeviceDetected;
             DeviceControl.DeviceRemovedEvent += OnDeviceRemoved;

@@ -8,6 +8,7 @@ namespace DiscoveryTool
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Forms;
+    using ExcelDataReader;
     using TORLEVO.Enterprise;
 
     using ApplicationSettings = DiscoveryTool.Properties.Settings;
@@ -800,6 +801,48 @@ namespace DiscoveryTool
             }
 
             return outputCsvFile;
+        }
+
+        /// <summary>
+        /// Reads the addresses from the first column of the first worksheet of an .xls or .xlsx
+        /// file, skipping empty cells. Like GetCamerasFromCSVFile, true means the file gave no
+        /// usable list (the message is shown here) and the dialog stays open.
+        /// </summary>
+        private bool GetCamerasFromExcelFile(string path)
+        {
+            try
+            {
+                int count = 0;
+                using (FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (IExcelDataReader reader = ExcelReaderFactory.CreateReader(stream))
+                {
+                    while (reader.Read())
+                    {
+                        string cell = 0 < reader.FieldCount ? Convert.ToString(reader.GetValue(0), System.Globalization.CultureInfo.InvariantCulture) : null;
+                        if (!string.IsNullOrWhiteSpace(cell))
+                        {
+                            this.specificIPAddresses.Add(cell.Trim());
+                            count++;
+                        }
+                    }
+                }
+                Dbg.DebugTrace("( {0} ): {1} address(es)", path, count);
+
+                if (0 == count)
+                {
+                    MessageBox.Show(DiscoveryTool.Properties.Resources.VALIDATE_IP_INVALID_TEXT, DiscoveryTool.Properties.Resources.VALIDATE_IP_INVALID_TITLE,
+                                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return true;
+                }
+                return false;
+            }
+            catch (Exception ex)
+            {
+                Dbg.ReportException(ex, "reading {0}", path);
+                MessageBox.Show(DiscoveryTool.Properties.Resources.VALIDATE_FILE_TEXT, DiscoveryTool.Properties.Resources.VALIDATE_FILE_TITLE,
+                                MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return true;
+            }
         }
         /// <summary>
         /// Errors from ReleaseComObject, such as an argument that is not a COM object, are traced

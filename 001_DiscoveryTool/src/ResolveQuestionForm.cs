@@ -23,11 +23,6 @@ namespace DiscoveryTool
         private const int MinimumRangeValue = 2;
         private const int MaximumRangeValue = 253;
 
-        private const int columnName = 0;
-        private const int columnMAC = 1;
-        private const int columnModel = 2;
-        private const int columnDhcp = 3;
-
         private readonly Conflicts conflict;
 
         public ResolveQuestionForm(Conflicts conflict, int conflictGroupCount)

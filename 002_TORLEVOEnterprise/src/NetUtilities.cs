@@ -1757,7 +1757,11 @@ namespace TORLEVO.Enterprise
         {
             try
             {
-                using (Process.Start(new ProcessStartInfo(command) { UseShellExecute = true }))
+                // Mono 6.8's shell execute finds xdg-open but never starts it: start it directly there.
+                ProcessStartInfo startInfo = (Environment.OSVersion.Platform == PlatformID.Unix)
+                    ? new ProcessStartInfo("xdg-open", "\"" + command + "\"") { UseShellExecute = false }
+                    : new ProcessStartInfo(command) { UseShellExecute = true };
+                using (Process.Start(startInfo))
                 {
                     return RunCommandResult.Success;
                 }

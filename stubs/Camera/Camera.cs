@@ -29,6 +29,8 @@ public sealed class Camera
 
     public Camera(CameraSettings s) { S = s; }
 
+    /// <summary>iAPI "Security.SessionAuthentication": Digest cameras take only Digest; Basic ones take both and challenge with Basic.</summary>
+    public bool DigestOnly => State["Security.SessionAuthentication"].Equals("Digest", StringComparison.OrdinalIgnoreCase);
     public bool HttpsOn => State["Network.Https.Enabled"] == "1";
     public bool HttpOn => State["Network.Http.Enabled"] == "1" || !HttpsOn;
     public string BaseUri() => (HttpOn ? "http" : "https") + "://" + Active + "/";
@@ -262,7 +264,7 @@ public sealed class Camera
         if (State.Users.Count > 0 && HttpAuth.Authorize(ctx, this, true, out _) == null)
         {
             await ctx.Request.Body.CopyToAsync(Stream.Null);
-            await HttpAuth.Challenge(ctx, this, !S.Auth.Equals("basic"));
+            await HttpAuth.Challenge(ctx, this, DigestOnly);
             return;
         }
         if (path == "/")

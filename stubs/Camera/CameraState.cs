@@ -97,14 +97,14 @@ public sealed class CameraState
         var lines = new List<string>();
         lock (Lock)
         {
-            RefreshClockKeys();
+            var view = View();
             string real = Canonical(group);
-            if (Keys.TryGetValue(real, out string v))
+            if (view.TryGetValue(real, out string v))
             {
                 lines.Add(group + "=" + v);
                 return lines;
             }
-            foreach (var kv in Keys)
+            foreach (var kv in view)
                 if (kv.Key.StartsWith(real + ".", StringComparison.OrdinalIgnoreCase))
                     lines.Add(kv.Key + "=" + kv.Value);
         }
@@ -155,15 +155,18 @@ public sealed class CameraState
     static bool IsClockKey(string key) => key.StartsWith("Time.ServerTime.", StringComparison.OrdinalIgnoreCase) && !key.EndsWith(".TimeZone", StringComparison.OrdinalIgnoreCase)
                                           || key.StartsWith("Time.ServerDate.", StringComparison.OrdinalIgnoreCase);
 
-    void RefreshClockKeys()
+    /// <summary>The keys with the clock's current local date and time (these are not stored).</summary>
+    Dictionary<string, string> View()
     {
+        var v = new Dictionary<string, string>(Keys, StringComparer.OrdinalIgnoreCase);
         DateTime l = LocalNow;
-        Keys["Time.ServerDate.Year"] = l.Year.ToString();
-        Keys["Time.ServerDate.Month"] = l.Month.ToString();
-        Keys["Time.ServerDate.Day"] = l.Day.ToString();
-        Keys["Time.ServerTime.Hour"] = l.Hour.ToString();
-        Keys["Time.ServerTime.Minute"] = l.Minute.ToString();
-        Keys["Time.ServerTime.Second"] = l.Second.ToString();
+        v["Time.ServerDate.Year"] = l.Year.ToString();
+        v["Time.ServerDate.Month"] = l.Month.ToString();
+        v["Time.ServerDate.Day"] = l.Day.ToString();
+        v["Time.ServerTime.Hour"] = l.Hour.ToString();
+        v["Time.ServerTime.Minute"] = l.Minute.ToString();
+        v["Time.ServerTime.Second"] = l.Second.ToString();
+        return v;
     }
 
     void SetClockPart(string key, string value)
@@ -282,7 +285,6 @@ public sealed class CameraState
         lock (Lock)
         {
             var sb = new StringBuilder();
-            RefreshClockKeys();
             foreach (var kv in Keys)
                 sb.Append(kv.Key).Append('=').Append(kv.Value).Append("\r\n");
             foreach (var u in Users)
@@ -337,14 +339,13 @@ public sealed class CameraState
     {
         lock (Lock)
         {
-            RefreshClockKeys();
             return JsonSerializer.Serialize(new
             {
                 kind = s.Kind,
                 status,
                 activeAddress,
                 urn = s.Urn,
-                keys = Keys,
+                keys = View(),
                 users = Users.Select(u => new { name = u.Name, password = u.Password, level = u.Level }),
                 scopes = Scopes(s).Select(x => x.Item),
                 utc = UtcNow.ToString("o"),

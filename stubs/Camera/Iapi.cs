@@ -34,7 +34,7 @@ public static class Iapi
         if (cam.S.IapiVersion == 2 && v3Path) { await Reply(ctx, "502 Bad Gateway", 502); return; }
         if (cam.S.IapiVersion != 2 && v2Path) { await Reply(ctx, "404 Not Found", 404); return; }
 
-        bool digestOnly = cam.State["Security.SessionAuthentication"].Equals("Digest", StringComparison.OrdinalIgnoreCase) && cam.S.Auth == "digest";
+        bool digestOnly = cam.DigestOnly;
         if (cam.State.Users.Count > 0)
         {
             CameraUser user = HttpAuth.Authorize(ctx, cam, !digestOnly, out bool presented);
@@ -46,8 +46,11 @@ public static class Iapi
                 await HttpAuth.Challenge(ctx, cam, digestOnly);
                 return;
             }
-            if (user.Level != "Administrator" && !path.EndsWith("element.cgi") && !path.EndsWith("param.cgi"))
+            string act = Query(ctx).FirstOrDefault(x => x.Key.Equals("action", StringComparison.OrdinalIgnoreCase)).Value ?? "";
+            bool read = act.Equals("read", StringComparison.OrdinalIgnoreCase) || act.Equals("list", StringComparison.OrdinalIgnoreCase);
+            if (user.Level != "Administrator" && !read)
             {
+                await ctx.Request.Body.CopyToAsync(Stream.Null);
                 await Reply(ctx, "Error: 403 user " + user.Name + " is not an administrator", 403);
                 return;
             }
