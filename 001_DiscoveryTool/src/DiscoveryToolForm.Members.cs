@@ -839,7 +839,10 @@ namespace DiscoveryTool
                 var label = string.IsNullOrEmpty(dev.DeviceName) ? dev.IpAddress : dev.DeviceName + " (" + dev.IpAddress + ")";
                 deviceContextSubMenu.Items.Add(label, null, (s, a) => DisplayPropertiesForm(device));
             }
-            deviceSubMenuItem.ShowDropDown();
+            if (deviceListContextMenu.Visible)
+            {
+                deviceSubMenuItem.ShowDropDown();
+            }
         }
 
         private void fileToolStripMenuItem1_Click(object sender, EventArgs e)

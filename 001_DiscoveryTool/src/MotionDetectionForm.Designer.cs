@@ -274,11 +274,11 @@ namespace DiscoveryTool
         }
 
         /// <summary>
-        /// A two-column table (label, field) filling its tab page.
+        /// A two-column table (label, field) across the top of its tab page, as high as its rows.
         /// </summary>
         private static TableLayoutPanel CreateFieldTable(string name)
         {
-            TableLayoutPanel table = new TableLayoutPanel { Name = name, Dock = DockStyle.Fill, ColumnCount = 2, Padding = new Padding(6) };
+            TableLayoutPanel table = new TableLayoutPanel { Name = name, Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2, Padding = new Padding(6) };
             table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
             return table;
