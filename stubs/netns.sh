@@ -83,6 +83,7 @@ start() {
     camera_dll
     LOG=$(mktemp)
     trap 'kill $CAM_PID 2>/dev/null; wait $CAM_PID 2>/dev/null; down; rm -f "$LOG"' EXIT
+    trap 'exit 130' INT TERM
     ip netns exec $CAM_NS dotnet "$CAMERA_DLL" \
         --camera ip=10.77.0.11/24 kind=onvif name="Lobby" model=IPC-2000 ptz=1 gateway=10.77.0.2 \
         --camera ip=10.77.0.12/24 kind=onvif name="Car Park" model=IPC-3000 auth=basic gateway=10.77.0.2 \

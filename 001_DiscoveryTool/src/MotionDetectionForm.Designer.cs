@@ -98,7 +98,7 @@ namespace DiscoveryTool
             this.tabControl.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.tabControl.Controls.AddRange(new Control[] { this.generalTabPage, this.recordTabPage, this.emailTabPage, this.ftpTabPage, this.cifsTabPage });
             this.tabControl.Location = new System.Drawing.Point(12, 12);
-            this.tabControl.Size = new System.Drawing.Size(456, 372);
+            this.tabControl.Size = new System.Drawing.Size(456, 306);
             this.tabControl.Name = "tabControl";
             this.tabControl.TabIndex = 0;
             // 
@@ -236,7 +236,7 @@ namespace DiscoveryTool
             // 
             resources.ApplyResources(this.okButton, "okButton");
             this.okButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            this.okButton.Location = new System.Drawing.Point(312, 392);
+            this.okButton.Location = new System.Drawing.Point(312, 326);
             this.okButton.Size = new System.Drawing.Size(75, 23);
             this.okButton.Name = "okButton";
             this.okButton.TabIndex = 1;
@@ -248,7 +248,7 @@ namespace DiscoveryTool
             resources.ApplyResources(this.cancelButton, "cancelButton");
             this.cancelButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.cancelButton.Location = new System.Drawing.Point(393, 392);
+            this.cancelButton.Location = new System.Drawing.Point(393, 326);
             this.cancelButton.Size = new System.Drawing.Size(75, 23);
             this.cancelButton.Name = "cancelButton";
             this.cancelButton.TabIndex = 2;
@@ -260,7 +260,7 @@ namespace DiscoveryTool
             this.AcceptButton = this.okButton;
             this.CancelButton = this.cancelButton;
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(480, 427);
+            this.ClientSize = new System.Drawing.Size(480, 361);
             this.Controls.Add(this.tabControl);
             this.Controls.Add(this.okButton);
             this.Controls.Add(this.cancelButton);

@@ -2604,8 +2604,8 @@ namespace DiscoveryTool
                     // Only the last character of the stream field is kept.
                     iAPIParam[1] = iAPIParam[1].Substring(iAPIParam[1].Length - 1);
                     iAPICall.Add("Record.StreamId=" + iAPIParam[1]);
-                    iAPICall.Add("Record.Duration.Pre=" + iAPIParam[2]);
-                    iAPICall.Add("Record.Duration.Post=" + iAPIParam[3]);
+                    iAPICall.Add("Record.Duration.Pre=" + iAPIParam[3]);
+                    iAPICall.Add("Record.Duration.Post=" + iAPIParam[2]);
                     // faultActionSelected comes from an Enabled group converted earlier on this
                     // form. Without one it is "" and the command reads "Action..Record.Enabled=1".
                     iAPICall.Add(String.Format("Action.{0}.Record.Enabled={1}", faultActionSelected, "1"));
@@ -2927,8 +2927,8 @@ namespace DiscoveryTool
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SD_CARD_CHECK + "\r\n";
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD_ENABLED + "=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE + "\r\n";
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD_SOURCE + "=" + iAPIParam[1] + "\r\n";
-                    mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_PRE_EVENT + "=" + iAPIParam[2] + "\r\n";
-                    mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_POST_EVENT + "=" + iAPIParam[3] + "\r\n";
+                    mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_PRE_EVENT + "=" + iAPIParam[3] + "\r\n";
+                    mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_POST_EVENT + "=" + iAPIParam[2] + "\r\n";
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_ACTION_RECORD_ENABLED + "=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE + "\r\n";
                 }
                 else if (determineActionEvent.Equals("Motion Detection=Action Event: SMTP")) //Example: "Motion Detection=Action Event: SMTP|203.0.113.4;25;from@mail.example;to@mail.example;0;user;123"
@@ -3223,8 +3223,8 @@ namespace DiscoveryTool
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SD_CARD_CHECK + "\r\n";
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD_ENABLED + "=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE + "\r\n";
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD_SOURCE + "=" + iAPIParam[1] + "\r\n";
-                    mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_PRE_EVENT + "=" + iAPIParam[2] + "\r\n";
-                    mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_POST_EVENT + "=" + iAPIParam[3] + "\r\n";
+                    mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_PRE_EVENT + "=" + iAPIParam[3] + "\r\n";
+                    mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_POST_EVENT + "=" + iAPIParam[2] + "\r\n";
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_RECORD + " " + DiscoveryTool.Properties.Resources.REPORT_MD_ACTION_RECORD_ENABLED + "=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE + "\r\n";
                 }
                 else if (determineActionEvent.Equals("Motion Detection=Action Event: SMTP")) //Example: "Motion Detection=Action Event: SMTP|203.0.113.4;25;from@mail.example;to@mail.example;0;user;123"

@@ -42,7 +42,8 @@ public static class Iapi
             {
                 // Upload bodies of refused requests are read away so the client sees the 401.
                 await ctx.Request.Body.CopyToAsync(Stream.Null);
-                cam.State.AddLog("iAPI " + path + ": " + (presented ? "wrong credentials" : "no credentials"));
+                string header = ctx.Request.Headers.Authorization.ToString();
+                cam.State.AddLog("iAPI " + path + ": " + (presented ? "wrong credentials (" + header.Split(' ')[0] + ")" : "no credentials"));
                 await HttpAuth.Challenge(ctx, cam, digestOnly);
                 return;
             }
@@ -58,6 +59,7 @@ public static class Iapi
 
         var q = Query(ctx);
         string action = q.FirstOrDefault(x => x.Key.Equals("action", StringComparison.OrdinalIgnoreCase)).Value ?? "";
+        cam.State.AddLog("iAPI " + ctx.Request.Method + " " + path + ctx.Request.QueryString);
         string cgi = path.Substring(path.LastIndexOf('/') + 1).ToLowerInvariant();
         switch (cgi)
         {
