@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
-using System.Linq;
 using System.Windows.Forms;
 using DiscoveryTool.Properties;
 using TORLEVO.Enterprise;
@@ -281,8 +280,12 @@ namespace DiscoveryTool
         {
             string[] rows = (mask ?? string.Empty).Split(':');
             int[] values = new int[MaskSize];
-            if (MaskSize != rows.Length ||
-                rows.Where((X, I) => !int.TryParse(X, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out values[I])).Any())
+            bool valid = MaskSize == rows.Length;
+            for (int row = 0; valid && row < MaskSize; row++)
+            {
+                valid = int.TryParse(rows[row], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out values[row]);
+            }
+            if (!valid)
             {
                 Dbg.WarningTrace("mask not read: {0}", mask);
                 return;

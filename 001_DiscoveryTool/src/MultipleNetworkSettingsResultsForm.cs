@@ -25,7 +25,7 @@ namespace DiscoveryTool
             string dhcpAddress = new ComponentResourceManager(typeof(MultipleNetworkSettingsResultsForm)).GetString("DhcpAddress");
             foreach (NetworkConfigurationHelper result in results)
             {
-                ListViewItem item = resultsListView.Items.Add(null == result.device ? string.Empty : result.device.DeviceName);
+                ListViewItem item = resultsListView.Items.Add(result.device.DeviceName);
                 item.SubItems.Add(result.oldAddress);
                 item.SubItems.Add(result.useDHCP ? dhcpAddress : result.newAddress);
                 item.SubItems.Add(result.StatusString);

@@ -242,7 +242,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The firmware version could not be read..
+        ///   Looks up a localized string similar to The Firmware Version could not be read..
         /// </summary>
         internal static string BULK_LICENSING_FIRMWARE_FAILED {
             get {
@@ -251,7 +251,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The firmware version was read..
+        ///   Looks up a localized string similar to The Firmware Version was read..
         /// </summary>
         internal static string BULK_LICENSING_FIRMWARE_SUCCESS {
             get {
@@ -269,7 +269,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The device did not answer the iAPI request..
+        ///   Looks up a localized string similar to The device did not answer the iAPI3 request..
         /// </summary>
         internal static string BULK_LICENSING_IAPI_FAILED {
             get {
@@ -296,7 +296,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The MAC address could not be read..
+        ///   Looks up a localized string similar to The Mac Address could not be read..
         /// </summary>
         internal static string BULK_LICENSING_MAC_FAILED {
             get {
@@ -305,7 +305,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The MAC address was read..
+        ///   Looks up a localized string similar to The Mac Address was read..
         /// </summary>
         internal static string BULK_LICENSING_MAC_SUCCESS {
             get {
@@ -332,7 +332,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The product code could not be read..
+        ///   Looks up a localized string similar to The Product Code could not be read..
         /// </summary>
         internal static string BULK_LICENSING_PRODUCT_CODE_FAILED {
             get {
@@ -341,7 +341,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The product code is not valid for licensing..
+        ///   Looks up a localized string similar to The Product Code is not valid for licensing..
         /// </summary>
         internal static string BULK_LICENSING_PRODUCT_CODE_INVALID {
             get {
@@ -350,7 +350,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The product code was read..
+        ///   Looks up a localized string similar to The Product Code was read..
         /// </summary>
         internal static string BULK_LICENSING_PRODUCT_CODE_SUCCESS {
             get {
@@ -377,7 +377,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The serial number could not be read..
+        ///   Looks up a localized string similar to The Serial Number could not be read..
         /// </summary>
         internal static string BULK_LICENSING_SERIAL_FAILED {
             get {
@@ -386,7 +386,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The serial number was read..
+        ///   Looks up a localized string similar to The Serial Number was read..
         /// </summary>
         internal static string BULK_LICENSING_SERIAL_SUCCESS {
             get {
@@ -1711,7 +1711,7 @@ namespace DiscoveryTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The MAC address does not match the licence..
+        ///   Looks up a localized string similar to The Mac Address does not match the licence..
         /// </summary>
         internal static string ERROR_MAC_ADDRESS_LICENSE_INVALID {
             get {
