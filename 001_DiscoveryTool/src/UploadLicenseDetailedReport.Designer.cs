@@ -34,7 +34,7 @@ namespace DiscoveryTool
             this.detailsListView.FullRowSelect = true;
             this.detailsListView.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Nonclickable;
             this.detailsListView.Location = new System.Drawing.Point(12, 12);
-            this.detailsListView.Size = new System.Drawing.Size(456, 200);
+            this.detailsListView.Size = new System.Drawing.Size(536, 200);
             this.detailsListView.Name = "detailsListView";
             this.detailsListView.SmallImageList = this.statusImageList;
             this.detailsListView.TabIndex = 1;
@@ -43,7 +43,7 @@ namespace DiscoveryTool
             resources.ApplyResources(this.itemColumnHeader, "itemColumnHeader");
             this.itemColumnHeader.Width = 140;
             resources.ApplyResources(this.valueColumnHeader, "valueColumnHeader");
-            this.valueColumnHeader.Width = 290;
+            this.valueColumnHeader.Width = 370;
             // 
             // statusImageList
             // 
@@ -55,7 +55,7 @@ namespace DiscoveryTool
             resources.ApplyResources(this.okButton, "okButton");
             this.okButton.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
             this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.okButton.Location = new System.Drawing.Point(393, 222);
+            this.okButton.Location = new System.Drawing.Point(473, 222);
             this.okButton.Size = new System.Drawing.Size(75, 23);
             this.okButton.Name = "okButton";
             this.okButton.TabIndex = 0;
@@ -66,7 +66,7 @@ namespace DiscoveryTool
             this.AcceptButton = this.okButton;
             this.CancelButton = this.okButton;
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(480, 257);
+            this.ClientSize = new System.Drawing.Size(560, 257);
             this.Controls.Add(this.detailsListView);
             this.Controls.Add(this.okButton);
             this.MinimizeBox = false;

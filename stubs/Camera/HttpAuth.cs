@@ -46,6 +46,14 @@ public static class HttpAuth
         return realm == Realm(cam) && string.Equals(expected, response, StringComparison.OrdinalIgnoreCase) ? user : null;
     }
 
+    /// <summary>The user name an Authorization header names (for the camera's log).</summary>
+    public static string UserName(string header)
+    {
+        if (header.StartsWith("Digest ", StringComparison.OrdinalIgnoreCase)) return DigestParameters(header.Substring(7)).GetValueOrDefault("username");
+        try { return Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim())).Split(':')[0]; }
+        catch (Exception e) when (e is FormatException || e is ArgumentOutOfRangeException) { return ""; }
+    }
+
     static Dictionary<string, string> DigestParameters(string text)
     {
         var d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);

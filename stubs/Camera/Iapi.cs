@@ -43,7 +43,7 @@ public static class Iapi
                 // Upload bodies of refused requests are read away so the client sees the 401.
                 await ctx.Request.Body.CopyToAsync(Stream.Null);
                 string header = ctx.Request.Headers.Authorization.ToString();
-                cam.State.AddLog("iAPI " + path + ": " + (presented ? "wrong credentials (" + header.Split(' ')[0] + ")" : "no credentials"));
+                cam.State.AddLog("iAPI " + path + ": " + (presented ? "wrong credentials (" + header.Split(' ')[0] + " " + HttpAuth.UserName(header) + ")" : "no credentials"));
                 await HttpAuth.Challenge(ctx, cam, digestOnly);
                 return;
             }
