@@ -54,7 +54,7 @@ namespace DiscoveryTool
         /// Reads iAPI keys (or groups) in one request and returns the "Key=Value" lines of the
         /// reply, or null when the request fails or the camera answers with an error.
         /// </summary>
-        private Dictionary<string, string> Read(Device device, string username, string password, params string[] keys)
+        private Dictionary<string, string> ReadAs(Device device, string username, string password, params string[] keys)
         {
             string reply;
             string iAPIValue = string.Join(IAPIProperties.IAPI3_ACTION_GROUP, keys);
@@ -86,7 +86,7 @@ namespace DiscoveryTool
 
         private Dictionary<string, string> Read(Device device, params string[] keys)
         {
-            return Read(device, device.Username, device.Password, keys);
+            return ReadAs(device, device.Username, device.Password, keys);
         }
 
         private static string Value(Dictionary<string, string> values, string key)
@@ -435,7 +435,7 @@ namespace DiscoveryTool
             string friendlyNameKey = Key(device, IAPIProperties.IAPI3_CMD_FRIENDLY_NAME, IAPIProperties.IAPI2_CMD_FRIENDLY_NAME);
             foreach (var candidate in candidates)
             {
-                Dictionary<string, string> identity = Read(device, candidate.Item2, candidate.Item3,
+                Dictionary<string, string> identity = ReadAs(device, candidate.Item2, candidate.Item3,
                     IAPIProperties.IAPI3_CMD_MODEL_NAME, IAPIProperties.IAPI3_CMD_PRODUCT_CODE, IAPIProperties.IAPI3_CMD_SERIAL_NUMBER,
                     IAPIProperties.IAPI3_CMD_FIRMWARE_VERSION, friendlyNameKey, IAPIProperties.IAPI3_CMD_IAPI_VERSION);
                 if (null == identity || 0 == identity.Count)

@@ -92,6 +92,7 @@ public sealed class Onvif
         XElement reply;
         try
         {
+            cam.State.AddLog("ONVIF " + name);
             reply = op.Dispatch(request);
         }
         catch (SoapFault f)

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace DiscoveryTool.Tests
+{
+    /// <summary>The test classes that play cameras or drive the main window run one after another.</summary>
+    [CollectionDefinition("Cameras", DisableParallelization = true)]
+    public class CamerasCollection { }
+
+    /// <summary>
+    /// Stand-in cameras (stubs/Camera) played in the camera namespace (DT_CAM_NS, default dt-cam) while
+    /// the tests run in the tool namespace (.ci/run); each test class gives its own addresses in 10.77.0.0/24.
+    /// </summary>
+    public sealed class Cameras : IDisposable
+    {
+        public const string Nic = "10.77.0.1";
+        public static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
+        readonly Process process;
+
+        /// <param name="cameras">one argument line per camera, e.g. "ip=10.77.0.21/24 kind=onvif name=Lobby"</param>
+        public Cameras(params string[] cameras)
+        {
+            string dll = Environment.GetEnvironmentVariable("CAMERA_DLL") ?? Path.Combine(Root, "stubs", "Camera", "bin", "Debug", "net10.0", "Camera.dll");
+            string args = string.Join(" ", cameras.Select(c => "--camera " + c));
+            var psi = new ProcessStartInfo("ip", string.Format("netns exec {0} dotnet \"{1}\" {2}", Environment.GetEnvironmentVariable("DT_CAM_NS") ?? "dt-cam", dll, args))
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            process = Process.Start(psi);
+            var output = new List<string>();
+            var ready = new ManualResetEvent(false);
+            process.OutputDataReceived += (s, e) => { lock (output) output.Add(e.Data); if (e.Data == "ALL READY" || e.Data == null) ready.Set(); };
+            process.ErrorDataReceived += (s, e) => { lock (output) output.Add(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            if (!ready.WaitOne(60000) || process.HasExited)
+            {
+                Dispose();
+                throw new InvalidOperationException("cameras did not start: " + string.Join("\n", output));
+            }
+        }
+
+        /// <summary>"stop" on its input: the cameras say Bye and remove their interfaces.</summary>
+        public void Dispose()
+        {
+            try
+            {
+                process.StandardInput.WriteLine("stop");
+                process.StandardInput.Flush();
+            }
+            catch (IOException) { }
+            if (!process.WaitForExit(15000))
+            {
+                process.Kill();
+            }
+        }
+
+        /// <summary>A value of the camera's state (GET /_stub/state): a key of its settings or a top-level field.</summary>
+        public static string State(string ip, string key)
+        {
+            using (var web = new WebClient())
+            {
+                string json = web.DownloadString("http://" + ip + "/_stub/state");
+                Match m = Regex.Match(json, "\"" + Regex.Escape(key) + "\"\\s*:\\s*(\"((?:[^\"\\\\]|\\\\.)*)\"|[^,}\\s]+)");
+                return m.Success ? (m.Groups[2].Success ? Regex.Unescape(m.Groups[2].Value) : m.Groups[1].Value) : null;
+            }
+        }
+
+        static string FindRoot(string dir)
+        {
+            while (null != dir && !File.Exists(Path.Combine(dir, "DiscoveryTool.slnx")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            return dir ?? Environment.CurrentDirectory;
+        }
+    }
+
+    /// <summary>
+    /// One STA thread with a message loop for the forms the tests drive. A timer on it answers the modal
+    /// forms a handler opens: message boxes are closed and their text kept in Messages; other forms go to
+    /// Answer when it is set (it returns true when it has answered the form).
+    /// </summary>
+    public static class Ui
+    {
+        public static readonly List<string> Messages = new List<string>();
+        public static Func<Form, bool> Answer;
+        static readonly Control marshal = Start();
+
+        static Control Start()
+        {
+            Control control = null;
+            var ready = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                control = new Control();
+                control.CreateControl();
+                var timer = new System.Windows.Forms.Timer { Interval = 250 };
+                timer.Tick += (s, e) => AnswerOpenForms();
+                timer.Start();
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true, Name = "ui" };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.WaitOne();
+            return control;
+        }
+
+        static readonly List<Form> answered = new List<Form>();
+
+        static void AnswerOpenForms()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (!form.Visible || !form.Modal || answered.Contains(form))
+                {
+                    continue;
+                }
+                FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (null != text)
+                {
+                    lock (Messages) Messages.Add((string)text.GetValue(form));
+                    form.Close();
+                }
+                else if (null != Answer && Answer(form))
+                {
+                    answered.Add(form);
+                }
+            }
+        }
+
+        public static T Run<T>(Func<T> func)
+        {
+            return (T)marshal.Invoke(func);
+        }
+
+        public static void Run(Action action)
+        {
+            marshal.Invoke(action);
+        }
+
+        /// <summary>Waits (off the UI thread) until condition holds; false after the timeout.</summary>
+        public static bool Until(Func<bool> condition, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                {
+                    return false;
+                }
+                Thread.Sleep(200);
+            }
+            return true;
+        }
+
+        /// <summary>A private field of the program's object (designer controls, state).</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+        }
+    }
+}

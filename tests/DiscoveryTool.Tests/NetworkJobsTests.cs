@@ -1,0 +1,277 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Resources;
+using System.Text;
+using System.Windows.Forms;
+using Xunit;
+
+namespace DiscoveryTool.Tests
+{
+    /// <summary>The main window with the cameras of the network jobs (5, 6, 7, 20, 21), each test on its own camera.</summary>
+    public sealed class NetworkJobsFixture : IDisposable
+    {
+        public const string Hall = "10.77.0.100", Gate = "10.77.0.101", Dock = "10.77.0.102", Yard = "10.77.0.103",
+            Roof = "10.77.0.104", Locked = "10.77.0.105", Shed = "10.77.0.106";
+        public readonly Cameras Cameras = new Cameras(
+            "ip=" + Hall + "/24 kind=onvif name=Hall model=IPC-2000",
+            "ip=" + Gate + "/24 kind=onvif name=Gate model=IPC-3000 reboot=2",
+            "ip=" + Dock + "/24 kind=onvif name=Dock model=IPC-3000 reboot=2",
+            "ip=" + Yard + "/24 kind=cgi name=Yard model=CGI-1000 reboot=2",
+            "ip=" + Roof + "/24 kind=cgi name=Roof model=CGI-1000 reboot=2",
+            "ip=" + Locked + "/24 kind=onvif name=Locked password=secret",
+            "ip=" + Shed + "/24 kind=onvif name=Shed model=IPC-2000");
+        public readonly DiscoveryToolForm Form;
+        public static readonly ResourceManager Resources = new ResourceManager("DiscoveryTool.Properties.Resources", typeof(DiscoveryToolForm).Assembly);
+
+        public NetworkJobsFixture()
+        {
+            Form = Ui.Run(() => { var form = new DiscoveryToolForm { SearchCgi = true }; form.Show(); return form; });
+            Assert.True(Ui.Until(() => new[] { Hall, Gate, Dock, Yard, Roof, Locked, Shed }.All(ip => null != Row(ip)), 90), "the first search lists the cameras");
+        }
+
+        public ListView List { get { return Ui.Field<ListView>(Form, "devicesListView"); } }
+
+        public string[] Row(string ip)
+        {
+            return Ui.Run(() => List.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).FirstOrDefault(r => r[3] == ip));
+        }
+
+        /// <summary>Selects the rows of these addresses, as the user does before a command.</summary>
+        public void Select(params string[] ips)
+        {
+            Ui.Run(() =>
+            {
+                List.SelectedItems.Clear();
+                foreach (ListViewItem item in List.Items)
+                {
+                    item.Selected = ips.Contains(item.SubItems[3].Text);
+                }
+            });
+        }
+
+        /// <summary>Clicks a toolbar or menu item of the main window; a modal form it opens goes to answer.</summary>
+        public void Click(string item, Func<Form, bool> answer)
+        {
+            lock (Ui.Messages) Ui.Messages.Clear();
+            Ui.Answer = answer;
+            try
+            {
+                Ui.Run(() => Ui.Field<ToolStripItem>(Form, item).PerformClick());
+            }
+            finally
+            {
+                Ui.Answer = null;
+            }
+        }
+
+        public Device Device(string ip)
+        {
+            return Devices.Instance.detectedDevices.First(d => d.IpAddress == ip);
+        }
+
+        public void Dispose()
+        {
+            Ui.Run(() => Form.Close());
+            Cameras.Dispose();
+        }
+    }
+
+    [Collection("Cameras")]
+    public class NetworkJobsTests : IClassFixture<NetworkJobsFixture>
+    {
+        readonly NetworkJobsFixture w;
+
+        public NetworkJobsTests(NetworkJobsFixture fixture)
+        {
+            w = fixture;
+        }
+
+        static T Control<T>(Form form, string name)
+        {
+            return Ui.Field<T>(form, name);
+        }
+
+        static string Resource(string name)
+        {
+            return NetworkJobsFixture.Resources.GetString(name);
+        }
+
+        /// <summary>The camera's state once it answers at ip (after a reboot it moves there), else null.</summary>
+        static string StateAt(string ip, string key, int seconds)
+        {
+            string value = null;
+            Ui.Until(() =>
+            {
+                try
+                {
+                    value = Cameras.State(ip, key);
+                    return "up" == Cameras.State(ip, "status");
+                }
+                catch (WebException)
+                {
+                    return false;
+                }
+            }, seconds);
+            return value;
+        }
+
+        // Job 5
+        [Fact]
+        public void Properties_ShowsInformationSetsFriendlyNameRefreshesSnapshotAndSendsSyslog()
+        {
+            string[] lines = null;
+            bool snapshot = false;
+            using (var syslog = new UdpClient(new IPEndPoint(IPAddress.Loopback, 514)))
+            {
+                w.Select(NetworkJobsFixture.Hall);
+                w.Click("propertiesToolStripButton", form =>
+                {
+                    if (!(form is PropertiesForm)) return false;
+                    lines = Control<ListView>(form, "deviceInfoListView").Items.Cast<ListViewItem>()
+                        .Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray();
+                    Control<Button>(form, "refreshSnapshotButton").PerformClick();
+                    snapshot = null != Control<PictureBox>(form, "pictureBox1").Image;
+                    Control<Button>(form, "refreshButton").PerformClick();
+                    Control<TextBox>(form, "deviceNameBox").Text = "Hall East";
+                    Control<Button>(form, "okButton").PerformClick();
+                    return true;
+                });
+                syslog.Client.ReceiveTimeout = 5000;
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                Assert.Contains("UpdateDevice", Encoding.UTF8.GetString(syslog.Receive(ref from)));
+            }
+            Assert.Empty(Ui.Messages);
+            foreach (string key in new[] { "System.ModelName", "System.Version.Firmware", "System.SerialNumber" })
+            {
+                Assert.Contains(lines, l => l.Contains(Cameras.State(NetworkJobsFixture.Hall, key)));
+            }
+            Assert.True(snapshot, "the refreshed snapshot is shown");
+            Assert.Equal("Hall East", Cameras.State(NetworkJobsFixture.Hall, "System.FriendlyName"));
+        }
+
+        // Job 6, one device
+        [Fact]
+        public void ConfigureIp_OneDevice_StaticAddressGatewayAndDnsReachTheCamera()
+        {
+            w.Select(NetworkJobsFixture.Gate);
+            w.Click("configureIPToolStripButton", form =>
+            {
+                if (!(form is IPAddressForm)) return false;
+                Control<RadioButton>(form, "manualIPRadio").Checked = true;
+                Control<IPAddressControlLib.IPAddressControl>(form, "deviceIPAddressControl").Text = "10.77.0.120";
+                Control<IPAddressControlLib.IPAddressControl>(form, "subnetMaskControl").Text = "255.255.255.0";
+                Control<IPAddressControlLib.IPAddressControl>(form, "gatewayAddressControl").Text = "10.77.0.2";
+                Control<IPAddressControlLib.IPAddressControl>(form, "primaryDNSAddress").Text = "10.77.0.3";
+                Control<Button>(form, "okButton").PerformClick();
+                return true;
+            });
+            Assert.Equal(new[] { Resource("IP_ADDRESS_REBOOTING") }, Ui.Messages);
+            Assert.Equal("10.77.0.120", StateAt("10.77.0.120", "Network.IPv4.IPAddress", 30));
+            Assert.Equal("10.77.0.2", Cameras.State("10.77.0.120", "Network.IPv4.Gateway"));
+            Assert.Equal("10.77.0.3", Cameras.State("10.77.0.120", "Network.IPv4.DNS"));
+            Assert.Equal("0", Cameras.State("10.77.0.120", "Network.IPv4.Dhcp"));
+        }
+
+        // Job 6, several devices (ONVIF and CGI) and the results list
+        [Fact]
+        public void ConfigureIp_SeveralDevices_GivesEachTheNextAddressAndListsTheResults()
+        {
+            string[][] results = null;
+            w.Select(NetworkJobsFixture.Dock, NetworkJobsFixture.Yard);
+            w.Click("configureIPToolStripButton", form =>
+            {
+                if (form is MultipleNetworkSettingsForm)
+                {
+                    Control<RadioButton>(form, "staticRadioButton").Checked = true;
+                    Control<IPAddressControlLib.IPAddressControl>(form, "ipAddressControlMin").Text = "10.77.0.121";
+                    Control<IPAddressControlLib.IPAddressControl>(form, "subnetMaskControl").Text = "255.255.255.0";
+                    Control<IPAddressControlLib.IPAddressControl>(form, "ipGatewayControl").Text = "10.77.0.2";
+                    Control<IPAddressControlLib.IPAddressControl>(form, "dnsServerControl").Text = "10.77.0.4";
+                    Control<Button>(form, "okButton").PerformClick();
+                    return true;
+                }
+                if (form is MultipleNetworkSettingsResultsForm)
+                {
+                    results = Control<ListView>(form, "resultsListView").Items.Cast<ListViewItem>()
+                        .Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
+                    form.Close();
+                    return true;
+                }
+                return false;
+            });
+            Assert.Equal(2, results.Length);
+            var moved = new List<string>();
+            foreach (string[] row in results)
+            {
+                Assert.Equal(Resource("IP_ADDRESS_REBOOTING"), row[4]);
+                moved.Add(row[2]);
+                Assert.Equal(row[2], StateAt(row[2], "Network.IPv4.IPAddress", 30));
+                Assert.Equal("10.77.0.2", Cameras.State(row[2], "Network.IPv4.Gateway"));
+                Assert.Equal("10.77.0.4", Cameras.State(row[2], "Network.IPv4.DNS"));
+            }
+            Assert.Equal(new[] { "10.77.0.121", "10.77.0.122" }, moved.OrderBy(a => a));
+        }
+
+        // Issue 7: a CGI camera's network through MelralinControl, then DHCP, read back from the camera
+        [Fact]
+        public void SetNetwork_CgiCamera_StaticThenDhcpReadBackFromTheCamera()
+        {
+            Device roof = w.Device(NetworkJobsFixture.Roof);
+            Assert.Equal("MelralinDevice", roof.GetType().Name);
+            bool rebooting, failure;
+            Assert.True(DeviceControl.Instance.SetNetwork(roof, false, "10.77.0.125", "10.77.0.5", "10.77.0.2", "255.255.255.0", out rebooting, out failure));
+            Assert.True(rebooting);
+            Assert.False(failure);
+            Assert.Equal("10.77.0.125", StateAt("10.77.0.125", "Network.IPv4.IPAddress", 30));
+            Assert.Equal("10.77.0.5", Cameras.State("10.77.0.125", "Network.IPv4.DNS"));
+            Assert.Equal("10.77.0.2", Cameras.State("10.77.0.125", "Network.IPv4.Gateway"));
+        }
+
+        // Issue 7: the error result the IP form shows for a camera whose password the tool does not know
+        [Fact]
+        public void ConfigureIp_WrongPassword_ShowsTheErrorAndLeavesTheCamera()
+        {
+            w.Select(NetworkJobsFixture.Locked);
+            w.Click("configureIPToolStripButton", form =>
+            {
+                if (!(form is IPAddressForm)) return false;
+                Control<RadioButton>(form, "manualIPRadio").Checked = true;
+                Control<IPAddressControlLib.IPAddressControl>(form, "deviceIPAddressControl").Text = "10.77.0.126";
+                Control<Button>(form, "okButton").PerformClick();
+                Ui.Until(() => Ui.Messages.Count > 0, 30);
+                Control<Button>(form, "cancelButton").PerformClick();
+                return true;
+            });
+            Assert.Equal(new[] { Resource("ERROR_CONFIGURING_NETWORK") }, Ui.Messages);
+            Assert.Equal(NetworkJobsFixture.Locked, Cameras.State(NetworkJobsFixture.Locked, "Network.IPv4.IPAddress"));
+        }
+
+        // Job 20
+        [Fact]
+        public void AddDevice_ByAddress_PutsTheCameraBackInTheList()
+        {
+            w.Select(NetworkJobsFixture.Shed);
+            Ui.Run(() => Ui.Field<ToolStripItem>(w.Form, "deleteFromListToolStripMenuItem").PerformClick());
+            Assert.True(Ui.Until(() => null == w.Row(NetworkJobsFixture.Shed), 10), "deleted from the list");
+            string notes = null;
+            w.Click("diagnosticsAddDeviceToolStripMenuItem", form =>
+            {
+                if (!(form is AddDeviceManuallyForm)) return false;
+                Control<IPAddressControlLib.IPAddressControl>(form, "ipAddressControl").Text = NetworkJobsFixture.Shed;
+                Control<Button>(form, "searchButton").PerformClick();
+                notes = Control<TextBox>(form, "logNotes").Text;
+                Control<Button>(form, "addButton").PerformClick();
+                return true;
+            });
+            Assert.Empty(Ui.Messages);
+            Assert.Contains(NetworkJobsFixture.Shed, notes);
+            Assert.True(Ui.Until(() => null != w.Row(NetworkJobsFixture.Shed), 20), "added to the list");
+            string[] row = w.Row(NetworkJobsFixture.Shed);
+            Assert.Equal("Shed", row[1]);
+            Assert.Equal(Cameras.State(NetworkJobsFixture.Shed, "mac").Replace(":", "").ToUpperInvariant(), row[8].Replace(":", "").Replace("-", "").ToUpperInvariant());
+        }
+    }
+}
