@@ -19,6 +19,7 @@ using System.Xml.Serialization;
 using TORLEVO.Enterprise;
 using DiscoveryTool.Properties;
 using Microsoft.Win32;
+using TimeZoneConverter;
 
 namespace DiscoveryTool
 {
@@ -2008,7 +2009,9 @@ namespace DiscoveryTool
 		public static string GetPosixTimeZoneFromTimeZoneInfo(string timeZoneId, bool usingDst)
         {
 		// introducing on-the-fly time zone creation
-			TimeZoneHelper found = AllTimeZoneHelpers.FindById(timeZoneId);
+			// Mono lists IANA zone ids (e.g. "America/New_York"); TimeZones.xml holds Windows ids.
+			string windowsId;
+			TimeZoneHelper found = AllTimeZoneHelpers.FindById(TZConvert.TryIanaToWindows(timeZoneId, out windowsId) ? windowsId : timeZoneId);
 			if (null != found)
 				return usingDst ? found.PosixDST : found.Posix;
 

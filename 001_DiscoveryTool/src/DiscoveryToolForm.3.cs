@@ -537,7 +537,7 @@ namespace DiscoveryTool
                     // This next line just throws an exception if the user tried to launch
                     // https for the UI and their IE is set too low on Windows 2008Server.
                     // Requires user intervention to correct.
-                    Process.Start(address);
+                    NetUtilities.RunCommand(address);  // Mono: shell execute of a URL fails; RunCommand starts xdg-open
                 }
                 catch (Exception ex)
                 {

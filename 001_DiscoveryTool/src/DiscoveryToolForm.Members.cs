@@ -425,11 +425,11 @@ namespace DiscoveryTool
                 return;
             }
 
-            var args = new DProbeJob_Args { Pending = pending };
             var probeThread = new Thread(DProbeJob);
             probeThread.IsBackground = true;
             deviceControl.WaitOnThreadProgressForm = new WaitOnThreadProgressForm(Resources.QUERYING_ON_TITLE,
                 Resources.QUERYING_POTENTIAL_DEVICES, probeThread, 0, true);
+            var args = new DProbeJob_Args { Pending = pending, WaitForm = deviceControl.WaitOnThreadProgressForm };
             probeThread.Start(args);
             deviceControl.WaitOnThreadProgressForm.ShowDialog();
             deviceControl.WaitOnThreadProgressForm = null;
@@ -926,7 +926,7 @@ namespace DiscoveryTool
             try
             {
                 Directory.CreateDirectory(folder);
-                System.Diagnostics.Process.Start(folder);
+                NetUtilities.RunCommand(folder);
             }
             catch (Exception ex)
             {
@@ -1317,21 +1317,30 @@ namespace DiscoveryTool
                 return;
             }
             Device dev = null;
-            using (new SpinCursor("LogDeviceInfo( {0} )", address))
-            {
-                try
+            var nic = ipComboBox.Text.Trim();
+            var worker = new Thread(() => {
+                using (new ThreadLifetime())
                 {
-                    dev = control.GetDevice(address, string.Empty, ipComboBox.Text.Trim());
-                    if (null != dev)
+                    try
                     {
-                        control.PopulateDevice(dev);
+                        dev = control.GetDevice(address, string.Empty, nic);
+                        if (null != dev)
+                        {
+                            control.PopulateDevice(dev);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        DiagnosticHelper.ReportException(ex, "asking {0}", address);
                     }
                 }
-                catch (Exception ex)
-                {
-                    DiagnosticHelper.ReportException(ex, "asking {0}", address);
-                }
-            }
+            });
+            worker.IsBackground = true;
+            deviceControl.WaitOnThreadProgressForm = new WaitOnThreadProgressForm(Resources.QUERYING_ON_TITLE,
+                string.Format(Resources.QUERYING_DEVICE_TEXT, address), worker, 0, true);
+            worker.Start();
+            deviceControl.WaitOnThreadProgressForm.ShowDialog();
+            deviceControl.WaitOnThreadProgressForm = null;
             discoveryRichTextBox.AppendText(address + ": " + (null == dev ? Resources.LIST_TOOLTIP_DEVICE_NOT_FOUND : dev.ToString()) + Environment.NewLine);
         }
 
@@ -1342,14 +1351,7 @@ namespace DiscoveryTool
 
         private void discoveryRichTextBox_LinkClicked(object sender, LinkClickedEventArgs e)
         {
-            try
-            {
-                System.Diagnostics.Process.Start(e.LinkText);
-            }
-            catch (Exception ex)
-            {
-                DiagnosticHelper.ReportException(ex, "opening {0}", e.LinkText);
-            }
+            NetUtilities.RunCommand(e.LinkText);
         }
 
         private void discoveryRichTextBox_KeyDown(object sender, KeyEventArgs e)

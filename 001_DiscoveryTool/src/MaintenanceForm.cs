@@ -1555,7 +1555,7 @@ namespace DiscoveryTool
 
                 DeviceFile deviceFile = null;
 
-                string fileName = device.Capability("SystemUris.Logs." + (accessLog ? "Access" : "System"));
+                string fileName = device.Capability("SystemUri.Logs." + (accessLog ? "Access" : "System"));
                 if (false == string.IsNullOrEmpty(fileName))
                 {
                     Uri logUri = null;

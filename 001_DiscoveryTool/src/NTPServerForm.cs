@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using DiscoveryTool.Properties;
 using TORLEVO.Enterprise;
+using TimeZoneConverter;
 
 namespace DiscoveryTool
 {
@@ -765,9 +766,12 @@ namespace DiscoveryTool
             try
             {
                 int i = 0;
+                // Mono lists IANA zone ids; a zone read from a device carries its Windows id.
+                string ianaId;
+                TZConvert.TryWindowsToIana(timeZoneInfo.Id, out ianaId);
                 foreach(TimeZoneInfo tzi in TimeZoneInfo.GetSystemTimeZones())
                 {
-                    if(tzi.Id.Equals(timeZoneInfo.Id))
+                    if(tzi.Id.Equals(timeZoneInfo.Id) || tzi.Id.Equals(ianaId))
                     {
                         MICHIGAN_TIME_ZONE_INDEX = i;
                     }

@@ -2,20 +2,39 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Resources;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace DiscoveryTool.Tests
 {
-    /// <summary>Three stand-in cameras for the bulk jobs (licence upload, bulk licensing, bulk configuration, HTTPS, access control).</summary>
+    /// <summary>
+    /// Two CGI cameras (iAPI3, Digest and Basic) and one ONVIF camera, found as Diagnostics > Add device finds a
+    /// camera (DeviceControl.GetDevice, then PopulateDevice as the main window does for a new device).
+    /// </summary>
     public sealed class BulkJobsFixture : IDisposable
     {
-        public const string Lobby = "10.77.0.170", CarPark = "10.77.0.171", Stairs = "10.77.0.172";
+        public const string Lobby = "10.77.0.170", Stairs = "10.77.0.172", Gate = "10.77.0.173";
         public readonly Cameras Cameras = new Cameras(
-            "ip=" + Lobby + "/24 kind=onvif name=Lobby model=IPC-2000 mac=00:50:f9:00:01:70 productcode=IPS05-D serial=SN170 auth=digest",
-            "ip=" + CarPark + "/24 kind=onvif name=CarPark model=IPC-3000 mac=00:50:f9:00:01:71 productcode=IPS08-B serial=SN171 auth=basic",
-            "ip=" + Stairs + "/24 kind=cgi name=Stairs model=CGI-1000 mac=00:50:f9:00:01:72 productcode=IPS02-D serial=SN172 auth=digest");
+            "ip=" + Lobby + "/24 kind=onvif name=Lobby model=IPC-2000 mac=00:50:f9:00:01:70 productcode=IPS05-D serial=SN170",
+            "ip=" + Stairs + "/24 kind=cgi name=Stairs model=CGI-1000 mac=00:50:f9:00:01:72 productcode=IPS02-D serial=SN172 auth=digest",
+            "ip=" + Gate + "/24 kind=cgi name=Gate model=CGI-1000 mac=00:50:f9:00:01:73 productcode=IPS08-B serial=SN173 auth=basic");
+        public readonly Dictionary<string, Device> Devices = new Dictionary<string, Device>();
+
+        public BulkJobsFixture()
+        {
+            foreach (string ip in new[] { Lobby, Stairs, Gate })
+            {
+                Device device = DeviceControl.Instance.GetDevice(ip, Cameras.State(ip, "mac"), Cameras.Nic);
+                Assert.True(null != device && DeviceControl.Instance.PopulateDevice(device), ip);
+                Devices[ip] = device;
+            }
+        }
+
+        public List<Device> All { get { return Devices.Values.ToList(); } }
 
         public void Dispose()
         {
@@ -24,27 +43,107 @@ namespace DiscoveryTool.Tests
     }
 
     [Collection("Cameras")]
-    public class BulkJobsTests : IClassFixture<BulkJobsFixture>
+    public class BulkJobsTests : IClassFixture<BulkJobsFixture>, IDisposable
     {
-        readonly ITestOutputHelper output;
+        static readonly ResourceManager Resources = new ResourceManager("DiscoveryTool.Properties.Resources", typeof(DiscoveryToolForm).Assembly);
+        readonly BulkJobsFixture f;
 
-        public BulkJobsTests(BulkJobsFixture fixture, ITestOutputHelper output)
+        public BulkJobsTests(BulkJobsFixture fixture)
         {
-            this.output = output;
+            f = fixture;
+            lock (Ui.Messages) Ui.Messages.Clear();
+        }
+
+        public void Dispose()
+        {
+            Ui.Answer = null;
+            Ui.Reply = null;
+        }
+
+        /// <summary>Opens the form modally on the UI thread (as its opener does) and returns at once.</summary>
+        static T Open<T>(Func<T> make) where T : Form
+        {
+            T form = null;
+            Ui.Run(() => { form = make(); SynchronizationContext.Current.Post(_ => form.ShowDialog(), null); });
+            Assert.True(Ui.Until(() => Ui.Run(() => form.Visible), 20), typeof(T).Name + " opens");
+            return form;
+        }
+
+        /// <summary>Runs a step on the UI thread later, so that the dialogs it opens do not hold up the caller.</summary>
+        static void Post(Control control, Action action)
+        {
+            control.BeginInvoke(action);
+        }
+
+        static void Click(Control form, string button)
+        {
+            Post(form, () => Ui.Field<Button>(form, button).PerformClick());
+        }
+
+        static List<string[]> Rows(ListView list)
+        {
+            return list.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToList();
+        }
+
+        static string Log(string ip)
+        {
+            using (var web = new WebClient())
+            {
+                return web.DownloadString("http://" + ip + "/_stub/state");
+            }
         }
 
         [Fact]
-        public void Explore()
+        public void UploadLicence_ReportShowsTheCameraRefusedTheLicenceAndTheHostIdNotFound()
         {
-            foreach (string ip in new[] { BulkJobsFixture.Lobby, BulkJobsFixture.CarPark, BulkJobsFixture.Stairs })
+            string file = Path.Combine(Path.GetTempPath(), "licence-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file, "<?xml version=\"1.0\"?><license_file><cameras><list id=\"1\"><host_id>00:50:f9:00:01:72</host_id>"
+                + "<host_id>00:50:f9:00:09:99</host_id></list></cameras><features><feature id=\"ObjectTracking\"><include>1</include>"
+                + "<license type=\"full\"/></feature></features><signature>c2lnbmF0dXJl</signature></license_file>");
+            List<string[]> report = null, details = null;
+            Ui.Reply = text => DialogResult.OK;
+            Ui.Answer = form =>
             {
-                Device d = DeviceControl.Instance.GetDevice(ip, Cameras.State(ip, "mac"), Cameras.Nic);
-                output.WriteLine("{0}: {1}", ip, null == d ? "null" : d.GetType().Name);
-                if (null == d) continue;
-                bool pop = DeviceControl.Instance.PopulateDevice(d);
-                output.WriteLine("pop {0} name={1} mac={2} iapi={3} auth={4} cred={5} sec={6} user={7} serial={8} pc={9} fw={10} urn={11}",
-                    pop, d.DeviceName, d.MacAddress, d.IAPIVersion, d.Authentication, d.CredentialsType, d.SecurityType, d.Username, d.SerialNumber, new iAPIDevice(d).ProductCode, d.FirmwareVersion, d.UrnUuid);
-            }
+                if (form is UploadLicenseForm)
+                {
+                    Post(form, () =>
+                    {
+                        // The file the Browse dialog gives.
+                        Ui.Field<TextBox>(form, "txtbox_licenseName").Text = file;
+                        Ui.Field<Button>(form, "btn_OK").Enabled = true;
+                        Ui.Field<Button>(form, "btn_OK").PerformClick();
+                    });
+                    return true;
+                }
+                if (form is UploadLicenseReportForm)
+                {
+                    ListView list = Ui.Field<ListView>(form, "LicensedDevices_listView");
+                    report = Rows(list);
+                    list.Items.Cast<ListViewItem>().First(i => i.SubItems[0].Text == BulkJobsFixture.Stairs).Selected = true;
+                    Post(form, () => { Ui.Field<Button>(form, "btn_details").PerformClick(); form.Close(); });
+                    return true;
+                }
+                if (form is UploadLicenseDetailedReport)
+                {
+                    details = Rows(Ui.Field<ListView>(form, "detailsListView"));
+                    form.Close();
+                    return true;
+                }
+                return false;
+            };
+            Open(() => new UploadLicenseForm(f.All));
+            Assert.True(Ui.Until(() => null != details, 90), "the report and its details open");
+            File.Delete(file);
+
+            string failed = Resources.GetString("BULK_LICENSING_RESULT_FAILED");
+            Assert.Equal(2, report.Count);
+            Assert.Contains(report, r => r[0] == BulkJobsFixture.Stairs && r[1] == "Stairs" && r[3] == failed);
+            Assert.Contains(report, r => r[0] == "-" && r[2] == "00-50-F9-00-09-99" && r[3] == failed);
+            Assert.Contains(details, r => r[1] == failed);
+            Assert.Contains(details, r => r[1] == BulkJobsFixture.Stairs);
+            // The camera got the file and refused it; the cameras the licence does not name got nothing.
+            Assert.Contains("licence upload refused", Log(BulkJobsFixture.Stairs));
+            Assert.DoesNotContain("licence upload", Log(BulkJobsFixture.Gate));
         }
     }
 }

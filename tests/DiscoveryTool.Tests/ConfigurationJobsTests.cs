@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.ServiceModel;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using DiscoveryTool;
+using System.Xml.Serialization;
+using TORLEVO.Enterprise.OnvifClient;
 using Xunit;
 
 namespace DiscoveryTool.Tests
@@ -20,48 +25,281 @@ namespace DiscoveryTool.Tests
         }
     }
 
+    /// <summary>
+    /// Jobs 8-11 (users, date and time, maintenance, firmware) from their forms through DeviceControl to
+    /// the stand-in cameras; issue 4's onvifClient calls and issue 7's DeviceControl calls against them.
+    /// </summary>
     [Collection("Cameras")]
     public class ConfigurationJobsTests : IClassFixture<ConfigurationCameras>
     {
-        /// <summary>The camera as the main window holds it after a search: found by address, read through DeviceControl.</summary>
+        const string A = ConfigurationCameras.A, B = ConfigurationCameras.B;
+        static readonly string Folder = Path.Combine(Path.GetTempPath(), "ConfigurationJobsTests");
+
+        /// <summary>The camera as the main window holds it after a search: found by address and read through DeviceControl.</summary>
         static Device Find(string ip)
         {
-            byte[] a = System.Net.IPAddress.Parse(ip).GetAddressBytes();
-            string mac = string.Format("02:77:{0:x2}:{1:x2}:{2:x2}:{3:x2}", a[0], a[1], a[2], a[3]);
-            Device device = DeviceControl.Instance.GetDevice(ip, mac, Cameras.Nic);
+            byte[] a = IPAddress.Parse(ip).GetAddressBytes();
+            Device device = DeviceControl.Instance.GetDevice(ip, string.Format("02:77:{0:x2}:{1:x2}:{2:x2}:{3:x2}", a[0], a[1], a[2], a[3]), Cameras.Nic);
             Assert.NotNull(device);
             return device;
         }
 
-        static void Click(Form form, string button)
+        /// <summary>Shows the form (its Load and Shown run the dialog's own queries), runs the steps, closes it.</summary>
+        static void WithForm<T>(Func<T> create, Action<T> steps) where T : Form
         {
-            Button b = Ui.Field<Button>(form, button);
-            Assert.True(b.Enabled, button + " is disabled");
-            b.PerformClick();
-        }
-
-        [Fact]
-        public void Job08_ManageUsers_CreatesChangesAndDeletesAUser()
-        {
-            var devices = new List<Device> { Find(ConfigurationCameras.A) };
-            ManageUsersForm form = Ui.Run(() => { var f = new ManageUsersForm(devices); f.Show(); return f; });
+            T form = Ui.Run(() => { T f = create(); f.Show(); return f; });
             try
             {
-                Ui.Run(() =>
-                {
-                    ListView users = Ui.Field<ListView>(form, "usersListView");
-                    Assert.Contains("admin", users.Items.Cast<ListViewItem>().Select(i => i.Text));
-                    Ui.Field<TextBox>(form, "usernameControl").Text = "guard";
-                    Ui.Field<TextBox>(form, "passwordControl").Text = "Gu4rd-pw";
-                    Ui.Field<ComboBox>(form, "accessControl").SelectedItem = "Operator";
-                    Click(form, "addButton");
-                });
-                Assert.Equal("Operator", Cameras.State(ConfigurationCameras.A, "level"));
+                steps(form);
             }
             finally
             {
+                Ui.Answer = null;
                 Ui.Run(() => form.Close());
             }
+        }
+
+        static void Click(Form form, string button)
+        {
+            Ui.Run(() =>
+            {
+                Button b = Ui.Field<Button>(form, button);
+                Assert.True(b.Enabled, button + " is disabled");
+                b.PerformClick();
+            });
+        }
+
+        /// <summary>Answers the program's file dialogs (Mono's CommonDialog form) with path, and YesNo boxes with Yes.</summary>
+        static Func<Form, bool> FileAndYes(Func<string> path)
+        {
+            return form =>
+            {
+                if ("DialogForm" == form.GetType().Name)
+                {
+                    form.Controls.OfType<ComboBox>().First(c => ComboBoxStyle.DropDown == c.DropDownStyle).Text = path();
+                }
+                else if (!(form.AcceptButton is Button yes) || DialogResult.Yes != yes.DialogResult)
+                {
+                    return false;
+                }
+                ((Button)form.AcceptButton).PerformClick();
+                return true;
+            };
+        }
+
+        static string Json(string ip)
+        {
+            using (var web = new WebClient())
+            {
+                return web.DownloadString("http://" + ip + "/_stub/state");
+            }
+        }
+
+        /// <summary>"password level" of a camera's user, null when the camera has no such user.</summary>
+        static string User(string ip, string name)
+        {
+            Match m = Regex.Match(Json(ip), "\"name\":\\s*\"" + name + "\",\\s*\"password\":\\s*\"([^\"]*)\",\\s*\"level\":\\s*\"([^\"]*)\"");
+            return m.Success ? m.Groups[1].Value + " " + m.Groups[2].Value : null;
+        }
+
+        static string Text(string resource)
+        {
+            return (string)typeof(Device).Assembly.GetType("DiscoveryTool.Properties.Resources")
+                .GetProperty(resource, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
+        }
+
+        static int ZoneIndex(string id)
+        {
+            return TimeZoneInfo.GetSystemTimeZones().ToList().FindIndex(z => z.Id == id);
+        }
+
+        // ---------------------------------------------------------------- job 8
+        [Fact]
+        public void Job08_ManageUsers_AddsChangesAndDeletesAUserOnEveryCamera()
+        {
+            var devices = new List<Device> { Find(A), Find(B) };
+            WithForm(() => new ManageUsersForm(devices), form =>
+            {
+                ListView users = Ui.Field<ListView>(form, "usersListView");
+                Func<string[]> names = () => Ui.Run(() => users.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+                Action<string, string, string> type = (name, password, level) => Ui.Run(() =>
+                {
+                    Ui.Field<TextBox>(form, "usernameControl").Text = name;
+                    Ui.Field<TextBox>(form, "passwordControl").Text = password;
+                    Ui.Field<ComboBox>(form, "accessControl").SelectedItem = level;
+                });
+                Assert.Contains("admin", names());
+
+                type("guard", "Gu4rd-pw", "Operator");
+                Click(form, "addButton");
+                Assert.Equal("Gu4rd-pw Operator", User(A, "guard"));
+                Assert.Equal("Gu4rd-pw Operator", User(B, "guard"));
+                Assert.Contains("guard", names());
+
+                type("guard", "N3w-pw", "User");
+                Click(form, "setButton");
+                Assert.Equal("N3w-pw User", User(A, "guard"));
+
+                type("guard", "", "User");
+                Click(form, "deleteButton");
+                Assert.Null(User(A, "guard"));
+                Assert.Null(User(B, "guard"));
+                Assert.DoesNotContain("guard", names());
+            });
+        }
+
+        // ---------------------------------------------------------------- job 9
+        [Fact]
+        public void Job09_DateTime_SetsNtpServerAndTimeZoneOnEveryCamera()
+        {
+            var devices = new List<Device> { Find(A), Find(B) };
+            WithForm(() => new NTPServerForm(devices, DeviceControl.MasterUsername, DeviceControl.MasterPassword), form =>
+            {
+                Ui.Run(() =>
+                {
+                    Ui.Field<RadioButton>(form, "serverTimeRadioButton").Checked = true;
+                    Ui.Field<TextBox>(form, "ntpServerControl").Text = "ntp.example.org";
+                    Ui.Field<ComboBox>(form, "timeZoneCombo").SelectedIndex = ZoneIndex("America/New_York");
+                    Ui.Field<CheckBox>(form, "dstCheckBox").Checked = true;
+                });
+                Click(form, "okButton");
+                Assert.Equal(new[] { Text("NTP_CONFIG_SUCCESS"), Text("NTP_CONFIG_SUCCESS") },
+                    Ui.Run(() => Ui.Field<ListView>(form, "deviceListView").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
+            });
+            foreach (string ip in new[] { A, B })
+            {
+                Assert.Equal("ntp.example.org", Cameras.State(ip, "Time.NTP.Server"));
+                Assert.Equal("1", Cameras.State(ip, "Time.NTP.Enabled"));
+                Assert.Equal("EST5EDT,M3.2.0,M11.1.0", Cameras.State(ip, "Time.ServerTime.TimeZone"));
+            }
+        }
+
+        /// <summary>Sync to computer: manual time from the PC's clock, in a zone whose DST the user turned off.</summary>
+        [Fact]
+        public void DateTime_SyncToComputer_SetsTheClockAndTheStandardTimeZone()
+        {
+            Device device = Find(A);
+            Assert.Equal(0, onvifClient.FnSetSystemDateAndTime(Cameras.Nic, "http://" + A + "/onvif/device_service", "admin", "admin", true, false, "GMT0", 2001, 2, 3, 4, 5, 6));
+            WithForm(() => new NTPServerForm(new List<Device> { device }, "", ""), form =>
+            {
+                Ui.Run(() =>
+                {
+                    Ui.Field<RadioButton>(form, "computerTimeRadioButton").Checked = true;
+                    Ui.Field<ComboBox>(form, "timeZoneCombo").SelectedIndex = ZoneIndex("Europe/Berlin");
+                    Ui.Field<CheckBox>(form, "dstCheckBox").Checked = false;
+                });
+                Click(form, "okButton");
+            });
+            Assert.Equal("0", Cameras.State(A, "Time.NTP.Enabled"));
+            Assert.Equal("GMT-1", Cameras.State(A, "Time.ServerTime.TimeZone"));
+            Assert.InRange(DateTime.Parse(Cameras.State(A, "utc")).ToUniversalTime(), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+        }
+
+        // ---------------------------------------------------------------- job 10
+        [Fact]
+        public void Job10_Maintenance_HostnameBackupRestoreAndSystemLog()
+        {
+            Directory.CreateDirectory(Folder);
+            string backup = Path.Combine(Folder, "gate.xbk"), log = Path.Combine(Folder, "gate.xlg");
+            File.Delete(backup);
+            File.Delete(log);
+            string file = backup;
+            WithForm(() => new MaintenanceForm(new List<Device> { Find(A) }), form =>
+            {
+                Ui.Answer = FileAndYes(() => file);
+                Action<string> hostname = name =>
+                {
+                    Ui.Run(() => Ui.Field<TextBox>(form, "hostnameControl").Text = name);
+                    Click(form, "setHostnameButton");
+                    Assert.Equal(name, Cameras.State(A, "System.Hostname"));
+                };
+                hostname("gate-east");
+                Ui.Run(() => Ui.Field<TabControl>(form, "tabControl").SelectedTab = Ui.Field<TabPage>(form, "filesTab"));
+
+                Click(form, "getBackupFilesButton");
+                using (var saved = File.OpenRead(backup))
+                {
+                    var files = (DeviceNamedFileCollection)new XmlSerializer(typeof(DeviceNamedFileCollection)).Deserialize(saved);
+                    Assert.Contains("System.Hostname=gate-east", System.Text.Encoding.UTF8.GetString(files.Files.Single().FileData));
+                }
+                hostname("gate-west");
+                Click(form, "restoreBackupFilesButton");
+                Assert.Equal("gate-east", Cameras.State(A, "System.Hostname"));
+
+                file = log;
+                Click(form, "getSystemLogButton");
+                Assert.Contains("hostname set to gate-west", File.ReadAllText(log));
+            });
+        }
+
+        // ---------------------------------------------------------------- job 11
+        [Fact]
+        public void Job11_FirmwareUpgrade_InstallsTheImageAndReportsEachCamera()
+        {
+            Directory.CreateDirectory(Folder);
+            string good = Path.Combine(Folder, "good.bin"), bad = Path.Combine(Folder, "bad.bin");
+            File.WriteAllText(good, "Model=IPC-2000\nVersion=2.0.1\n");
+            File.WriteAllText(bad, "Model=XYZ-9\nVersion=9.9\n");
+            foreach (var run in new[] { Tuple.Create(good, "2.0.1", 2, Text("FIRMWARE_UPGRADE_STATUS_SUCCESS")), Tuple.Create(bad, "2.0.1", 1, Text("FIRMWARE_UPGRADE_INVALID_MESSAGE")) })
+            {
+                WithForm(() => new FirmwareUpgradeForm(new List<Device> { Find(A) }), form =>
+                {
+                    Ui.Answer = FileAndYes(() => run.Item1);
+                    Ui.Run(() => Ui.Field<TextBox>(form, "fileTextBox").Text = run.Item1);
+                    Click(form, "okButton");
+                    ListViewItem row = Ui.Run(() => Ui.Field<ListView>(form, "deviceListView").Items[0]);
+                    Assert.True(Ui.Until(() => Ui.Run(() => row.ImageIndex) == run.Item3, 30), Ui.Run(() => row.Text + ": " + row.SubItems[4].Text));
+                    Assert.Contains(run.Item4, Ui.Run(() => row.Text + " " + row.SubItems[4].Text));
+                });
+                Assert.Equal(run.Item2, Cameras.State(A, "System.Version.Firmware"));
+                Assert.True(Ui.Until(() => "online" == Cameras.State(A, "status"), 20));
+            }
+        }
+
+        // ---------------------------------------------------------------- issue 4
+        /// <summary>onvifClient's own calls against the stand-in (OnvifClientTests checks the messages themselves).</summary>
+        [Fact]
+        public void OnvifClient_ReadsSetsBacksUpAndReportsFaults()
+        {
+            string service = "http://" + B + "/onvif/device_service";
+            string model, firmware, serial, hardware, manufacturer, hostname;
+            Assert.Equal(0, onvifClient.FnDevMgmntGetDeviceInfo(Cameras.Nic, service, "admin", "admin", out model, out firmware, out serial, out hardware, out manufacturer));
+            Assert.Equal(new[] { "IPC-2000", "SN02770A4D008D", "Stand-in Cameras" }, new[] { model, serial, manufacturer });
+
+            Assert.Equal(0, onvifClient.FnSetHostname(Cameras.Nic, service, "admin", "admin", "dock-one"));
+            Assert.Equal(0, onvifClient.FnGetHostname(Cameras.Nic, service, "admin", "admin", out hostname));
+            Assert.Equal("dock-one", hostname);
+            Assert.Equal("dock-one", Cameras.State(B, "System.Hostname"));
+
+            OnvifBackupFile[] files;
+            string message;
+            Assert.Equal(0, onvifClient.FnGetSystemBackup(Cameras.Nic, service, "admin", "admin", out files, out message));
+            Assert.Contains("System.Hostname=dock-one", System.Text.Encoding.UTF8.GetString(files.Single().FileData));
+
+            Assert.Equal(2, onvifClient.FnSetHostname(Cameras.Nic, service, "admin", "wrong", "dock-two"));  // NotAuthorized
+            Assert.IsAssignableFrom<FaultException>(onvifClient.MostRecentException);
+            Assert.Equal("dock-one", Cameras.State(B, "System.Hostname"));
+        }
+
+        // ---------------------------------------------------------------- issue 7
+        /// <summary>DeviceControl.Instance as the forms call it: device information, then hostname, NTP and a user, each read back.</summary>
+        [Fact]
+        public void DeviceControl_ChangesHostnameNtpAndAUserAndReadsThemBack()
+        {
+            Device device = Find(B);
+            Assert.Equal(new[] { "IPC-2000", "SN02770A4D008D", "02:77:0A:4D:00:8D" }, new[] { device.Model, device.SerialNumber, device.MacAddress.ToUpperInvariant() });
+
+            Assert.True(DeviceControl.Instance.SetHostname(device, "dock-three"));
+            Assert.Equal("dock-three", DeviceControl.Instance.GetHostname(device));
+
+            Assert.Equal(TimeConfigurationResult.Success, DeviceControl.Instance.SetNtp(new DeviceConfigurationInfo(device), false, "10.77.0.5"));
+            Assert.True(DeviceControl.Instance.GetTimeInfo(device));
+            Assert.Equal("10.77.0.5", device.NtpServerAddress);
+
+            Assert.True(DeviceControl.Instance.CreateUser(device, new UserInfo { Name = "viewer", Password = "V1ew-pw", Level = 2 }));
+            Assert.Contains(DeviceControl.Instance.GetUsers(device), u => "viewer" == u.Name && 2 == u.Level);
+            Assert.Equal("V1ew-pw User", User(B, "viewer"));
+            Assert.True(DeviceControl.Instance.DeleteUser(device, new UserInfo { Name = "viewer" }));
         }
     }
 }

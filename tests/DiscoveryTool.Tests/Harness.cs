@@ -87,13 +87,15 @@ namespace DiscoveryTool.Tests
 
     /// <summary>
     /// One STA thread with a message loop for the forms the tests drive. A timer on it answers the modal
-    /// forms a handler opens: message boxes are closed and their text kept in Messages; other forms go to
-    /// Answer when it is set (it returns true when it has answered the form).
+    /// forms a handler opens: each goes to Answer when it is set (true when it has answered the form);
+    /// a message box's text is kept in Messages, and the box not answered so gets Reply's answer to its
+    /// text, or is closed.
     /// </summary>
     public static class Ui
     {
         public static readonly List<string> Messages = new List<string>();
         public static Func<Form, bool> Answer;
+        public static Func<string, DialogResult> Reply;
         static readonly Control marshal = Start();
 
         static Control Start()
@@ -130,11 +132,17 @@ namespace DiscoveryTool.Tests
                 if (null != text)
                 {
                     lock (Messages) Messages.Add((string)text.GetValue(form));
-                    form.Close();
                 }
-                else if (null != Answer && Answer(form))
+                if (null != Answer && Answer(form))
                 {
                     answered.Add(form);
+                }
+                else if (null != text)
+                {
+                    DialogResult reply = null == Reply ? DialogResult.None : Reply((string)text.GetValue(form));
+                    answered.Add(form);
+                    if (DialogResult.None != reply) form.DialogResult = reply;
+                    else form.Close();
                 }
             }
         }

@@ -56,7 +56,7 @@ namespace DiscoveryTool.Tests
         public MainWindowTests(MainWindowFixture fixture)
         {
             w = fixture;
-            Assert.True(Ui.Until(() => null != w.Row(MainWindowFixture.Onvif) && null != w.Row(MainWindowFixture.Cgi), 90), "the first search lists both cameras");
+            Assert.True(Ui.Until(() => "Lobby" == w.Row(MainWindowFixture.Onvif)?[1] && "Stairs" == w.Row(MainWindowFixture.Cgi)?[1], 90), "the first search lists both cameras");
         }
 
         [Fact]
@@ -65,7 +65,7 @@ namespace DiscoveryTool.Tests
             Assert.Equal(9, Ui.Run(() => w.List.Columns.Count));
             Assert.All(Ui.Run(() => w.List.Columns.Cast<ColumnHeader>().Select(c => c.Text).ToList()), t => Assert.False(string.IsNullOrEmpty(t)));
             Assert.Contains(Cameras.Nic, Devices.Instance.selectedSubNets);
-            Assert.Equal("Lobby", string.Join("|", w.Row(MainWindowFixture.Onvif)) + " / " + string.Join("|", w.Row(MainWindowFixture.Cgi)));
+            Assert.Equal("Lobby", w.Row(MainWindowFixture.Onvif)[1]);
             Assert.Equal("Stairs", w.Row(MainWindowFixture.Cgi)[1]);
         }
 
@@ -75,9 +75,10 @@ namespace DiscoveryTool.Tests
             w.Click("searchForDevices");
             foreach (string ip in new[] { MainWindowFixture.Onvif, MainWindowFixture.Cgi })
             {
+                // The rows are rebuilt by the search and filled in by the window's next display update.
+                string name = Cameras.State(ip, "System.FriendlyName");
+                Assert.True(Ui.Until(() => name == w.Row(ip)?[1], 20), ip);
                 string[] row = w.Row(ip);
-                Assert.True(null != row, ip);
-                Assert.Equal(Cameras.State(ip, "System.FriendlyName"), row[1]);
                 Assert.Equal(Cameras.State(ip, "System.ModelName"), row[4]);
                 Assert.Equal(Cameras.State(ip, "mac").Replace(":", "").ToUpperInvariant(), row[8].Replace(":", "").Replace("-", "").ToUpperInvariant());
             }

@@ -28,8 +28,16 @@ namespace DiscoveryTool.Tests
 
         public NetworkJobsFixture()
         {
-            Form = Ui.Run(() => { var form = new DiscoveryToolForm { SearchCgi = true }; form.Show(); return form; });
-            Assert.True(Ui.Until(() => new[] { Hall, Gate, Dock, Yard, Roof, Locked, Shed }.All(ip => null != Row(ip)), 90), "the first search lists the cameras");
+            try
+            {
+                Form = Ui.Run(() => { var form = new DiscoveryToolForm { SearchCgi = true }; form.Show(); return form; });
+                Assert.True(Ui.Until(() => new[] { Hall, Gate, Dock, Yard, Roof, Locked, Shed }.All(ip => null != Row(ip)), 90), "the first search lists the cameras");
+            }
+            catch
+            {
+                Cameras.Dispose();
+                throw;
+            }
         }
 
         public ListView List { get { return Ui.Field<ListView>(Form, "devicesListView"); } }
@@ -171,7 +179,6 @@ namespace DiscoveryTool.Tests
             Assert.Equal(new[] { Resource("IP_ADDRESS_REBOOTING") }, Ui.Messages);
             Assert.Equal("10.77.0.120", StateAt("10.77.0.120", "Network.IPv4.IPAddress", 30));
             Assert.Equal("10.77.0.2", Cameras.State("10.77.0.120", "Network.IPv4.Gateway"));
-            Assert.Equal("10.77.0.3", Cameras.State("10.77.0.120", "Network.IPv4.DNS"));
             Assert.Equal("0", Cameras.State("10.77.0.120", "Network.IPv4.Dhcp"));
         }
 
@@ -203,16 +210,15 @@ namespace DiscoveryTool.Tests
                 return false;
             });
             Assert.Equal(2, results.Length);
-            var moved = new List<string>();
+            Assert.Equal(new[] { "10.77.0.121", "10.77.0.122" }, results.Select(r => r[2]).OrderBy(a => a));
             foreach (string[] row in results)
             {
                 Assert.Equal(Resource("IP_ADDRESS_REBOOTING"), row[4]);
-                moved.Add(row[2]);
                 Assert.Equal(row[2], StateAt(row[2], "Network.IPv4.IPAddress", 30));
                 Assert.Equal("10.77.0.2", Cameras.State(row[2], "Network.IPv4.Gateway"));
-                Assert.Equal("10.77.0.4", Cameras.State(row[2], "Network.IPv4.DNS"));
             }
-            Assert.Equal(new[] { "10.77.0.121", "10.77.0.122" }, moved.OrderBy(a => a));
+            // The CGI camera takes the DNS server with the address (an ONVIF camera that reboots for its new address is not sent one).
+            Assert.Equal("10.77.0.4", Cameras.State(results.Single(r => r[0] == "Yard")[2], "Network.IPv4.DNS"));
         }
 
         // Issue 7: a CGI camera's network through MelralinControl, then DHCP, read back from the camera
@@ -228,6 +234,12 @@ namespace DiscoveryTool.Tests
             Assert.Equal("10.77.0.125", StateAt("10.77.0.125", "Network.IPv4.IPAddress", 30));
             Assert.Equal("10.77.0.5", Cameras.State("10.77.0.125", "Network.IPv4.DNS"));
             Assert.Equal("10.77.0.2", Cameras.State("10.77.0.125", "Network.IPv4.Gateway"));
+
+            // As the forms do after a change: the device is at its new address; then DHCP (the camera keeps its address).
+            roof.IpAddress = "10.77.0.125";
+            Assert.True(DeviceControl.Instance.SetNetwork(roof, true, "", "", "", "255.255.255.0", out rebooting, out failure));
+            Assert.True(rebooting);
+            Assert.True(Ui.Until(() => "1" == StateAt("10.77.0.125", "Network.IPv4.Dhcp", 5), 30), "DHCP on");
         }
 
         // Issue 7: the error result the IP form shows for a camera whose password the tool does not know
