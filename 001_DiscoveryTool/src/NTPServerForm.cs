@@ -140,7 +140,9 @@ namespace DiscoveryTool
             // through that same order.
             foreach (TimeZoneInfo tzi in TimeZoneInfo.GetSystemTimeZones())
             {
-                timeZoneCombo.Items.Add(tzi.DisplayName);
+                // Mono's DisplayName is only an abbreviation ("EST", "-11"); show "(UTC-05:00) America/New_York" there.
+                timeZoneCombo.Items.Add(tzi.DisplayName.StartsWith("(") ? tzi.DisplayName
+                    : string.Format("(UTC{0}{1:hh\\:mm}) {2}", tzi.BaseUtcOffset < TimeSpan.Zero ? "-" : "+", tzi.BaseUtcOffset, tzi.Id));
             }
             // Needs at least three system time zones; with fewer this throws and SetupControls
             // reports it.

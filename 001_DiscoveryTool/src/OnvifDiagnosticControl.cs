@@ -41,7 +41,8 @@ namespace DiscoveryTool
         private static PasswordDigestBehavior Prepare(OnvifDevice device, string serviceAddress, ServiceEndpoint endpoint, ClientCredentials credentials, bool hashPassword)
         {
             NetUtilities.UseIP.ForNIC(device.SubnetIpAddress, 0).Bind(serviceAddress);
-            // Mono: HttpTransport Digest needs ClientCredentials.HttpDigest.ClientCredential.
+            // Mono: HttpTransport Digest reads ClientCredentials.UserName and throws before sending without it; .NET reads HttpDigest.
+            credentials.UserName.UserName = device.Username; credentials.UserName.Password = device.Password;
             credentials.HttpDigest.ClientCredential = new NetworkCredential(device.Username, device.Password);
             PasswordDigestBehavior behavior = new PasswordDigestBehavior(device.Username, device.Password, hashPassword);
             endpoint.Behaviors.Add(behavior);
@@ -66,7 +67,7 @@ namespace DiscoveryTool
             {
                 using (new DiscoveryHelper.OptionalArpTableLock(device))
                 {
-                    call();
+                    System.Threading.Tasks.Task.Run(call).GetAwaiter().GetResult(); // Mono: a WCF call on the UI thread can wait on its SynchronizationContext until it times out
                 }
             }
             catch (Exception ex)

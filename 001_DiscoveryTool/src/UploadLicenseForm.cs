@@ -260,7 +260,8 @@ namespace DiscoveryTool
                 {
                         foreach (Device device in allDetectedDevices)
                         {
-                            if (listOfHostIDs.Contains(device.MacAddress))
+                            // The host ids are read as 00-00-00-00-00-00: the device's MAC is compared in that form.
+                            if (listOfHostIDs.Contains(NetUtilities.MacAddressInArpFormat(device.MacAddress)))
                             {
                                 if (UploadLicenseToDevice(device))
                                 {
@@ -279,12 +280,12 @@ namespace DiscoveryTool
 
                     foreach (Device successDevices in successfulPostDevices)
                     {
-                        successMacAddresses.Add(successDevices.MacAddress);
+                        successMacAddresses.Add(NetUtilities.MacAddressInArpFormat(successDevices.MacAddress));
                     }
 
                     foreach (Device failedDevices in failedPostDevices)
                     {
-                        failedMacAddresses.Add(failedDevices.MacAddress);
+                        failedMacAddresses.Add(NetUtilities.MacAddressInArpFormat(failedDevices.MacAddress));
                     }
 
                     foreach (String detectedAddress in listOfHostIDs)

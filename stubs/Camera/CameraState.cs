@@ -339,6 +339,7 @@ public sealed class CameraState
     {
         lock (Lock)
         {
+            SettleMove();
             return JsonSerializer.Serialize(new
             {
                 kind = s.Kind,

@@ -26,6 +26,7 @@ namespace DiscoveryTool.Tests
 
         public BulkJobsFixture()
         {
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/t4-trace.log")); System.Diagnostics.Trace.AutoFlush = true; // DEBUG
             foreach (string ip in new[] { Lobby, Stairs, Gate })
             {
                 Device device = DeviceControl.Instance.GetDevice(ip, Cameras.State(ip, "mac"), Cameras.Nic);
@@ -97,7 +98,7 @@ namespace DiscoveryTool.Tests
         public void UploadLicence_ReportShowsTheCameraRefusedTheLicenceAndTheHostIdNotFound()
         {
             string file = Path.Combine(Path.GetTempPath(), "licence-" + Guid.NewGuid().ToString("N") + ".xml");
-            File.WriteAllText(file, "<?xml version=\"1.0\"?><license_file><cameras><list id=\"1\"><host_id>00:50:f9:00:01:72</host_id>"
+            File.WriteAllText(file, "<?xml version=\"1.0\"?><license_file><cameras><list id=\"1\"><host_id>00:50:f9:00:01:73</host_id>"
                 + "<host_id>00:50:f9:00:09:99</host_id></list></cameras><features><feature id=\"ObjectTracking\"><include>1</include>"
                 + "<license type=\"full\"/></feature></features><signature>c2lnbmF0dXJl</signature></license_file>");
             List<string[]> report = null, details = null;
@@ -119,7 +120,14 @@ namespace DiscoveryTool.Tests
                 {
                     ListView list = Ui.Field<ListView>(form, "LicensedDevices_listView");
                     report = Rows(list);
-                    list.Items.Cast<ListViewItem>().First(i => i.SubItems[0].Text == BulkJobsFixture.Stairs).Selected = true;
+                    ListViewItem gate = list.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[0].Text == BulkJobsFixture.Gate);
+                    if (null == gate)
+                    {
+                        details = new List<string[]>();
+                        form.Close();
+                        return true;
+                    }
+                    gate.Selected = true;
                     Post(form, () => { Ui.Field<Button>(form, "btn_details").PerformClick(); form.Close(); });
                     return true;
                 }
@@ -132,18 +140,72 @@ namespace DiscoveryTool.Tests
                 return false;
             };
             Open(() => new UploadLicenseForm(f.All));
-            Assert.True(Ui.Until(() => null != details, 90), "the report and its details open");
+            Assert.True(Ui.Until(() => null != details, 90), "the report and its details open: " + string.Join(" | ", Ui.Messages));
             File.Delete(file);
 
             string failed = Resources.GetString("BULK_LICENSING_RESULT_FAILED");
             Assert.Equal(2, report.Count);
-            Assert.Contains(report, r => r[0] == BulkJobsFixture.Stairs && r[1] == "Stairs" && r[3] == failed);
+            Assert.Contains(report, r => r[0] == BulkJobsFixture.Gate && r[1] == "Gate" && r[3] == failed);
             Assert.Contains(report, r => r[0] == "-" && r[2] == "00-50-F9-00-09-99" && r[3] == failed);
             Assert.Contains(details, r => r[1] == failed);
-            Assert.Contains(details, r => r[1] == BulkJobsFixture.Stairs);
+            Assert.Contains(details, r => r[1] == BulkJobsFixture.Gate);
             // The camera got the file and refused it; the cameras the licence does not name got nothing.
-            Assert.Contains("licence upload refused", Log(BulkJobsFixture.Stairs));
-            Assert.DoesNotContain("licence upload", Log(BulkJobsFixture.Gate));
+            Assert.Contains("licence upload refused", Log(BulkJobsFixture.Gate));
+            Assert.DoesNotContain("license.cgi", Log(BulkJobsFixture.Stairs));
+        }
+
+        [Fact]
+        public void BulkLicensing_ReadsTheLicenceStateSavesTheRequestAndReportsEachCamera()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "request-" + Guid.NewGuid().ToString("N"));
+            List<string[]> summary = null, details = null;
+            Ui.Answer = form =>
+            {
+                if (form is SaveLicenseRequestForm)
+                {
+                    Ui.Field<TextBox>(form, "fileNameTextBox").Text = file;
+                    Click(form, "okButton");
+                    return true;
+                }
+                if (form is BulkLicensingSummaryForm)
+                {
+                    ListView list = Ui.Field<ListView>(form, "DeviceList_ListView");
+                    summary = Rows(list);
+                    list.Items[0].Selected = true;
+                    Post(form, () => { Ui.Field<Button>(form, "btn_details").PerformClick(); form.Close(); });
+                    return true;
+                }
+                if (form is BulkLicensingDetailedReport)
+                {
+                    details = Rows(Ui.Field<ListView>(form, "listViewDetails"));
+                    form.Close();
+                    return true;
+                }
+                return false;
+            };
+            var licensing = Open(() => new BulkCameraLicensingForm(f.All, false));
+            ListView devices = Ui.Field<ListView>(licensing, "DeviceListViewCollection");
+            Assert.True(Ui.Until(() => Ui.Run(() => 3 == devices.Items.Count && !Ui.Field<System.ComponentModel.BackgroundWorker>(licensing, "backgroundWorker_AddDevice").IsBusy), 60), "the cameras are read" + Ui.Run(() => devices.Items.Count + " " + Ui.Field<System.ComponentModel.BackgroundWorker>(licensing, "backgroundWorker_AddDevice").IsBusy)); // DEBUG
+            // Group of each camera (the CGI cameras speak iAPI3 and have an analytics engine) and its licence state (none).
+            var groups = Ui.Run(() => devices.Items.Cast<ListViewItem>().ToDictionary(i => i.SubItems[2].Text, i => i.Group.Header + "|" + i.SubItems[4].Text));
+            string supported = Resources.GetString("BULK_CONFIGURATION_GROUP_SUPPORTED");
+            Assert.Equal(supported + "|", groups[BulkJobsFixture.Stairs]);
+            Assert.Equal(supported + "|", groups[BulkJobsFixture.Gate]);
+            Assert.StartsWith(Resources.GetString("BULK_LICENSING_GROUP_UNSUPPORTED"), groups[BulkJobsFixture.Lobby]);
+
+            Ui.Run(() => Ui.Field<Button>(licensing, "btn_GenerateLRF").PerformClick());
+            Assert.True(Ui.Until(() => null != details, 60), "the summary and its details open: " + string.Join(" | ", Ui.Messages));
+
+            var request = System.Xml.Linq.XDocument.Load(file + ".xml");
+            File.Delete(file + ".xml");
+            var cameras = request.Root.Elements("camera").ToList();
+            Assert.Equal(new[] { "00:50:f9:00:01:72", "00:50:f9:00:01:73" }, cameras.Select(c => (string)c.Attribute("mac_address")).OrderBy(m => m));
+            var stairs = cameras.Single(c => (string)c.Attribute("mac_address") == "00:50:f9:00:01:72");
+            Assert.Equal(new[] { "SN172", "IPS02-D", "Stairs", "-" }, new[] { (string)stairs.Element("serial_number"), (string)stairs.Element("product_code"), (string)stairs.Element("name"), (string)stairs.Element("licenses").Element("name") });
+            string success = Resources.GetString("BULK_LICENSING_RESULT_SUCCESS");
+            Assert.Equal(2, summary.Count);
+            Assert.All(summary, r => Assert.Equal(success, r[3]));
+            Assert.NotEmpty(details);
         }
     }
 }

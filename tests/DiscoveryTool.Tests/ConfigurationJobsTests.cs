@@ -35,12 +35,19 @@ namespace DiscoveryTool.Tests
         const string A = ConfigurationCameras.A, B = ConfigurationCameras.B;
         static readonly string Folder = Path.Combine(Path.GetTempPath(), "ConfigurationJobsTests");
 
+        static ConfigurationJobsTests()
+        {
+            // The program reads TimeZones.xml from its entry assembly (DiscoveryTool.exe); here that is the test runner.
+            typeof(DiscoveryHelper).GetProperty("AllTimeZoneHelpers").SetValue(null, DiscoveryHelper.TimeZoneHelperCollection.FromEmbeddedResource(typeof(Device).Assembly, null));
+        }
+
         /// <summary>The camera as the main window holds it after a search: found by address and read through DeviceControl.</summary>
         static Device Find(string ip)
         {
             byte[] a = IPAddress.Parse(ip).GetAddressBytes();
             Device device = DeviceControl.Instance.GetDevice(ip, string.Format("02:77:{0:x2}:{1:x2}:{2:x2}:{3:x2}", a[0], a[1], a[2], a[3]), Cameras.Nic);
             Assert.NotNull(device);
+            Console.WriteLine("{0} Find({1}) done", DateTime.Now.ToString("HH:mm:ss"), ip);
             return device;
         }
 
@@ -55,6 +62,7 @@ namespace DiscoveryTool.Tests
             finally
             {
                 Ui.Answer = null;
+                Ui.Reply = null;
                 Ui.Run(() => form.Close());
             }
         }
@@ -64,24 +72,21 @@ namespace DiscoveryTool.Tests
             Ui.Run(() =>
             {
                 Button b = Ui.Field<Button>(form, button);
-                Assert.True(b.Enabled, button + " is disabled");
+                Assert.True(b.Enabled && b.Visible, button + " cannot be clicked");
                 b.PerformClick();
             });
         }
 
-        /// <summary>Answers the program's file dialogs (Mono's CommonDialog form) with path, and YesNo boxes with Yes.</summary>
-        static Func<Form, bool> FileAndYes(Func<string> path)
+        /// <summary>Answers the program's file dialogs (Mono's CommonDialog form) with the path given.</summary>
+        static Func<Form, bool> Files(Func<string> path)
         {
             return form =>
             {
-                if ("DialogForm" == form.GetType().Name)
-                {
-                    form.Controls.OfType<ComboBox>().First(c => ComboBoxStyle.DropDown == c.DropDownStyle).Text = path();
-                }
-                else if (!(form.AcceptButton is Button yes) || DialogResult.Yes != yes.DialogResult)
+                if ("DialogForm" != form.GetType().Name)
                 {
                     return false;
                 }
+                form.Controls.OfType<ComboBox>().First(c => ComboBoxStyle.DropDown == c.DropDownStyle).Text = path();
                 ((Button)form.AcceptButton).PerformClick();
                 return true;
             };
@@ -106,11 +111,6 @@ namespace DiscoveryTool.Tests
         {
             return (string)typeof(Device).Assembly.GetType("DiscoveryTool.Properties.Resources")
                 .GetProperty(resource, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
-        }
-
-        static int ZoneIndex(string id)
-        {
-            return TimeZoneInfo.GetSystemTimeZones().ToList().FindIndex(z => z.Id == id);
         }
 
         // ---------------------------------------------------------------- job 8
@@ -159,7 +159,7 @@ namespace DiscoveryTool.Tests
                 {
                     Ui.Field<RadioButton>(form, "serverTimeRadioButton").Checked = true;
                     Ui.Field<TextBox>(form, "ntpServerControl").Text = "ntp.example.org";
-                    Ui.Field<ComboBox>(form, "timeZoneCombo").SelectedIndex = ZoneIndex("America/New_York");
+                    Ui.Field<ComboBox>(form, "timeZoneCombo").SelectedItem = "(UTC-05:00) America/New_York";
                     Ui.Field<CheckBox>(form, "dstCheckBox").Checked = true;
                 });
                 Click(form, "okButton");
@@ -172,6 +172,9 @@ namespace DiscoveryTool.Tests
                 Assert.Equal("1", Cameras.State(ip, "Time.NTP.Enabled"));
                 Assert.Equal("EST5EDT,M3.2.0,M11.1.0", Cameras.State(ip, "Time.ServerTime.TimeZone"));
             }
+            // Opened again, the dialog shows what the camera now holds.
+            WithForm(() => new NTPServerForm(new List<Device> { Find(A) }, "", ""), form => Assert.Equal("(UTC-05:00) America/New_York ntp.example.org",
+                Ui.Run(() => Ui.Field<ComboBox>(form, "timeZoneCombo").Text + " " + Ui.Field<TextBox>(form, "ntpServerControl").Text)));
         }
 
         /// <summary>Sync to computer: manual time from the PC's clock, in a zone whose DST the user turned off.</summary>
@@ -185,7 +188,7 @@ namespace DiscoveryTool.Tests
                 Ui.Run(() =>
                 {
                     Ui.Field<RadioButton>(form, "computerTimeRadioButton").Checked = true;
-                    Ui.Field<ComboBox>(form, "timeZoneCombo").SelectedIndex = ZoneIndex("Europe/Berlin");
+                    Ui.Field<ComboBox>(form, "timeZoneCombo").SelectedItem = "(UTC+01:00) Europe/Berlin";
                     Ui.Field<CheckBox>(form, "dstCheckBox").Checked = false;
                 });
                 Click(form, "okButton");
@@ -206,15 +209,17 @@ namespace DiscoveryTool.Tests
             string file = backup;
             WithForm(() => new MaintenanceForm(new List<Device> { Find(A) }), form =>
             {
-                Ui.Answer = FileAndYes(() => file);
+                Ui.Answer = Files(() => file);
+                Action<string> tab = page => Ui.Run(() => Ui.Field<TabControl>(form, "tabControl").SelectedTab = Ui.Field<TabPage>(form, page));
                 Action<string> hostname = name =>
                 {
+                    tab("identityTab");
                     Ui.Run(() => Ui.Field<TextBox>(form, "hostnameControl").Text = name);
                     Click(form, "setHostnameButton");
                     Assert.Equal(name, Cameras.State(A, "System.Hostname"));
+                    tab("filesTab");
                 };
                 hostname("gate-east");
-                Ui.Run(() => Ui.Field<TabControl>(form, "tabControl").SelectedTab = Ui.Field<TabPage>(form, "filesTab"));
 
                 Click(form, "getBackupFilesButton");
                 using (var saved = File.OpenRead(backup))
@@ -244,7 +249,7 @@ namespace DiscoveryTool.Tests
             {
                 WithForm(() => new FirmwareUpgradeForm(new List<Device> { Find(A) }), form =>
                 {
-                    Ui.Answer = FileAndYes(() => run.Item1);
+                    Ui.Reply = text => DialogResult.Yes;
                     Ui.Run(() => Ui.Field<TextBox>(form, "fileTextBox").Text = run.Item1);
                     Click(form, "okButton");
                     ListViewItem row = Ui.Run(() => Ui.Field<ListView>(form, "deviceListView").Items[0]);

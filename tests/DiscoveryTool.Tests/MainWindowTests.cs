@@ -25,7 +25,7 @@ namespace DiscoveryTool.Tests
 
         public ListView List { get { return Ui.Field<ListView>(Form, "devicesListView"); } }
 
-        /// <summary>The rows as the window shows them: status label, name, friendly name, address, model, ..., MAC.</summary>
+        /// <summary>The rows as the window shows them: status label, name, host name, address, model, product code, manufacturer, firmware, MAC.</summary>
         public List<string[]> Rows()
         {
             return Ui.Run(() => List.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToList());
@@ -80,7 +80,7 @@ namespace DiscoveryTool.Tests
                 Assert.True(Ui.Until(() => name == w.Row(ip)?[1], 20), ip);
                 string[] row = w.Row(ip);
                 Assert.Equal(Cameras.State(ip, "System.ModelName"), row[4]);
-                Assert.Equal(Cameras.State(ip, "mac").Replace(":", "").ToUpperInvariant(), row[8].Replace(":", "").Replace("-", "").ToUpperInvariant());
+                Assert.Equal(Cameras.State(ip, "Network.MacAddress"), row[8]);
             }
         }
 

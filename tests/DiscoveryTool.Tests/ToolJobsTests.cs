@@ -349,13 +349,18 @@ namespace DiscoveryTool.Tests
                 string zoom = Cameras.State(ToolJobsFixture.Atrium, "zoom"), pan = Cameras.State(ToolJobsFixture.Atrium, "pan");
                 string log = Ui.Run(() =>
                 {
+                    Control<RadioButton>(w.Form, "credentialsDevice").PerformClick();
                     foreach (string button in new[] { "deviceInfoButton", "networkInfoButton", "dateInfoButton", "capabilitiesButton", "logBbutton", "zoomInButton", "panRightButton", "copyStreamUrl" })
+                    {
+                        Control<Button>(w.Form, button).PerformClick();
+                    }
+                    foreach (string button in new string[0])
                     {
                         Control<Button>(w.Form, button).PerformClick();
                     }
                     return Control<RichTextBox>(w.Form, "diagnosticTextBox").Text;
                 });
-                File.WriteAllText("/tmp/t5-diag.txt", log);
+                File.WriteAllText("/tmp/t5-diag.txt", log + new WebClient().DownloadString("http://" + ToolJobsFixture.Atrium + "/_stub/state"));
                 string stream = Ui.Run(() => Control<TextBox>(w.Form, "streamUriTextBox").Text);
                 Assert.StartsWith("rtsp://" + ToolJobsFixture.Atrium, stream);
                 Assert.Equal(stream, Ui.Run(() => Clipboard.GetText()));
