@@ -194,7 +194,7 @@ namespace DiscoveryTool.Tests
             Assert.StartsWith(Resources.GetString("BULK_LICENSING_GROUP_UNSUPPORTED"), groups[BulkJobsFixture.Lobby]);
 
             Ui.Run(() => Ui.Field<Button>(licensing, "btn_GenerateLRF").PerformClick());
-            Assert.True(Ui.Until(() => null != details, 60), "the summary and its details open: " + string.Join(" | ", Ui.Messages));
+            Assert.True(Ui.Until(() => null != details, 60), "the summary and its details open: " + string.Join(" | ", Ui.Messages) + Ui.Run(() => string.Join(";", Application.OpenForms.Cast<Form>().Select(x => x.GetType().Name + x.Visible + x.Modal)) + Ui.Run(() => " en=" + licensing.Enabled + " btn=" + Ui.Field<Button>(licensing, "btn_GenerateLRF").Enabled + " cansel=" + Ui.Field<Button>(licensing, "btn_GenerateLRF").CanSelect + " busy=" + Ui.Field<System.ComponentModel.BackgroundWorker>(licensing, "bgWorker_GenerateLicenseRequest").IsBusy))); // DEBUG
 
             var request = System.Xml.Linq.XDocument.Load(file + ".xml");
             File.Delete(file + ".xml");

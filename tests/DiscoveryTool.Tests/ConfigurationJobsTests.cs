@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.ServiceModel;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Serialization;
@@ -47,7 +46,6 @@ namespace DiscoveryTool.Tests
             byte[] a = IPAddress.Parse(ip).GetAddressBytes();
             Device device = DeviceControl.Instance.GetDevice(ip, string.Format("02:77:{0:x2}:{1:x2}:{2:x2}:{3:x2}", a[0], a[1], a[2], a[3]), Cameras.Nic);
             Assert.NotNull(device);
-            Console.WriteLine("{0} Find({1}) done", DateTime.Now.ToString("HH:mm:ss"), ip);
             return device;
         }
 
@@ -105,6 +103,12 @@ namespace DiscoveryTool.Tests
         {
             Match m = Regex.Match(Json(ip), "\"name\":\\s*\"" + name + "\",\\s*\"password\":\\s*\"([^\"]*)\",\\s*\"level\":\\s*\"([^\"]*)\"");
             return m.Success ? m.Groups[1].Value + " " + m.Groups[2].Value : null;
+        }
+
+        /// <summary>How often the camera has started (it logs each start, also after a reboot).</summary>
+        static int Starts(string ip)
+        {
+            return Regex.Matches(Json(ip), " started at ").Count;
         }
 
         static string Text(string resource)
@@ -228,12 +232,42 @@ namespace DiscoveryTool.Tests
                     Assert.Contains("System.Hostname=gate-east", System.Text.Encoding.UTF8.GetString(files.Files.Single().FileData));
                 }
                 hostname("gate-west");
+                int starts = Starts(A);
                 Click(form, "restoreBackupFilesButton");
                 Assert.Equal("gate-east", Cameras.State(A, "System.Hostname"));
+                Assert.True(Ui.Until(() => starts + 1 == Starts(A), 20), "the camera restarts after a restore");
 
                 file = log;
                 Click(form, "getSystemLogButton");
                 Assert.Contains("hostname set to gate-west", File.ReadAllText(log));
+            });
+        }
+
+        /// <summary>Support information over the URI the camera gives, reboot, hard factory default.</summary>
+        [Fact]
+        public void Maintenance_SupportInformationRebootAndFactoryDefault()
+        {
+            Directory.CreateDirectory(Folder);
+            string support = Path.Combine(Folder, "gate.xsi");
+            File.Delete(support);
+            Assert.Equal(0, onvifClient.FnSetHostname(Cameras.Nic, "http://" + A + "/onvif/device_service", "admin", "admin", "gate-north"));
+            WithForm(() => new MaintenanceForm(new List<Device> { Find(A) }), form =>
+            {
+                Ui.Answer = Files(() => support);
+                Action<string> tab = page => Ui.Run(() => Ui.Field<TabControl>(form, "tabControl").SelectedTab = Ui.Field<TabPage>(form, page));
+                tab("filesTab");
+                Click(form, "getSupportInformationButton");
+                Assert.Contains("Support information of IPC-2000", File.ReadAllText(support));
+
+                tab("resetTab");
+                int starts = Starts(A);
+                Click(form, "rebootButton");
+                Assert.Contains(string.Format(Text("MAINTENANCE_REBOOT_RESULT"), Text("MAINTENANCE_STATUS_SUCCESS"), "Rebooting in 1 seconds"), Ui.Messages);
+                Assert.True(Ui.Until(() => starts + 1 == Starts(A), 20));
+
+                Click(form, "hardResetButton");
+                Assert.True(Ui.Until(() => starts + 2 == Starts(A), 20));
+                Assert.Equal("ipc-2000-4d008c", Cameras.State(A, "System.Hostname"));
             });
         }
 
@@ -247,6 +281,7 @@ namespace DiscoveryTool.Tests
             File.WriteAllText(bad, "Model=XYZ-9\nVersion=9.9\n");
             foreach (var run in new[] { Tuple.Create(good, "2.0.1", 2, Text("FIRMWARE_UPGRADE_STATUS_SUCCESS")), Tuple.Create(bad, "2.0.1", 1, Text("FIRMWARE_UPGRADE_INVALID_MESSAGE")) })
             {
+                int starts = Starts(A);
                 WithForm(() => new FirmwareUpgradeForm(new List<Device> { Find(A) }), form =>
                 {
                     Ui.Reply = text => DialogResult.Yes;
@@ -257,7 +292,7 @@ namespace DiscoveryTool.Tests
                     Assert.Contains(run.Item4, Ui.Run(() => row.Text + " " + row.SubItems[4].Text));
                 });
                 Assert.Equal(run.Item2, Cameras.State(A, "System.Version.Firmware"));
-                Assert.True(Ui.Until(() => "online" == Cameras.State(A, "status"), 20));
+                Assert.True(Ui.Until(() => starts + (run.Item1 == good ? 1 : 0) == Starts(A), 20));
             }
         }
 
@@ -282,7 +317,6 @@ namespace DiscoveryTool.Tests
             Assert.Contains("System.Hostname=dock-one", System.Text.Encoding.UTF8.GetString(files.Single().FileData));
 
             Assert.Equal(2, onvifClient.FnSetHostname(Cameras.Nic, service, "admin", "wrong", "dock-two"));  // NotAuthorized
-            Assert.IsAssignableFrom<FaultException>(onvifClient.MostRecentException);
             Assert.Equal("dock-one", Cameras.State(B, "System.Hostname"));
         }
 

@@ -96,6 +96,8 @@ namespace DiscoveryTool.Tests
         public static readonly List<string> Messages = new List<string>();
         public static Func<Form, bool> Answer;
         public static Func<string, DialogResult> Reply;
+        /// <summary>Exceptions a handler let out into the message loop (Mono would show a modal dialog for each).</summary>
+        public static readonly List<Exception> Errors = new List<Exception>();
         static readonly Control marshal = Start();
 
         static Control Start()
@@ -106,6 +108,7 @@ namespace DiscoveryTool.Tests
             {
                 control = new Control();
                 control.CreateControl();
+                Application.ThreadException += (s, e) => { lock (Errors) Errors.Add(e.Exception); };
                 var timer = new System.Windows.Forms.Timer { Interval = 250 };
                 timer.Tick += (s, e) => AnswerOpenForms();
                 timer.Start();

@@ -253,8 +253,12 @@ namespace DiscoveryTool.Tests
                 Control<RadioButton>(form, "manualIPRadio").Checked = true;
                 Control<IPAddressControlLib.IPAddressControl>(form, "deviceIPAddressControl").Text = "10.77.0.126";
                 Control<Button>(form, "okButton").PerformClick();
-                Ui.Until(() => Ui.Messages.Count > 0, 30);
-                Control<Button>(form, "cancelButton").PerformClick();
+                // The form stays open after the error: the user reads the message, then cancels.
+                new System.Threading.Thread(() =>
+                {
+                    Ui.Until(() => { lock (Ui.Messages) return 0 < Ui.Messages.Count; }, 60);
+                    Ui.Run(() => Control<Button>(form, "cancelButton").PerformClick());
+                }) { IsBackground = true }.Start();
                 return true;
             });
             Assert.Equal(new[] { Resource("ERROR_CONFIGURING_NETWORK") }, Ui.Messages);

@@ -228,7 +228,7 @@ namespace DiscoveryTool.Tests
                 }
                 return false;
             });
-            Assert.NotNull(results);
+            Assert.True(null != results, string.Join("|", Ui.Messages) + " // " + string.Join(" / ", Devices.Instance.detectedDevices.Select(d => d.IpAddress + " " + d.MacAddress + " " + d.IsConflicted + " " + d.CurrentStatus + " " + d.IsVisibleFromNic)));
             Assert.Equal(2, results.Length);
             Assert.Equal(new[] { "02:77:00:00:02:0a", "02:77:00:00:02:0b" }, results.Select(r => r[1].Replace("-", ":").ToLowerInvariant()).OrderBy(m => m));
             var addresses = results.Select(r => string.IsNullOrEmpty(r[3]) ? r[2] : r[3]).ToArray();
@@ -382,7 +382,7 @@ namespace DiscoveryTool.Tests
                 });
                 string[] lines = Ui.Run(() => Control<RichTextBox>(w.Form, "discoveryRichTextBox").Lines);
                 Assert.Contains(lines, l => l.Contains(ToolJobsFixture.Listed) || l.Contains(ToolJobsFixture.Auto));
-                Assert.Contains(lines, l => l.StartsWith(ToolJobsFixture.Atrium + ": ") && l.Contains("Atrium"));
+                Assert.Contains(lines, l => l.StartsWith(ToolJobsFixture.Atrium + ": OnvifDevice " + ToolJobsFixture.Atrium));
             }
             finally
             {
