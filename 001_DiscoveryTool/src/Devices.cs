@@ -1625,7 +1625,7 @@ namespace DiscoveryTool
 
                 if (!conflicted.IsConflicted && conflicted.CurrentStatus != DeviceStatus.UpgradingFirmware)
                 {
-                    conflicted.CurrentStatus = DeviceStatus.Online;
+                    conflicted.CurrentStatus = device.IsConflicted ? device.CurrentStatus : DeviceStatus.Online; // a conflict found by this search is kept
                 }
                 conflicted.FoundOnLatestSearch = true;
                 if (device.ReadyForDisplay) { conflicted.ReadyForDisplay = true; }

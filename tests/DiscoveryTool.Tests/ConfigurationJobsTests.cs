@@ -111,6 +111,13 @@ namespace DiscoveryTool.Tests
             return Regex.Matches(Json(ip), " started at ").Count;
         }
 
+        static string DEBUG(MaintenanceForm form)
+        {
+            Device d = Ui.Run(() => (Device)Ui.Field<ListView>(form, "deviceListView").Items[0].Tag);
+            string j = Json(A);
+            return d.SecurityType + " " + d.Username + "/" + d.Password + " " + d.IpAddress + " " + d.GetType().GetProperty("DevMgmtServiceAddress").GetValue(d) + " " + j.Substring(j.IndexOf("\"log\""));
+        }
+
         static string Text(string resource)
         {
             return (string)typeof(Device).Assembly.GetType("DiscoveryTool.Properties.Resources")
@@ -220,7 +227,7 @@ namespace DiscoveryTool.Tests
                     tab("identityTab");
                     Ui.Run(() => Ui.Field<TextBox>(form, "hostnameControl").Text = name);
                     Click(form, "setHostnameButton");
-                    Assert.Equal(name, Cameras.State(A, "System.Hostname"));
+                    Assert.True(name == Cameras.State(A, "System.Hostname"), DEBUG(form));
                     tab("filesTab");
                 };
                 hostname("gate-east");

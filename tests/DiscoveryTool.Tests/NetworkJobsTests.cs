@@ -147,9 +147,10 @@ namespace DiscoveryTool.Tests
                     Control<Button>(form, "okButton").PerformClick();
                     return true;
                 });
+                // Refresh properties reports its time to the local syslog.
                 syslog.Client.ReceiveTimeout = 5000;
                 var from = new IPEndPoint(IPAddress.Any, 0);
-                Assert.Contains("UpdateDevice", Encoding.UTF8.GetString(syslog.Receive(ref from)));
+                while (!Encoding.UTF8.GetString(syslog.Receive(ref from)).Contains("UpdateDevice: ")) { }
             }
             Assert.Empty(Ui.Messages);
             foreach (string key in new[] { "System.ModelName", "System.Version.Firmware", "System.SerialNumber" })
@@ -276,7 +277,7 @@ namespace DiscoveryTool.Tests
             w.Click("diagnosticsAddDeviceToolStripMenuItem", form =>
             {
                 if (!(form is AddDeviceManuallyForm)) return false;
-                Control<IPAddressControlLib.IPAddressControl>(form, "ipAddressControl").Text = NetworkJobsFixture.Shed;
+                Control<TextBox>(form, "ipAddressControl").Text = NetworkJobsFixture.Shed;
                 Control<Button>(form, "searchButton").PerformClick();
                 notes = Control<TextBox>(form, "logNotes").Text;
                 Control<Button>(form, "addButton").PerformClick();
@@ -288,6 +289,50 @@ namespace DiscoveryTool.Tests
             string[] row = w.Row(NetworkJobsFixture.Shed);
             Assert.Equal("Shed", row[1]);
             Assert.Equal(Cameras.State(NetworkJobsFixture.Shed, "mac").Replace(":", "").ToUpperInvariant(), row[8].Replace(":", "").Replace("-", "").ToUpperInvariant());
+        }
+    }
+
+    /// <summary>Job 21 closes its own main window (the clean-up at exit), so it has its window and camera to itself.</summary>
+    [Collection("Cameras")]
+    public class ForeignSubnetTests
+    {
+        const string Camera = "192.168.77.100";
+
+        static string Addresses()
+        {
+            var psi = new System.Diagnostics.ProcessStartInfo("ip", "-o -4 addr show") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var ip = System.Diagnostics.Process.Start(psi))
+            {
+                return ip.StandardOutput.ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void AddForeignSubnet_AliasesTheNicInTheCamerasSubnetAndTheExitRemovesIt()
+        {
+            using (new Cameras("ip=" + Camera + "/24 kind=onvif name=Annex model=IPC-2000"))
+            {
+                var form = Ui.Run(() => { var f = new DiscoveryToolForm(); f.Show(); return f; });
+                try
+                {
+                    ListView list = Ui.Field<ListView>(form, "devicesListView");
+                    Func<ListViewItem> row = () => Ui.Run(() => list.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[3].Text == Camera));
+                    Assert.True(Ui.Until(() => null != row(), 90), "the search lists the camera of the other subnet");
+                    Ui.Run(() => { list.SelectedItems.Clear(); row().Selected = true; });
+                    lock (Ui.Messages) Ui.Messages.Clear();
+                    Ui.Run(() => Ui.Field<ToolStripItem>(form, "addForeignSubnetToolStripMenuItem").PerformClick());
+
+                    System.Text.RegularExpressions.Match alias = System.Text.RegularExpressions.Regex.Match(Addresses(), @"inet (192\.168\.77\.\d+)/24 .*dt-veth-t");
+                    Assert.True(alias.Success, Addresses());
+                    Assert.NotEqual(Camera, alias.Groups[1].Value);
+                    Assert.Contains(alias.Groups[1].Value, Devices.Instance.selectedSubNets);
+                }
+                finally
+                {
+                    Ui.Run(() => form.Close());
+                }
+                Assert.DoesNotContain("192.168.77.", Addresses());
+            }
         }
     }
 }

@@ -209,11 +209,13 @@ namespace DiscoveryTool.Tests
         public void ResolveConflicts_GivesTwoCamerasOnOneAddressDifferentAddressesAndListsThem()
         {
             string[][] results = null;
+            int asked = 0;
+            w.Click("searchForDevices");
             w.Click("resolveConflictsTool", form =>
             {
                 if (form is ResolveQuestionForm)
                 {
-                    Assert.Equal(2, Control<ListView>(form, "devicesListView").Items.Count);
+                    asked = Control<ListView>(form, "devicesListView").Items.Count;
                     Control<RadioButton>(form, "staticRadioButton").Checked = true;
                     Control<TextBox>(form, "startAddressTextBox").Text = "10.77.0.230";
                     Control<TextBox>(form, "endAddressTextBox").Text = "10.77.0.239";
@@ -229,6 +231,8 @@ namespace DiscoveryTool.Tests
                 return false;
             });
             Assert.True(null != results, string.Join("|", Ui.Messages) + " // " + string.Join(" / ", Devices.Instance.detectedDevices.Select(d => d.IpAddress + " " + d.MacAddress + " " + d.IsConflicted + " " + d.CurrentStatus + " " + d.IsVisibleFromNic)));
+            File.WriteAllText("/tmp/t5-res.txt", string.Join("\n", results.Select(r => string.Join(" | ", r))) + "\n" + string.Join("\n", Ui.Messages));
+            Assert.Equal(2, asked);
             Assert.Equal(2, results.Length);
             Assert.Equal(new[] { "02:77:00:00:02:0a", "02:77:00:00:02:0b" }, results.Select(r => r[1].Replace("-", ":").ToLowerInvariant()).OrderBy(m => m));
             var addresses = results.Select(r => string.IsNullOrEmpty(r[3]) ? r[2] : r[3]).ToArray();
