@@ -11,24 +11,29 @@
 #   stubs/netns.sh state IP           print a camera's state (GET /_stub/state, from dt-tool)
 #   stubs/netns.sh start              up + three cameras + the program (Xvfb, or $DISPLAY when it is a
 #                                     local display), then cleans up when the program exits
+# The namespace names come from DT_TOOL_NS and DT_CAM_NS (default dt-tool, dt-cam), so runs can go side by side.
 set -euo pipefail
 
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
-TOOL_NS=dt-tool
-CAM_NS=dt-cam
+TOOL_NS=${DT_TOOL_NS:-dt-tool}
+CAM_NS=${DT_CAM_NS:-dt-cam}
 TOOL_IF=dt-veth-t
 CAM_IF=dt-veth-c
 CAMERA_DLL=${CAMERA_DLL:-$ROOT/stubs/Camera/bin/Debug/net10.0/Camera.dll}
 TOOL_EXE=${TOOL_EXE:-$ROOT/001_DiscoveryTool/bin/Debug/net48/DiscoveryTool.exe}
 CAM_PID=
 
-exists() { ip netns list | grep -qw "$1"; }
+exists() { ip netns list | awk '{print $1}' | grep -qxF "$1"; }
 
 up() {
     if exists $TOOL_NS && exists $CAM_NS; then return 0; fi
     down
     ip netns add $TOOL_NS
     ip netns add $CAM_NS
+    # IPv6 on (cameras with ipv6=1 serve their link-local address), link-local addresses usable at once (no DAD wait).
+    for ns in $TOOL_NS $CAM_NS; do
+        ip netns exec $ns sysctl -qw net.ipv6.conf.all.disable_ipv6=0 net.ipv6.conf.default.disable_ipv6=0 net.ipv6.conf.default.accept_dad=0 2>/dev/null || true
+    done
     ip link add $TOOL_IF netns $TOOL_NS type veth peer name $CAM_IF netns $CAM_NS
     ip -n $TOOL_NS link set lo up
     ip -n $CAM_NS link set lo up
@@ -40,6 +45,8 @@ up() {
     ip -n $CAM_NS route add 224.0.0.0/4 dev $CAM_IF
     # A gateway inside the pair: dt-cam forwards nothing, so nothing leaves the two namespaces.
     ip -n $TOOL_NS route add default via 10.77.0.2
+    # IPv6: every address (a camera's link-local or manual one) is on the link.
+    ip -n $TOOL_NS -6 route add default dev $TOOL_IF 2>/dev/null || true
     # Each camera answers ARP only on its own interface (its own MAC); no reverse-path drops.
     ip netns exec $CAM_NS sysctl -qw net.ipv4.ip_forward=0 net.ipv4.conf.all.arp_ignore=1 net.ipv4.conf.all.arp_announce=2 \
         net.ipv4.conf.all.rp_filter=0 net.ipv4.conf.default.rp_filter=0
@@ -111,5 +118,5 @@ case "${1:-}" in
     cameras) shift; cameras "$@" ;;
     state) state "$2" ;;
     start) start ;;
-    *) sed -n '2,16p' "$0" >&2; exit 2 ;;
+    *) sed -n '2,15p' "$0" >&2; exit 2 ;;
 esac

@@ -19,6 +19,8 @@ public sealed class Camera
     public CameraState State;
     public IPAddress Active;
     public int ActivePrefix;
+    public IPAddress LinkLocal, Global6;        // IPv6 (Network.IPv6.Enabled=1): link-local of its interface, manual address
+    int global6Prefix;
     public string Status = "stopped";
     WebApplication web;
     Discovery discovery;
@@ -33,9 +35,16 @@ public sealed class Camera
     public bool DigestOnly => State["Security.SessionAuthentication"].Equals("Digest", StringComparison.OrdinalIgnoreCase);
     public bool HttpsOn => State["Network.Https.Enabled"] == "1";
     public bool HttpOn => State["Network.Http.Enabled"] == "1" || !HttpsOn;
-    public string BaseUri() => (HttpOn ? "http" : "https") + "://" + Active + "/";
-    public string ServiceUri(string service) => BaseUri() + "onvif/" + service;
-    public string FileUri(string name) => BaseUri() + "onvif/files/" + name;
+    /// <summary>The address for URIs: the one a request came to (IPv6 in brackets, without its scope), else Active.</summary>
+    public string Host(IPAddress via = null)
+    {
+        IPAddress a = via ?? Active;
+        return a.AddressFamily == AddressFamily.InterNetworkV6 ? "[" + new IPAddress(a.GetAddressBytes()) + "]" : a.ToString();
+    }
+    public string BaseUri(IPAddress via = null) => (HttpOn ? "http" : "https") + "://" + Host(via) + "/";
+    public string ServiceUri(string service, IPAddress via = null) => BaseUri(via) + "onvif/" + service;
+    public string FileUri(string name, IPAddress via = null) => BaseUri(via) + "onvif/files/" + name;
+    IEnumerable<IPAddress> Addresses => new[] { Active, LinkLocal, Global6 }.Where(a => a != null);
     string Metadata => string.Join(" ", State.Scopes(S).Select(x => x.Item)) + " " + ServiceUri("device_service");
 
     public async Task StartAsync()
@@ -62,13 +71,23 @@ public sealed class Camera
     async Task BringUp()
     {
         NetLink.AddAddress(S, Active, ActivePrefix);
+        if (State["Network.IPv6.Enabled"] == "1" && NetLink.Own(S))
+        {
+            LinkLocal = NetLink.LinkLocal(S);
+            NetLink.AddAddress(S, LinkLocal, 64);
+            if (State["Network.IPv6.Dhcp"] != "1" && IPAddress.TryParse(State["Network.IPv6.IPAddress"], out IPAddress manual))
+            {
+                global6Prefix = int.TryParse(State["Network.IPv6.PrefixLength"], out int p) ? p : 64;
+                NetLink.AddAddress(S, Global6 = manual, global6Prefix);
+            }
+        }
         await StartWeb();
         discovery = new Discovery(this);
         discovery.Start();
         Status = "up";
         advertised = Metadata;
         discovery.Hello();
-        State.AddLog("started at " + Active + "/" + ActivePrefix);
+        State.AddLog("started at " + string.Join(", ", Addresses));
         Console.WriteLine("READY " + S.Kind + " " + Active + " " + S.Mac + " " + S.Name);
     }
 
@@ -79,6 +98,8 @@ public sealed class Camera
         discovery.Stop();
         await StopWeb();
         NetLink.DelAddress(S, Active, ActivePrefix);
+        if (Global6 != null) NetLink.DelAddress(S, Global6, global6Prefix);
+        LinkLocal = Global6 = null;
     }
 
     async Task StartWeb()
@@ -91,8 +112,11 @@ public sealed class Camera
         b.WebHost.UseKestrel(o =>
         {
             o.Limits.MaxRequestBodySize = 512L << 20;
-            if (webHttp) o.Listen(Active, 80);
-            if (webHttps) o.Listen(Active, 443, l => l.UseHttps(cert));
+            foreach (IPAddress a in Addresses)
+            {
+                if (webHttp) o.Listen(a, 80);
+                if (webHttps) o.Listen(a, 443, l => l.UseHttps(cert));
+            }
         });
         b.WebHost.UseSockets(o => o.CreateBoundListenSocket = ep =>
         {
@@ -190,7 +214,7 @@ public sealed class Camera
     {
         CameraState fresh = CameraState.FactoryState(S);
         if (!hard)
-            foreach (var kv in State.Keys.Where(k => k.Key.StartsWith("Network.IPv4.")).ToList()) fresh.Keys[kv.Key] = kv.Value;
+            foreach (var kv in State.Keys.Where(k => k.Key.StartsWith("Network.IPv4.") || k.Key.StartsWith("Network.IPv6.")).ToList()) fresh.Keys[kv.Key] = kv.Value;
         fresh.Log.AddRange(State.Log);
         State = fresh;
         ScheduleReboot((hard ? "hard" : "soft") + " factory default");
@@ -241,7 +265,7 @@ public sealed class Camera
         if (path == "/_stub/state")
         {
             ctx.Response.ContentType = "application/json";
-            await ctx.Response.WriteAsync(State.ToJson(S, Active.ToString(), Status));
+            await ctx.Response.WriteAsync(State.ToJson(S, Active.ToString(), Addresses.Skip(1).Select(a => new IPAddress(a.GetAddressBytes()).ToString()), Status));
             return;
         }
         if (method == "POST" && (path == "/onvif/device_service" || path == "/onvif/media_service" || path == "/onvif/ptz_service") && S.IsOnvif)
@@ -326,7 +350,7 @@ public sealed class Camera
 /// <summary>The camera's own macvlan interface (its MAC) on the namespace's link, and its address.</summary>
 public static class NetLink
 {
-    static bool Own(CameraSettings s) => !s.Link.Equals("none", StringComparison.OrdinalIgnoreCase);
+    public static bool Own(CameraSettings s) => !s.Link.Equals("none", StringComparison.OrdinalIgnoreCase);
 
     public static void Create(CameraSettings s)
     {
@@ -336,6 +360,8 @@ public static class NetLink
         // Only the interface holding an address answers ARP for it, so each camera shows its own MAC.
         File.WriteAllText("/proc/sys/net/ipv4/conf/all/arp_ignore", "1");
         File.WriteAllText("/proc/sys/net/ipv4/conf/all/arp_announce", "2");
+        // No duplicate address detection: its IPv6 addresses are usable (bindable) at once.
+        if (s.Ipv6) File.WriteAllText($"/proc/sys/net/ipv6/conf/{s.InterfaceName}/accept_dad", "0");
         Ip($"link set {s.InterfaceName} up", false);
     }
 
@@ -346,12 +372,23 @@ public static class NetLink
 
     public static void AddAddress(CameraSettings s, IPAddress ip, int prefix)
     {
-        if (Own(s)) Ip($"addr add {ip}/{prefix} dev {s.InterfaceName}", false);
+        // IPv6: "replace", as the kernel may have made the link-local address already.
+        if (Own(s) && ip.AddressFamily == AddressFamily.InterNetworkV6) Ip($"-6 addr replace {new IPAddress(ip.GetAddressBytes())}/{prefix} dev {s.InterfaceName} nodad", false);
+        else if (Own(s)) Ip($"addr add {ip}/{prefix} dev {s.InterfaceName}", false);
     }
 
     public static void DelAddress(CameraSettings s, IPAddress ip, int prefix)
     {
-        if (Own(s)) Ip($"addr del {ip}/{prefix} dev {s.InterfaceName}", true);
+        if (Own(s)) Ip($"addr del {new IPAddress(ip.GetAddressBytes())}/{prefix} dev {s.InterfaceName}", true);
+    }
+
+    /// <summary>The EUI-64 link-local address of its MAC, scoped to its interface.</summary>
+    public static IPAddress LinkLocal(CameraSettings s)
+    {
+        byte[] m = Convert.FromHexString(s.MacHex);
+        byte[] a = { 0xfe, 0x80, 0, 0, 0, 0, 0, 0, (byte)(m[0] ^ 2), m[1], m[2], 0xff, 0xfe, m[3], m[4], m[5] };
+        int index = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces().First(n => n.Name == s.InterfaceName).GetIPProperties().GetIPv6Properties().Index;
+        return new IPAddress(a, index);
     }
 
     /// <summary>SO_BINDTODEVICE: the socket sends and hears only through the camera's interface.</summary>

@@ -70,6 +70,7 @@ public sealed class CameraState
         k["Network.IPv4.Gateway"] = s.Gateway;
         k["Network.IPv4.DNS"] = s.Dns;
         k["Network.IPv4.Dhcp"] = "0";
+        if (s.Ipv6) k["Network.IPv6.Enabled"] = "1";
         k["Security.SessionAuthentication"] = s.Auth == "basic" ? "Basic" : "Digest";
         st.Users.Add(new CameraUser { Name = s.User, Password = s.Password, Level = "Administrator" });
         if (s.Ptz)
@@ -335,7 +336,7 @@ public sealed class CameraState
         return refused;
     }
 
-    public string ToJson(CameraSettings s, string activeAddress, string status)
+    public string ToJson(CameraSettings s, string activeAddress, IEnumerable<string> activeIPv6, string status)
     {
         lock (Lock)
         {
@@ -345,7 +346,9 @@ public sealed class CameraState
                 kind = s.Kind,
                 status,
                 activeAddress,
+                activeIPv6,
                 urn = s.Urn,
+                mac = s.Mac,
                 keys = View(),
                 users = Users.Select(u => new { name = u.Name, password = u.Password, level = u.Level }),
                 scopes = Scopes(s).Select(x => x.Item),

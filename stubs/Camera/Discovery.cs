@@ -1,6 +1,6 @@
 // Stand-in camera: how a camera is found. ONVIF cameras: WS-Discovery on UDP 3702 (Probe ->
-// ProbeMatches, Resolve -> ResolveMatches, Hello and Bye to 239.255.255.250), answered from port
-// 3702. CGI cameras: the Scanport broadcast on UDP 8992 answered with the 88-byte reply.
+// ProbeMatches, Resolve -> ResolveMatches, Hello and Bye to 239.255.255.250, and to ff02::c with its
+// IPv6 XAddr when it has IPv6), answered from port 3702. CGI cameras: the Scanport broadcast on UDP 8992 answered with the 88-byte reply.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -11,7 +11,7 @@ namespace CameraStandIn;
 
 public sealed class Discovery
 {
-    static readonly IPAddress Group = IPAddress.Parse("239.255.255.250");
+    static readonly IPAddress Group = IPAddress.Parse("239.255.255.250"), Group6 = IPAddress.Parse("ff02::c");
     static readonly XNamespace Wsd2005 = "http://schemas.xmlsoap.org/ws/2005/04/discovery", Wsa2004 = "http://schemas.xmlsoap.org/ws/2004/08/addressing",
         Soap12 = "http://www.w3.org/2003/05/soap-envelope", NetWsdl = "http://www.onvif.org/ver10/network/wsdl", DevWsdl = "http://www.onvif.org/ver10/device/wsdl", Ext = "urn:camera-stand-in:discovery";
     static readonly long InstanceId = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
@@ -20,7 +20,8 @@ public sealed class Discovery
     readonly Camera cam;
     readonly List<Socket> sockets = new();
     readonly CancellationTokenSource stop = new();
-    Socket wsUnicast, scanUnicast;
+    Socket wsUnicast, wsUnicast6, scanUnicast;
+    IPEndPoint group6;
 
     public Discovery(Camera cam) { this.cam = cam; }
 
@@ -38,6 +39,15 @@ public sealed class Discovery
                 Listen(group, OnWsDiscovery);
             }
             catch (SocketException e) { Console.Error.WriteLine(cam.Active + ": no multicast: " + e.Message); }
+            if (cam.LinkLocal != null)
+            {
+                wsUnicast6 = Open(new IPEndPoint(cam.LinkLocal, 3702));
+                Listen(wsUnicast6, OnWsDiscovery);
+                group6 = new IPEndPoint(new IPAddress(Group6.GetAddressBytes(), cam.LinkLocal.ScopeId), 3702);
+                Socket s = Open(group6);
+                s.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.AddMembership, new IPv6MulticastOption(Group6, cam.LinkLocal.ScopeId));
+                Listen(s, OnWsDiscovery);
+            }
         }
         else
         {
@@ -56,7 +66,7 @@ public sealed class Discovery
 
     Socket Open(IPEndPoint at)
     {
-        var s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+        var s = new Socket(at.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
         s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
         NetLink.BindToDevice(s, cam.S);
         s.Bind(at);
@@ -72,7 +82,7 @@ public sealed class Discovery
             while (!stop.IsCancellationRequested)
             {
                 SocketReceiveFromResult r;
-                try { r = await s.ReceiveFromAsync(buffer, SocketFlags.None, new IPEndPoint(IPAddress.Any, 0), stop.Token); }
+                try { r = await s.ReceiveFromAsync(buffer, SocketFlags.None, new IPEndPoint(s.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any, 0), stop.Token); }
                 catch (Exception) when (stop.IsCancellationRequested) { return; }
                 catch (SocketException) { continue; }
                 try { handler(buffer[..r.ReceivedBytes], (IPEndPoint)r.RemoteEndPoint); }
@@ -130,14 +140,14 @@ public sealed class Discovery
         XNamespace wsd = body.Name.Namespace;
         if (body.Name.LocalName == "Probe" && Matches(body))
         {
-            var match = new XElement(wsd + "ProbeMatch", Metadata(wsa, wsd));
+            var match = new XElement(wsd + "ProbeMatch", Metadata(wsa, wsd, from));
             Send(Envelope(soap, wsa, wsd, "ProbeMatches", messageId?.Value, new XElement(wsd + "ProbeMatches", match)), from);
         }
         else if (body.Name.LocalName == "Resolve")
         {
             string address = body.Descendants().FirstOrDefault(e => e.Name.LocalName == "Address")?.Value.Trim();
             if (string.Equals(address, cam.S.Urn, StringComparison.OrdinalIgnoreCase))
-                Send(Envelope(soap, wsa, wsd, "ResolveMatches", messageId?.Value, new XElement(wsd + "ResolveMatches", new XElement(wsd + "ResolveMatch", Metadata(wsa, wsd)))), from);
+                Send(Envelope(soap, wsa, wsd, "ResolveMatches", messageId?.Value, new XElement(wsd + "ResolveMatches", new XElement(wsd + "ResolveMatch", Metadata(wsa, wsd, from)))), from);
         }
     }
 
@@ -161,12 +171,13 @@ public sealed class Discovery
         return true;
     }
 
-    object[] Metadata(XNamespace wsa, XNamespace wsd) => new object[]
+    /// <summary>The XAddr is on the prober's address family: IPv6 ones get the link-local address.</summary>
+    object[] Metadata(XNamespace wsa, XNamespace wsd, IPEndPoint to) => new object[]
     {
         new XElement(wsa + "EndpointReference", new XElement(wsa + "Address", cam.S.Urn)),
         new XElement(wsd + "Types", "dn:NetworkVideoTransmitter tds:Device"),
         new XElement(wsd + "Scopes", string.Join(" ", cam.State.Scopes(cam.S).Select(s => s.Item))),
-        new XElement(wsd + "XAddrs", cam.ServiceUri("device_service")),
+        new XElement(wsd + "XAddrs", cam.ServiceUri("device_service", to.AddressFamily == AddressFamily.InterNetworkV6 ? cam.LinkLocal : null)),
         new XElement(wsd + "MetadataVersion", cam.State.MetadataVersion),
         new XElement(Ext + "MACAddress", cam.S.Mac.ToUpperInvariant()),
     };
@@ -191,21 +202,24 @@ public sealed class Discovery
 
     void Send(string message, IPEndPoint to)
     {
-        try { wsUnicast.SendTo(Encoding.UTF8.GetBytes(message), to); }
+        try { (to.AddressFamily == AddressFamily.InterNetworkV6 ? wsUnicast6 : wsUnicast).SendTo(Encoding.UTF8.GetBytes(message), to); }
         catch (SocketException e) { Console.Error.WriteLine(cam.Active + ": send to " + to + " failed: " + e.Message); }
     }
+
+    IEnumerable<IPEndPoint> Groups => new[] { new IPEndPoint(Group, 3702), group6 }.Where(g => g != null);
 
     public void Hello()
     {
         if (!cam.S.IsOnvif) return;
-        Send(Envelope(Soap12, Wsa2004, Wsd2005, "Hello", null, new XElement(Wsd2005 + "Hello", Metadata(Wsa2004, Wsd2005))), new IPEndPoint(Group, 3702));
+        foreach (IPEndPoint to in Groups)
+            Send(Envelope(Soap12, Wsa2004, Wsd2005, "Hello", null, new XElement(Wsd2005 + "Hello", Metadata(Wsa2004, Wsd2005, to))), to);
     }
 
     public void Bye()
     {
         if (!cam.S.IsOnvif) return;
-        Send(Envelope(Soap12, Wsa2004, Wsd2005, "Bye", null, new XElement(Wsd2005 + "Bye", new XElement(Wsa2004 + "EndpointReference", new XElement(Wsa2004 + "Address", cam.S.Urn)))),
-             new IPEndPoint(Group, 3702));
+        foreach (IPEndPoint to in Groups)
+            Send(Envelope(Soap12, Wsa2004, Wsd2005, "Bye", null, new XElement(Wsd2005 + "Bye", new XElement(Wsa2004 + "EndpointReference", new XElement(Wsa2004 + "Address", cam.S.Urn)))), to);
     }
     #endregion
 }

@@ -28,6 +28,7 @@ public sealed class Onvif
     static readonly string[] PreAuth = { "GetSystemDateAndTime", "GetCapabilities" };
 
     readonly Camera cam;
+    IPAddress via;          // the camera's address the request came to: its URIs use it
     readonly List<(string Id, string Type, byte[] Data)> inAttachments = new();
     readonly List<(string Id, string Type, byte[] Data)> outAttachments = new();
     CameraState St => cam.State;
@@ -40,7 +41,7 @@ public sealed class Onvif
         await ctx.Request.Body.CopyToAsync(ms);
         byte[] body = ms.ToArray();
         string type = ctx.Request.ContentType ?? "";
-        var op = new Onvif(cam);
+        var op = new Onvif(cam) { via = ctx.Connection.LocalIpAddress };
         bool dime = type.StartsWith("application/dime", StringComparison.OrdinalIgnoreCase);
         byte[] envelope = body;
         if (type.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase))
@@ -206,37 +207,41 @@ public sealed class Onvif
                 bool Want(string c) => cats.Count == 0 || cats.Contains("All") || cats.Contains(c);
                 var caps = D("Capabilities");
                 if (Want("Device"))
-                    caps.Add(T("Device", T("XAddr", cam.ServiceUri("device_service")),
-                        T("Network", T("IPFilter", false), T("ZeroConfiguration", false), T("IPVersion6", false), T("DynDNS", false)),
+                    caps.Add(T("Device", T("XAddr", cam.ServiceUri("device_service", via)),
+                        T("Network", T("IPFilter", false), T("ZeroConfiguration", false), T("IPVersion6", St["Network.IPv6.Enabled"] == "1"), T("DynDNS", false)),
                         T("System", T("DiscoveryResolve", true), T("DiscoveryBye", true), T("RemoteDiscovery", false), T("SystemBackup", true),
                             T("SystemLogging", true), T("FirmwareUpgrade", true), T("SupportedVersions", T("Major", 2), T("Minor", 0)),
                             T("Extension", T("HttpFirmwareUpgrade", true), T("HttpSystemBackup", true), T("HttpSystemLogging", true), T("HttpSupportInformation", true))),
                         T("Security", T("TLS1.1", false), T("TLS1.2", cam.HttpsOn), T("OnboardKeyGeneration", false), T("AccessPolicyConfig", false),
                             T("X.509Token", false), T("SAMLToken", false), T("KerberosToken", false), T("RELToken", false))));
                 if (Want("Media"))
-                    caps.Add(T("Media", T("XAddr", cam.ServiceUri("media_service")),
+                    caps.Add(T("Media", T("XAddr", cam.ServiceUri("media_service", via)),
                         T("StreamingCapabilities", T("RTPMulticast", false), T("RTP_TCP", true), T("RTP_RTSP_TCP", true))));
                 if (Want("PTZ") && cam.S.Ptz)
-                    caps.Add(T("PTZ", T("XAddr", cam.ServiceUri("ptz_service"))));
+                    caps.Add(T("PTZ", T("XAddr", cam.ServiceUri("ptz_service", via))));
                 if (!caps.HasElements) throw new SoapFault(false, "ter:ActionNotSupported", "no such capability category");
                 return R(caps);
             }
             case "GetSystemUris":
-                return R(D("SystemLogUris", T("SystemLog", T("Type", "System"), T("Uri", cam.FileUri("log/system"))),
-                                            T("SystemLog", T("Type", "Access"), T("Uri", cam.FileUri("log/access")))),
-                         D("SupportInfoUri", cam.FileUri("support")), D("SystemBackupUri", cam.FileUri("backup")));
+                return R(D("SystemLogUris", T("SystemLog", T("Type", "System"), T("Uri", cam.FileUri("log/system", via))),
+                                            T("SystemLog", T("Type", "Access"), T("Uri", cam.FileUri("log/access", via)))),
+                         D("SupportInfoUri", cam.FileUri("support", via)), D("SystemBackupUri", cam.FileUri("backup", via)));
             case "GetNetworkInterfaces":
             {
                 bool dhcp = St["Network.IPv4.Dhcp"] == "1";
                 var prefixed = T(dhcp ? "FromDHCP" : "Manual", T("Address", St["Network.IPv4.IPAddress"]), T("PrefixLength", CameraState.MaskToPrefix(St["Network.IPv4.SubnetMask"])));
+                bool v6 = St["Network.IPv6.Enabled"] == "1";
+                var ipv6 = !v6 && !cam.S.Ipv6 ? null : T("IPv6", T("Enabled", v6), T("Config", T("DHCP", St["Network.IPv6.Dhcp"] == "1" ? "Auto" : "Off"),
+                    St["Network.IPv6.IPAddress"].Length > 0 ? T("Manual", T("Address", St["Network.IPv6.IPAddress"]), T("PrefixLength", St["Network.IPv6.PrefixLength"])) : null,
+                    cam.LinkLocal != null ? T("LinkLocal", T("Address", new IPAddress(cam.LinkLocal.GetAddressBytes())), T("PrefixLength", 64)) : null));
                 return R(D("NetworkInterfaces", new XAttribute("token", "eth0"), T("Enabled", true),
                     T("Info", T("Name", "eth0"), T("HwAddress", St["Network.MacAddress"]), T("MTU", 1500)),
-                    T("IPv4", T("Enabled", true), T("Config", prefixed, T("DHCP", dhcp)))));
+                    T("IPv4", T("Enabled", true), T("Config", prefixed, T("DHCP", dhcp))), ipv6));
             }
             case "SetNetworkInterfaces":
             {
                 if (V(req, "InterfaceToken") != "eth0") throw new SoapFault(true, "ter:InvalidNetworkInterface", "no network interface " + V(req, "InterfaceToken"));
-                XElement v4 = C(C(req, "NetworkInterface"), "IPv4");
+                XElement v4 = C(C(req, "NetworkInterface"), "IPv4"), v6 = C(C(req, "NetworkInterface"), "IPv6");
                 bool reboot = false;
                 lock (St.Lock)
                 {
@@ -253,8 +258,31 @@ public sealed class Onvif
                         St["Network.IPv4.IPAddress"] = ip;
                         St["Network.IPv4.SubnetMask"] = mask;
                     }
+                    if (v6 != null)
+                    {
+                        var set = new Dictionary<string, string>();
+                        if (V(v6, "Enabled") != null) set["Network.IPv6.Enabled"] = B(V(v6, "Enabled")) ? "1" : "0";
+                        if (V(v6, "DHCP") != null) set["Network.IPv6.Dhcp"] = V(v6, "DHCP") == "Off" ? "0" : "1";
+                        XElement manual6 = C(v6, "Manual");
+                        if (manual6 != null)
+                        {
+                            string ip = V(manual6, "Address");
+                            if (!IPAddress.TryParse(ip, out IPAddress parsed) || parsed.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
+                                throw new SoapFault(true, "ter:InvalidIPv6Address", "not an IPv6 address: " + ip);
+                            int prefix = int.Parse(V(manual6, "PrefixLength") ?? "64");
+                            if (prefix < 1 || prefix > 128) throw new SoapFault(true, "ter:InvalidIPv6Address", "bad prefix length " + prefix);
+                            set["Network.IPv6.IPAddress"] = ip;
+                            set["Network.IPv6.PrefixLength"] = prefix.ToString();
+                        }
+                        foreach (var kv in set)
+                        {
+                            reboot |= St[kv.Key] != kv.Value;
+                            St[kv.Key] = kv.Value;
+                        }
+                    }
                 }
-                St.AddLog("network interface set: " + St["Network.IPv4.IPAddress"] + " mask " + St["Network.IPv4.SubnetMask"] + " dhcp " + St["Network.IPv4.Dhcp"]);
+                St.AddLog("network interface set: " + St["Network.IPv4.IPAddress"] + " mask " + St["Network.IPv4.SubnetMask"] + " dhcp " + St["Network.IPv4.Dhcp"]
+                          + (v6 == null ? "" : "; IPv6 " + (St["Network.IPv6.Enabled"] == "1" ? "on " : "off ") + St["Network.IPv6.IPAddress"] + "/" + St["Network.IPv6.PrefixLength"] + " dhcp " + St["Network.IPv6.Dhcp"]));
                 return R(D("RebootNeeded", reboot));
             }
             case "GetHostname":
@@ -275,6 +303,7 @@ public sealed class Onvif
             {
                 var info = D("DNSInformation", T("FromDHCP", St["Network.IPv4.Dhcp"] == "1"));
                 if (St["Network.IPv4.DNS"].Length > 0) info.Add(T("DNSManual", T("Type", "IPv4"), T("IPv4Address", St["Network.IPv4.DNS"])));
+                if (St["Network.IPv6.DNS"].Length > 0) info.Add(T("DNSManual", T("Type", "IPv6"), T("IPv6Address", St["Network.IPv6.DNS"])));
                 return R(info);
             }
             case "SetDNS":
@@ -282,22 +311,31 @@ public sealed class Onvif
                 var servers = All(req, "DNSManual").Select(d => V(d, "IPv4Address")).Where(a => !string.IsNullOrEmpty(a)).ToList();
                 foreach (string a in servers)
                     if (!IPAddress.TryParse(a, out _)) throw new SoapFault(true, "ter:InvalidIPv4Address", "not an IPv4 address: " + a);
+                var servers6 = All(req, "DNSManual").Select(d => V(d, "IPv6Address")).Where(a => !string.IsNullOrEmpty(a)).ToList();
+                foreach (string a in servers6)
+                    if (!IPAddress.TryParse(a, out IPAddress p) || p.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6) throw new SoapFault(true, "ter:InvalidIPv6Address", "not an IPv6 address: " + a);
                 St["Network.IPv4.DNS"] = servers.FirstOrDefault() ?? "";
-                St.AddLog("DNS set to " + St["Network.IPv4.DNS"]);
+                St["Network.IPv6.DNS"] = servers6.FirstOrDefault() ?? "";
+                St.AddLog("DNS set to " + string.Join(" ", new[] { St["Network.IPv4.DNS"], St["Network.IPv6.DNS"] }.Where(x => x.Length > 0)));
                 return R();
             }
             case "GetNetworkDefaultGateway":
             {
                 var gw = D("NetworkGateway");
                 if (St["Network.IPv4.Gateway"].Length > 0) gw.Add(T("IPv4Address", St["Network.IPv4.Gateway"]));
+                if (St["Network.IPv6.Gateway"].Length > 0) gw.Add(T("IPv6Address", St["Network.IPv6.Gateway"]));
                 return R(gw);
             }
             case "SetNetworkDefaultGateway":
             {
                 string gw = All(req, "IPv4Address").Select(x => x.Value.Trim()).FirstOrDefault() ?? "";
                 if (gw.Length > 0 && !IPAddress.TryParse(gw, out _)) throw new SoapFault(true, "ter:InvalidGatewayAddress", "not an IPv4 address: " + gw);
+                string gw6 = All(req, "IPv6Address").Select(x => x.Value.Trim()).FirstOrDefault() ?? "";
+                if (gw6.Length > 0 && (!IPAddress.TryParse(gw6, out IPAddress p6) || p6.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6))
+                    throw new SoapFault(true, "ter:InvalidGatewayAddress", "not an IPv6 address: " + gw6);
                 St["Network.IPv4.Gateway"] = gw;
-                St.AddLog("gateway set to " + gw);
+                St["Network.IPv6.Gateway"] = gw6;
+                St.AddLog("gateway set to " + string.Join(" ", new[] { gw, gw6 }.Where(x => x.Length > 0)));
                 return R();
             }
             case "GetNTP":
@@ -445,9 +483,9 @@ public sealed class Onvif
                 return R(D("Message", "Firmware " + St["System.Version.Firmware"] + " installed; rebooting"));
             }
             case "StartFirmwareUpgrade":
-                return R(D("UploadUri", cam.FileUri("firmware")), D("UploadDelay", "PT1S"), D("ExpectedDownTime", "PT" + cam.S.RebootSeconds + "S"));
+                return R(D("UploadUri", cam.FileUri("firmware", via)), D("UploadDelay", "PT1S"), D("ExpectedDownTime", "PT" + cam.S.RebootSeconds + "S"));
             case "StartSystemRestore":
-                return R(D("UploadUri", cam.FileUri("restore")), D("ExpectedDownTime", "PT" + cam.S.RebootSeconds + "S"));
+                return R(D("UploadUri", cam.FileUri("restore", via)), D("ExpectedDownTime", "PT" + cam.S.RebootSeconds + "S"));
         }
         throw new SoapFault(false, "ter:ActionNotSupported", "operation not supported: tds:" + name);
     }
@@ -506,13 +544,13 @@ public sealed class Onvif
             {
                 int stream = ProfileStream(V(req, "ProfileToken"));
                 if (St["Network.Rtsp.Enabled"] != "1") throw new SoapFault(false, "ter:StreamingNotSupported", "RTSP is disabled");
-                return R(new XElement(TRT + "MediaUri", T("Uri", "rtsp://" + cam.Active + ":" + St["Network.Rtsp.Port"] + "/stream" + stream),
+                return R(new XElement(TRT + "MediaUri", T("Uri", "rtsp://" + cam.Host(via) + ":" + St["Network.Rtsp.Port"] + "/stream" + stream),
                     T("InvalidAfterConnect", false), T("InvalidAfterReboot", false), T("Timeout", "PT0S")));
             }
             case "GetSnapshotUri":
             {
                 int stream = ProfileStream(V(req, "ProfileToken"));
-                return R(new XElement(TRT + "MediaUri", T("Uri", cam.BaseUri() + "snapshot/" + stream + ".png"),
+                return R(new XElement(TRT + "MediaUri", T("Uri", cam.BaseUri(via) + "snapshot/" + stream + ".png"),
                     T("InvalidAfterConnect", false), T("InvalidAfterReboot", false), T("Timeout", "PT0S")));
             }
         }

@@ -23,7 +23,7 @@ public static class Program
             }
             else
             {
-                Console.Error.WriteLine("usage: Camera [--config file.ini] [--camera key=value ...]...\n  keys: ip mac gateway dns kind(onvif|cgi) model name manufacturer productcode firmware serial\n        user password auth(basic|digest) iapi(3|2) ptz urn hostname link reboot hseries machinecode oem");
+                Console.Error.WriteLine("usage: Camera [--config file.ini] [--camera key=value ...]...\n  keys: ip mac gateway dns kind(onvif|cgi) model name manufacturer productcode firmware serial\n        user password auth(basic|digest) iapi(3|2) ptz ipv6 urn hostname link reboot hseries machinecode oem");
                 return 2;
             }
         }

@@ -22,6 +22,7 @@ public sealed class CameraSettings
     public string Auth = "digest";          // iAPI authentication: basic or digest
     public int IapiVersion = 3;             // 3: /iAPI/*.cgi, 2: /cgi-bin/admin/*.cgi
     public bool Ptz;
+    public bool Ipv6;                       // Network.IPv6.Enabled at factory: served on the link-local address of its interface
     public string Urn;
     public string Hostname;
     public string Link = "dt-veth-c";       // parent of the camera's own macvlan interface; "none": use the address as it is
@@ -58,6 +59,7 @@ public sealed class CameraSettings
             case "auth": Auth = value.ToLowerInvariant(); break;
             case "iapi": IapiVersion = int.Parse(value); break;
             case "ptz": Ptz = value == "1" || value.Equals("yes", StringComparison.OrdinalIgnoreCase) || value.Equals("true", StringComparison.OrdinalIgnoreCase); break;
+            case "ipv6": Ipv6 = value == "1"; break;
             case "urn": Urn = value; break;
             case "hostname": Hostname = value; break;
             case "link": Link = value; break;

@@ -26,7 +26,7 @@ namespace DiscoveryTool.Tests
 
         public BulkJobsFixture()
         {
-            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/t4-trace.log")); System.Diagnostics.Trace.AutoFlush = true; // DEBUG
+            if (null != Environment.GetEnvironmentVariable("T4_TRACE")) { System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/t4-trace.log")); System.Diagnostics.Trace.AutoFlush = true; } // DEBUG
             foreach (string ip in new[] { Lobby, Stairs, Gate })
             {
                 Device device = DeviceControl.Instance.GetDevice(ip, Cameras.State(ip, "mac"), Cameras.Nic);
@@ -159,8 +159,10 @@ namespace DiscoveryTool.Tests
         {
             string file = Path.Combine(Path.GetTempPath(), "request-" + Guid.NewGuid().ToString("N"));
             List<string[]> summary = null, details = null;
+            var seen = new List<string>(); // DEBUG
             Ui.Answer = form =>
             {
+                seen.Add(form.GetType().Name + form.DialogResult); // DEBUG
                 if (form is SaveLicenseRequestForm)
                 {
                     Ui.Field<TextBox>(form, "fileNameTextBox").Text = file;
@@ -185,7 +187,7 @@ namespace DiscoveryTool.Tests
             };
             var licensing = Open(() => new BulkCameraLicensingForm(f.All, false));
             ListView devices = Ui.Field<ListView>(licensing, "DeviceListViewCollection");
-            Assert.True(Ui.Until(() => Ui.Run(() => 3 == devices.Items.Count && !Ui.Field<System.ComponentModel.BackgroundWorker>(licensing, "backgroundWorker_AddDevice").IsBusy), 60), "the cameras are read" + Ui.Run(() => devices.Items.Count + " " + Ui.Field<System.ComponentModel.BackgroundWorker>(licensing, "backgroundWorker_AddDevice").IsBusy)); // DEBUG
+            Assert.True(Ui.Until(() => Ui.Run(() => 3 == devices.Items.Count && !Ui.Field<Thread>(licensing, "wait_thread").IsAlive), 60), "the cameras are read" + Ui.Run(() => devices.Items.Count + " " + Ui.Field<System.ComponentModel.BackgroundWorker>(licensing, "backgroundWorker_AddDevice").IsBusy)); // DEBUG
             // Group of each camera (the CGI cameras speak iAPI3 and have an analytics engine) and its licence state (none).
             var groups = Ui.Run(() => devices.Items.Cast<ListViewItem>().ToDictionary(i => i.SubItems[2].Text, i => i.Group.Header + "|" + i.SubItems[4].Text));
             string supported = Resources.GetString("BULK_CONFIGURATION_GROUP_SUPPORTED");
@@ -194,7 +196,7 @@ namespace DiscoveryTool.Tests
             Assert.StartsWith(Resources.GetString("BULK_LICENSING_GROUP_UNSUPPORTED"), groups[BulkJobsFixture.Lobby]);
 
             Ui.Run(() => Ui.Field<Button>(licensing, "btn_GenerateLRF").PerformClick());
-            Assert.True(Ui.Until(() => null != details, 60), "the summary and its details open: " + string.Join(" | ", Ui.Messages) + Ui.Run(() => string.Join(";", Application.OpenForms.Cast<Form>().Select(x => x.GetType().Name + x.Visible + x.Modal)) + Ui.Run(() => " en=" + licensing.Enabled + " btn=" + Ui.Field<Button>(licensing, "btn_GenerateLRF").Enabled + " cansel=" + Ui.Field<Button>(licensing, "btn_GenerateLRF").CanSelect + " busy=" + Ui.Field<System.ComponentModel.BackgroundWorker>(licensing, "bgWorker_GenerateLicenseRequest").IsBusy))); // DEBUG
+            Assert.True(Ui.Until(() => null != details, 60), "the summary and its details open: " + string.Join(" | ", Ui.Messages) + Ui.Run(() => string.Join(";", Application.OpenForms.Cast<Form>().Select(x => x.GetType().Name + x.Visible + x.Modal)) + Ui.Run(() => " en=" + licensing.Enabled + " btn=" + Ui.Field<Button>(licensing, "btn_GenerateLRF").Enabled + " cansel=" + Ui.Field<Button>(licensing, "btn_GenerateLRF").CanSelect + " busy=" + Ui.Field<System.ComponentModel.BackgroundWorker>(licensing, "bgWorker_GenerateLicenseRequest").IsBusy) + " seen=" + string.Join(",", seen) + " groups=" + Ui.Run(() => string.Join(",", devices.Items.Cast<ListViewItem>().Select(i => i.Group == null ? "null" : i.Group.ToString()))))); // DEBUG
 
             var request = System.Xml.Linq.XDocument.Load(file + ".xml");
             File.Delete(file + ".xml");

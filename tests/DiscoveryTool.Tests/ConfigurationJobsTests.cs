@@ -37,6 +37,7 @@ namespace DiscoveryTool.Tests
         static ConfigurationJobsTests()
         {
             // The program reads TimeZones.xml from its entry assembly (DiscoveryTool.exe); here that is the test runner.
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/tests3/trace.log")); System.Diagnostics.Trace.AutoFlush = true;
             typeof(DiscoveryHelper).GetProperty("AllTimeZoneHelpers").SetValue(null, DiscoveryHelper.TimeZoneHelperCollection.FromEmbeddedResource(typeof(Device).Assembly, null));
         }
 

@@ -96,7 +96,7 @@ namespace DiscoveryTool.Tests
         public static readonly List<string> Messages = new List<string>();
         public static Func<Form, bool> Answer;
         public static Func<string, DialogResult> Reply;
-        /// <summary>Exceptions a handler let out into the message loop (Mono would show a modal dialog for each).</summary>
+        /// <summary>Exceptions a handler let out into the message loop (Mono would show a modal dialog for each) or Answer threw.</summary>
         public static readonly List<Exception> Errors = new List<Exception>();
         static readonly Control marshal = Start();
 
@@ -136,7 +136,19 @@ namespace DiscoveryTool.Tests
                 {
                     lock (Messages) Messages.Add((string)text.GetValue(form));
                 }
-                if (null != Answer && Answer(form))
+                bool done;
+                try
+                {
+                    done = null != Answer && Answer(form);
+                }
+                catch (Exception e)
+                {
+                    // A failing answer closes the form, so that the handler and the run go on.
+                    lock (Errors) Errors.Add(e);
+                    form.Close();
+                    done = true;
+                }
+                if (done)
                 {
                     answered.Add(form);
                 }

@@ -285,9 +285,10 @@ namespace DiscoveryTool.Tests
             });
             Assert.Empty(Ui.Messages);
             Assert.Contains(NetworkJobsFixture.Shed, notes);
-            Assert.True(Ui.Until(() => null != w.Row(NetworkJobsFixture.Shed), 20), "added to the list");
+            // The row comes at once; its name and model when the new device has been read.
+            Assert.True(Ui.Until(() => "Shed" == (w.Row(NetworkJobsFixture.Shed) ?? new string[2])[1], 30), string.Join("|", w.Row(NetworkJobsFixture.Shed) ?? new string[0]));
             string[] row = w.Row(NetworkJobsFixture.Shed);
-            Assert.Equal("Shed", row[1]);
+            Assert.Equal("IPC-2000", row[4]);
             Assert.Equal(Cameras.State(NetworkJobsFixture.Shed, "mac").Replace(":", "").ToUpperInvariant(), row[8].Replace(":", "").Replace("-", "").ToUpperInvariant());
         }
     }
@@ -317,7 +318,9 @@ namespace DiscoveryTool.Tests
                 {
                     ListView list = Ui.Field<ListView>(form, "devicesListView");
                     Func<ListViewItem> row = () => Ui.Run(() => list.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[3].Text == Camera));
-                    Assert.True(Ui.Until(() => null != row(), 90), "the search lists the camera of the other subnet");
+                    Assert.True(Ui.Until(() => null != row(), 90), "the search lists the camera of the other subnet: "
+                        + string.Join("; ", Ui.Run(() => list.Items.Cast<ListViewItem>().Select(i => i.SubItems[3].Text).ToList()))
+                        + " / " + string.Join("; ", Devices.Instance.detectedDevices.Select(d => d.IpAddress + " " + d.ReadyForDisplay + " " + d.DeviceType)));
                     Ui.Run(() => { list.SelectedItems.Clear(); row().Selected = true; });
                     lock (Ui.Messages) Ui.Messages.Clear();
                     Ui.Run(() => Ui.Field<ToolStripItem>(form, "addForeignSubnetToolStripMenuItem").PerformClick());

@@ -27,6 +27,7 @@ namespace DiscoveryTool.Tests
 
         public ToolJobsFixture()
         {
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/t5-trace.log")); System.Diagnostics.Trace.AutoFlush = true;
             Form = Ui.Run(() => { var form = new DiscoveryToolForm { SearchCgi = true }; form.Show(); return form; });
             Assert.True(Ui.Until(() => new[] { Atrium, Twin, Auto, Listed }.All(ip => null != Row(ip)), 90), "the first search lists the cameras");
         }
