@@ -77,7 +77,11 @@ namespace DiscoveryTool
                             isFirstParameterAddedToTemplateList = true;
                             // The default placeholder entry is removed from the key list once,
                             // when the first real parameter is added.
+                            // Mono raises SelectedIndexChanged for this removal with the item before the selected
+                            // one as SelectedItem, which would show that item's value control: keep it quiet.
+                            comboBox_iAPIKey.SelectedIndexChanged -= comboBox_iAPIKey_SelectedIndexChanged;
                             comboBox_iAPIKey.Items.Remove(Resources.BULK_CONFIGURATION_DEFAULT_PARAMETER);
+                            comboBox_iAPIKey.SelectedIndexChanged += comboBox_iAPIKey_SelectedIndexChanged;
                         }
 
                         var lv = new ListViewItem();

@@ -343,7 +343,8 @@ namespace DiscoveryTool
             string fileName = "";
             string folderName = "";
             fileName = Path.GetFileName(templateFullPath);
-            folderName = Path.GetDirectoryName(templateFullPath);
+            // Under Mono a Windows path is one file name in the working folder: take the folder of its full path.
+            folderName = Path.GetDirectoryName(Path.GetFullPath(templateFullPath));
             try
             {
                 List<string> tempList = new List<string>();
@@ -412,7 +413,7 @@ namespace DiscoveryTool
 
                 if (Directory.Exists(folderName))
                 {
-                    using (System.IO.StreamWriter file = new System.IO.StreamWriter(folderName + "\\" + fileName))
+                    using (System.IO.StreamWriter file = new System.IO.StreamWriter(Path.Combine(folderName, fileName)))
                     {
                         foreach (string str in tempList)
                         {
@@ -530,15 +531,18 @@ namespace DiscoveryTool
                 // Display names start with "(UTC)" (5 characters) or "(UTC+hh:mm)" (11
                 // characters), and the rest after the following space becomes the tooltip. For
                 // example, "(UTC+01:00) Amsterdam" splits into "(UTC+01:00)" and "Amsterdam".
-                if (tzi.DisplayName.Substring(0, 5) == "(UTC)")
+                // Mono's DisplayName is only an abbreviation ("EST", "-11"); read "(UTC-05:00) America/New_York" there.
+                string zoneName = tzi.DisplayName.StartsWith("(") ? tzi.DisplayName
+                    : string.Format("(UTC{0}{1:hh\\:mm}) {2}", tzi.BaseUtcOffset < TimeSpan.Zero ? "-" : "+", tzi.BaseUtcOffset, tzi.Id);
+                if (zoneName.Substring(0, 5) == "(UTC)")
                 {
-                    previousTemp = tzi.DisplayName.Substring(0, 5);
-                    nextTemp = tzi.DisplayName.Substring(6);
+                    previousTemp = zoneName.Substring(0, 5);
+                    nextTemp = zoneName.Substring(6);
                 }
                 else
                 {
-                    previousTemp = tzi.DisplayName.Substring(0, 11);
-                    nextTemp = tzi.DisplayName.Substring(12);
+                    previousTemp = zoneName.Substring(0, 11);
+                    nextTemp = zoneName.Substring(12);
                 }
 
                 displayName.Add(previousTemp);
@@ -581,13 +585,14 @@ namespace DiscoveryTool
                     Directory.CreateDirectory(TEMPLATEPATH);
                 }
 
-                string[] files = Directory.GetFiles(TEMPLATEPATH, "*.txt");
+                // Under Mono the templates are files named TEMPLATEPATH + name in the working folder.
+                string[] files = Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(TEMPLATEPATH + "x")), Path.GetFileName(TEMPLATEPATH + "*.txt"));
 
                 if (files != null)
                 {
                     foreach (string value in files)
                     {
-                        tempVar = Path.GetFileNameWithoutExtension(value);
+                        tempVar = Path.GetFileNameWithoutExtension(value.Replace('\\', Path.DirectorySeparatorChar));
                         if (tempVar == DEFAULT_TEMPLATE_HIGH_RES || tempVar == DEFAULT_TEMPLATE_LOW_RES || tempVar == DEFAULT_TEMPLATE_SECURE)
                         {
                             customStartingList.Add(tempVar);

@@ -764,13 +764,14 @@ namespace DiscoveryTool
                             this.SaveIAPITemplate(form.GetTemplateName());
                             // The saved name may carry an extension, so it is removed to match the
                             // names stored in templateFileNames.
-                            this.templateFileNames.Add(Path.GetFileNameWithoutExtension(form.GetTemplateName()));
+                            // Under Mono a Windows path is not split at its backslashes: read the name as Windows does.
+                            this.templateFileNames.Add(Path.GetFileNameWithoutExtension(form.GetTemplateName().Replace('\\', Path.DirectorySeparatorChar)));
                             for (int i = 0; i < this.comboBox_SelectTemplate.Items.Count; i++)
                             {
                                 if (this.comboBox_SelectTemplate.Items[i].ToString() == Properties.Resources.BROWSE_OPTION)
                                 {
                                     // Insert a new item into the comboBox_SelectTemplate with the template file name.
-                                    this.comboBox_SelectTemplate.Items.Insert(i, Path.GetFileNameWithoutExtension(form.GetTemplateName()));
+                                    this.comboBox_SelectTemplate.Items.Insert(i, Path.GetFileNameWithoutExtension(form.GetTemplateName().Replace('\\', Path.DirectorySeparatorChar)));
 
                                     // Load all the settings for the newly imported file.
                                     this.comboBox_SelectTemplate.SelectedIndex = i;

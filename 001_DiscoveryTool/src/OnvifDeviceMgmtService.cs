@@ -53,7 +53,7 @@ namespace DiscoveryTool
             int result;
             using (new DiscoveryHelper.OptionalArpTableLock(device))
             {
-                result = call();
+                result = System.Threading.Tasks.Task.Run(call).GetAwaiter().GetResult(); // Mono: a WCF call on the UI thread can wait on its SynchronizationContext until it times out
             }
             if (0 != result)
             {

@@ -300,6 +300,8 @@ namespace TORLEVO.Enterprise
                 if (uri.Scheme.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                 {
                     ServicePoint servicePoint = ServicePointManager.FindServicePoint(uri);
+                    // Mono 6.8 at times never completes a request whose reply follows a "100 Continue" (60 s timeout): no Expect header.
+                    servicePoint.Expect100Continue = false;
                     IPAddress local = _nic;
                     int port = _port;
                     servicePoint.BindIPEndPointDelegate = !bind ? (BindIPEndPoint)null :

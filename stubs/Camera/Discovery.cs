@@ -1,6 +1,7 @@
 // Stand-in camera: how a camera is found. ONVIF cameras: WS-Discovery on UDP 3702 (Probe ->
-// ProbeMatches, Resolve -> ResolveMatches, Hello and Bye to 239.255.255.250, and to ff02::c with its
-// IPv6 XAddr when it has IPv6), answered from port 3702. CGI cameras: the Scanport broadcast on UDP 8992 answered with the 88-byte reply.
+// ProbeMatches, Resolve -> ResolveMatches, Hello and Bye to 239.255.255.250, and to ff02::c with
+// its IPv6 XAddr when it has IPv6), answered from port 3702. CGI cameras: the Scanport broadcast
+// on UDP 8992 answered with the 88-byte reply.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;

@@ -86,11 +86,28 @@ namespace DiscoveryTool.Tests
             return list.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToList();
         }
 
-        static string Log(string ip)
+        /// <summary>The camera's state (keys and log) as text, over HTTP or (https) over HTTPS with its self-made certificate.</summary>
+        static string Log(string ip, bool https = false)
         {
-            using (var web = new WebClient())
+            var request = (HttpWebRequest)WebRequest.Create((https ? "https://" : "http://") + ip + "/_stub/state");
+            request.Timeout = 5000;
+            request.ServerCertificateValidationCallback = (s, c, ch, e) => true;
+            using (var reader = new StreamReader(request.GetResponse().GetResponseStream()))
             {
-                return web.DownloadString("http://" + ip + "/_stub/state");
+                return reader.ReadToEnd();
+            }
+        }
+
+        /// <summary>The state, or null while the camera does not answer that way.</summary>
+        static string TryLog(string ip, bool https = false)
+        {
+            try
+            {
+                return Log(ip, https);
+            }
+            catch (WebException)
+            {
+                return null;
             }
         }
 
@@ -159,10 +176,8 @@ namespace DiscoveryTool.Tests
         {
             string file = Path.Combine(Path.GetTempPath(), "request-" + Guid.NewGuid().ToString("N"));
             List<string[]> summary = null, details = null;
-            var seen = new List<string>(); // DEBUG
             Ui.Answer = form =>
             {
-                seen.Add(form.GetType().Name + form.DialogResult); // DEBUG
                 if (form is SaveLicenseRequestForm)
                 {
                     Ui.Field<TextBox>(form, "fileNameTextBox").Text = file;
@@ -187,7 +202,7 @@ namespace DiscoveryTool.Tests
             };
             var licensing = Open(() => new BulkCameraLicensingForm(f.All, false));
             ListView devices = Ui.Field<ListView>(licensing, "DeviceListViewCollection");
-            Assert.True(Ui.Until(() => Ui.Run(() => 3 == devices.Items.Count && !Ui.Field<Thread>(licensing, "wait_thread").IsAlive), 60), "the cameras are read" + Ui.Run(() => devices.Items.Count + " " + Ui.Field<System.ComponentModel.BackgroundWorker>(licensing, "backgroundWorker_AddDevice").IsBusy)); // DEBUG
+            Assert.True(Ui.Until(() => Ui.Run(() => 3 == devices.Items.Count && !Ui.Field<Thread>(licensing, "wait_thread").IsAlive), 60), "the cameras are read");
             // Group of each camera (the CGI cameras speak iAPI3 and have an analytics engine) and its licence state (none).
             var groups = Ui.Run(() => devices.Items.Cast<ListViewItem>().ToDictionary(i => i.SubItems[2].Text, i => i.Group.Header + "|" + i.SubItems[4].Text));
             string supported = Resources.GetString("BULK_CONFIGURATION_GROUP_SUPPORTED");
@@ -196,7 +211,7 @@ namespace DiscoveryTool.Tests
             Assert.StartsWith(Resources.GetString("BULK_LICENSING_GROUP_UNSUPPORTED"), groups[BulkJobsFixture.Lobby]);
 
             Ui.Run(() => Ui.Field<Button>(licensing, "btn_GenerateLRF").PerformClick());
-            Assert.True(Ui.Until(() => null != details, 60), "the summary and its details open: " + string.Join(" | ", Ui.Messages) + Ui.Run(() => string.Join(";", Application.OpenForms.Cast<Form>().Select(x => x.GetType().Name + x.Visible + x.Modal)) + Ui.Run(() => " en=" + licensing.Enabled + " btn=" + Ui.Field<Button>(licensing, "btn_GenerateLRF").Enabled + " cansel=" + Ui.Field<Button>(licensing, "btn_GenerateLRF").CanSelect + " busy=" + Ui.Field<System.ComponentModel.BackgroundWorker>(licensing, "bgWorker_GenerateLicenseRequest").IsBusy) + " seen=" + string.Join(",", seen) + " groups=" + Ui.Run(() => string.Join(",", devices.Items.Cast<ListViewItem>().Select(i => i.Group == null ? "null" : i.Group.ToString()))))); // DEBUG
+            Assert.True(Ui.Until(() => null != details, 60), "the summary and its details open: " + string.Join(" | ", Ui.Messages));
 
             var request = System.Xml.Linq.XDocument.Load(file + ".xml");
             File.Delete(file + ".xml");
@@ -208,6 +223,209 @@ namespace DiscoveryTool.Tests
             Assert.Equal(2, summary.Count);
             Assert.All(summary, r => Assert.Equal(success, r[3]));
             Assert.NotEmpty(details);
+        }
+
+        /// <summary>Bulk configuration with its device list read (the two CGI cameras supported, the ONVIF one not).</summary>
+        BulkCameraConfigurationForm OpenBulkConfiguration()
+        {
+            var form = Open(() => new BulkCameraConfigurationForm(f.All, false));
+            ListView list = Ui.Field<ListView>(form, "DeviceListViewCollection");
+            Assert.True(Ui.Until(() => Ui.Run(() => 3 == list.Items.Count), 30), "the cameras are listed");
+            return form;
+        }
+
+        /// <summary>Picks a setting and its value and adds it to the template (the Add button).</summary>
+        static void AddSetting(Form form, string key, string value)
+        {
+            Ui.Run(() =>
+            {
+                Ui.Field<ComboBox>(form, "comboBox_iAPIKey").SelectedItem = Resources.GetString(key);
+                TextBox text = Ui.Field<TextBox>(form, "txtBox_iAPIValue");
+                ComboBox values = Ui.Field<ComboBox>(form, "comboBox_iAPIValue");
+                if (text.Visible)
+                {
+                    text.Text = value;
+                }
+                else
+                {
+                    values.SelectedIndex = values.Items.Cast<object>().Select(o => o.ToString()).ToList().IndexOf(value);
+                }
+                Ui.Field<Button>(form, "btn_Add_iAPIcmd").PerformClick();
+            });
+        }
+
+        static List<string[]> Template(Form form)
+        {
+            return Ui.Run(() => Rows(Ui.Field<ListView>(form, "listView_iAPIcmds")));
+        }
+
+        [Fact]
+        public void BulkConfiguration_AppliesTheSettingsToTheSupportedCamerasAndReportsEach()
+        {
+            List<string[]> summary = null, details = null;
+            string unsaved = Resources.GetString("MESSAGE_TEMPLATE_UNSAVED_CHANGES_DESCRIPTION");
+            // Apply: Yes to the confirmation; the unsaved template is not kept.
+            Ui.Reply = text => text == unsaved ? DialogResult.No : DialogResult.Yes;
+            Ui.Answer = form =>
+            {
+                if (form is BulkConfigurationSummaryForm)
+                {
+                    if (Ui.Field<System.Windows.Forms.Timer>(form, "timer1").Enabled)
+                    {
+                        return false;
+                    }
+                    ListView list = Ui.Field<ListView>(form, "DeviceList_ListView");
+                    summary = Rows(list);
+                    list.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == BulkJobsFixture.Stairs).Selected = true;
+                    Post(form, () => { Ui.Field<Button>(form, "btn_DisplayDetailedReport").PerformClick(); form.Close(); });
+                    return true;
+                }
+                if (form is BulkConfigurationDetailedReportForm)
+                {
+                    details = Rows(Ui.Field<ListView>(form, "listView_Output"));
+                    form.Close();
+                    return true;
+                }
+                return false;
+            };
+            var bulk = OpenBulkConfiguration();
+            AddSetting(bulk, "DISPLAYKEY_PICTURE_BRIGHTNESS", "70");
+            AddSetting(bulk, "DISPLAYKEY_RTSP_PORT", "8554");
+            Assert.Equal(new[] { "Picture Brightness|70", "RTSP Port|8554" }, Template(bulk).Select(r => r[0] + "|" + r[1]));
+            Click(bulk, "btn_ApplySettings");
+            Assert.True(Ui.Until(() => null != details, 120), "the summary and the detailed report open: " + string.Join(" | ", Ui.Messages));
+
+            // One row per supported camera: completed, all settings applied; the detailed report lists each setting.
+            Assert.Equal(new[] { BulkJobsFixture.Stairs, BulkJobsFixture.Gate }, summary.Select(r => r[1]).OrderBy(ip => ip));
+            Assert.All(summary, r => Assert.Equal(Resources.GetString("REPORT_STATUS_COMPLATED"), r[0]));
+            Assert.All(summary, r => Assert.Equal(Resources.GetString("REPORT_RESULT_SUCCESS") + "100%", r[3]));
+            string success = Resources.GetString("REPORT_RESULT_SUCCESS");
+            Assert.Equal(new[] { "Picture Brightness=70|" + success, "RTSP Port=8554|" + success }, details.Select(r => r[1] + "|" + r[2]));
+            foreach (string ip in new[] { BulkJobsFixture.Stairs, BulkJobsFixture.Gate })
+            {
+                // Picture settings 0..100 go to iAPI3 as -100..100.
+                Assert.Equal("40", Cameras.State(ip, "ImageSource.Sensor.Brightness"));
+                Assert.Equal("8554", Cameras.State(ip, "Network.Rtsp.Port"));
+            }
+            Assert.Equal("554", Cameras.State(BulkJobsFixture.Lobby, "Network.Rtsp.Port"));
+        }
+
+        [Fact]
+        public void BulkConfiguration_SavesTheTemplateAtSaveFileFormsPathAndLoadsItAgain()
+        {
+            string name = "t4-" + Guid.NewGuid().ToString("N").Substring(0, 8), written = null;
+            Ui.Answer = form =>
+            {
+                if (form is SaveFileForm)
+                {
+                    Ui.Field<TextBox>(form, "nameTextBox").Text = name;
+                    Post(form, () => { written = ((SaveFileForm)form).GetTemplateName(); Ui.Field<Button>(form, "okButton").PerformClick(); });
+                    return true;
+                }
+                return false;
+            };
+            var bulk = OpenBulkConfiguration();
+            ComboBox templates = Ui.Field<ComboBox>(bulk, "comboBox_SelectTemplate");
+            AddSetting(bulk, "DISPLAYKEY_PICTURE_CONTRAST", "60");
+            AddSetting(bulk, "DISPLAYKEY_RTSP_PORT", "8555");
+            Ui.Run(() => templates.SelectedItem = Resources.GetString("SAVE_AS_OPTION"));
+            try
+            {
+                // The file is written where SaveFileForm says, and the list offers it by its name.
+                Assert.True(File.Exists(written), written);
+                Assert.Contains("RTSP Port=8555", File.ReadAllLines(written));
+                Assert.Equal(name, Ui.Run(() => templates.SelectedItem.ToString()));
+                Ui.Run(() => bulk.Close());
+
+                var again = OpenBulkConfiguration();
+                templates = Ui.Field<ComboBox>(again, "comboBox_SelectTemplate");
+                Assert.Contains(name, Ui.Run(() => templates.Items.Cast<object>().Select(o => o.ToString()).ToList()));
+                Ui.Run(() => templates.SelectedItem = name);
+                Assert.Equal(new[] { "Picture Contrast|60", "RTSP Port|8555" }, Template(again).Select(r => r[0] + "|" + r[1]).OrderBy(s => s));
+                Ui.Run(() => again.Close());
+            }
+            finally
+            {
+                File.Delete(written);
+            }
+        }
+
+        [Fact]
+        public void BulkConfiguration_AColumnClickSortsTheCameraList()
+        {
+            var bulk = OpenBulkConfiguration();
+            ListView list = Ui.Field<ListView>(bulk, "DeviceListViewCollection");
+            MethodInfo click = typeof(BulkCameraConfigurationForm).GetMethod("DeviceListViewCollection_ColumnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            Func<string[]> addresses = () => Ui.Run(() => list.Items.Cast<ListViewItem>().OrderBy(i => i.Index).Select(i => i.SubItems[2].Text).ToArray());
+            string[] ascending = { BulkJobsFixture.Lobby, BulkJobsFixture.Stairs, BulkJobsFixture.Gate };
+
+            Ui.Run(() => click.Invoke(bulk, new object[] { list, new ColumnClickEventArgs(2) }));
+            Assert.Equal(ascending, addresses());
+            Assert.EndsWith("↑", Ui.Run(() => list.Columns[2].Text));
+            Ui.Run(() => click.Invoke(bulk, new object[] { list, new ColumnClickEventArgs(2) }));
+            Assert.Equal(Enumerable.Reverse(ascending), addresses());
+            Assert.EndsWith("↓", Ui.Run(() => list.Columns[2].Text));
+            Ui.Run(() => bulk.Close());
+        }
+
+        [Fact]
+        public void HttpsConfiguration_SwitchesTheSelectedCamerasToHttpsOnlyAndBack()
+        {
+            var selected = new List<Device> { f.Devices[BulkJobsFixture.Lobby], f.Devices[BulkJobsFixture.Stairs] };
+            var form = Open(() => new HttpsConfigurationForm(selected));
+            ListView list = Ui.Field<ListView>(form, "devicesListView");
+            string success = Resources.GetString("RESULT_SUCCESS");
+            try
+            {
+                Ui.Run(() => Ui.Field<Button>(form, "applyButton").PerformClick());
+                Assert.Equal(new[] { success, success }, Ui.Run(() => Rows(list).Select(r => r[2]).ToArray()));
+                foreach (string ip in new[] { BulkJobsFixture.Lobby, BulkJobsFixture.Stairs })
+                {
+                    // The camera restarts its web server: HTTPS only.
+                    Assert.True(Ui.Until(() => null == TryLog(ip) && null != TryLog(ip, true), 10), ip + " answers HTTPS only");
+                    Assert.Contains("\"Network.Http.Enabled\": \"0\"", Log(ip, true));
+                    Assert.True(selected.All(d => d.IsHttpsOnly));
+                }
+            }
+            finally
+            {
+                // HTTP and HTTPS again, over HTTPS.
+                Ui.Run(() => { Ui.Field<RadioButton>(form, "httpAndHttpsRadioButton").Checked = true; Ui.Field<Button>(form, "applyButton").PerformClick(); });
+                Ui.Run(() => form.Close());
+            }
+            Assert.Equal(new[] { success, success }, Ui.Run(() => Rows(list).Select(r => r[2]).ToArray()));
+            foreach (string ip in new[] { BulkJobsFixture.Lobby, BulkJobsFixture.Stairs })
+            {
+                Assert.True(Ui.Until(() => null != TryLog(ip), 10), ip + " answers HTTP again");
+                Assert.Contains("\"Network.Https.Enabled\": \"1\"", Log(ip));
+            }
+            Assert.False(selected.Any(d => d.IsHttpsOnly));
+        }
+
+        [Fact]
+        public void AccessControl_KeepsCredentialsTheCameraAcceptsAndRefusesOthers()
+        {
+            // The ONVIF camera as its own list entry, so that the other tests keep their credentials.
+            Device device = DeviceControl.Instance.GetDevice(BulkJobsFixture.Lobby, Cameras.State(BulkJobsFixture.Lobby, "mac"), Cameras.Nic);
+            Assert.True(DeviceControl.Instance.PopulateDevice(device));
+            SecurityType before = device.SecurityType;
+            var form = Open(() => new AccessControlForm(device));
+            Func<string, string, string> apply = (user, password) => Ui.Run(() =>
+            {
+                Ui.Field<TextBox>(form, "usernameTextBox").Text = user;
+                Ui.Field<TextBox>(form, "passwordTextBox").Text = password;
+                Ui.Field<Button>(form, "applyButton").PerformClick();
+                return Ui.Field<Label>(form, "resultLabel").Text;
+            });
+
+            Assert.Equal(Resources.GetString("MANAGE_USERS_MESSAGE_BAD_OVERRIDE"), apply("admin", "wrong"));
+            Assert.Equal(before, device.SecurityType);
+            Assert.Equal("admin", device.Password);
+
+            apply("admin", "admin");
+            Assert.Equal(SecurityType.OverriddenCredentials, device.SecurityType);
+            Assert.Equal(Resources.GetString("MANAGE_USERS_SECURITYTYPE_OVERRIDE"), Ui.Run(() => Ui.Field<Label>(form, "securityTypeValueLabel").Text));
+            Ui.Run(() => form.Close());
         }
     }
 }

@@ -37,7 +37,6 @@ namespace DiscoveryTool.Tests
         static ConfigurationJobsTests()
         {
             // The program reads TimeZones.xml from its entry assembly (DiscoveryTool.exe); here that is the test runner.
-            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/tests3/trace.log")); System.Diagnostics.Trace.AutoFlush = true;
             typeof(DiscoveryHelper).GetProperty("AllTimeZoneHelpers").SetValue(null, DiscoveryHelper.TimeZoneHelperCollection.FromEmbeddedResource(typeof(Device).Assembly, null));
         }
 
@@ -112,13 +111,6 @@ namespace DiscoveryTool.Tests
             return Regex.Matches(Json(ip), " started at ").Count;
         }
 
-        static string DEBUG(MaintenanceForm form)
-        {
-            Device d = Ui.Run(() => (Device)Ui.Field<ListView>(form, "deviceListView").Items[0].Tag);
-            string j = Json(A);
-            return d.SecurityType + " " + d.Username + "/" + d.Password + " " + d.IpAddress + " " + d.GetType().GetProperty("DevMgmtServiceAddress").GetValue(d) + " " + j.Substring(j.IndexOf("\"log\""));
-        }
-
         static string Text(string resource)
         {
             return (string)typeof(Device).Assembly.GetType("DiscoveryTool.Properties.Resources")
@@ -158,6 +150,48 @@ namespace DiscoveryTool.Tests
                 Assert.Null(User(B, "guard"));
                 Assert.DoesNotContain("guard", names());
             });
+        }
+
+        /// <summary>After the camera's password changed: the typed credentials become the master and override the device's own.</summary>
+        [Fact]
+        public void ManageUsers_MasterAndOverrideCredentials()
+        {
+            Device device = Find(B);
+            try
+            {
+                WithForm(() => new ManageUsersForm(new List<Device> { device }), form =>
+                {
+                    Ui.Reply = text => DialogResult.Yes;
+                    Action<string, string, string> type = (name, password, level) => Ui.Run(() =>
+                    {
+                        Ui.Field<TextBox>(form, "usernameControl").Text = name;
+                        Ui.Field<TextBox>(form, "passwordControl").Text = password;
+                        Ui.Field<ComboBox>(form, "accessControl").SelectedItem = level;
+                    });
+                    type("admin", "S3cret", "Administrator");
+                    Click(form, "setButton");
+                    Assert.Equal("S3cret Administrator", User(B, "admin"));
+
+                    type("admin", "S3cret", "Administrator");
+                    Click(form, "selectMasterButton");
+                    Assert.Equal("True admin S3cret", Ui.Run(() => form.UserSetMasterAccount + " " + form.MasterUsername + " " + form.MasterPassword));
+
+                    type("admin", "S3cret", "Administrator");
+                    Click(form, "overrideButton");
+                    Assert.Equal(SecurityType.OverriddenCredentials + " admin S3cret", device.SecurityType + " " + device.Username + " " + device.Password);
+                    Ui.Run(() => Ui.Field<ListView>(form, "deviceListView").Items[0].Checked = true);
+                    type("temp", "T3mp-pw", "User");
+                    Click(form, "addButton");
+                    Assert.Equal("T3mp-pw User", User(B, "temp"));
+                    type("temp", "", "User");
+                    Click(form, "deleteButton");
+                    Assert.Null(User(B, "temp"));
+                });
+            }
+            finally
+            {
+                onvifClient.FnSetUser(Cameras.Nic, "http://" + B + "/onvif/device_service", "admin", "S3cret", "admin", "admin", 0);
+            }
         }
 
         // ---------------------------------------------------------------- job 9
@@ -228,7 +262,7 @@ namespace DiscoveryTool.Tests
                     tab("identityTab");
                     Ui.Run(() => Ui.Field<TextBox>(form, "hostnameControl").Text = name);
                     Click(form, "setHostnameButton");
-                    Assert.True(name == Cameras.State(A, "System.Hostname"), DEBUG(form));
+                    Assert.Equal(name, Cameras.State(A, "System.Hostname"));
                     tab("filesTab");
                 };
                 hostname("gate-east");

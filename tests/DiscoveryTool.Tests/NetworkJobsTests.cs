@@ -289,7 +289,7 @@ namespace DiscoveryTool.Tests
             Assert.True(Ui.Until(() => "Shed" == (w.Row(NetworkJobsFixture.Shed) ?? new string[2])[1], 30), string.Join("|", w.Row(NetworkJobsFixture.Shed) ?? new string[0]));
             string[] row = w.Row(NetworkJobsFixture.Shed);
             Assert.Equal("IPC-2000", row[4]);
-            Assert.Equal(Cameras.State(NetworkJobsFixture.Shed, "mac").Replace(":", "").ToUpperInvariant(), row[8].Replace(":", "").Replace("-", "").ToUpperInvariant());
+            Assert.Equal(Cameras.State(NetworkJobsFixture.Shed, "Network.MacAddress").Replace(":", "").ToUpperInvariant(), row[8].Replace(":", "").Replace("-", "").ToUpperInvariant());
         }
     }
 

@@ -55,12 +55,15 @@ namespace DiscoveryTool.Tests
             });
         }
 
-        /// <summary>Clicks an item of the main window; each modal form it opens goes once to answer.</summary>
-        public void Click(string item, Func<Form, bool> answer = null)
+        /// <summary>
+        /// Clicks an item of the main window; the modal forms it opens go to answer (until it returns
+        /// true), its message boxes to reply. A click that opens a further dialog is posted (BeginInvoke).
+        /// </summary>
+        public void Click(string item, Func<Form, bool> answer = null, Func<string, DialogResult> reply = null)
         {
             lock (Ui.Messages) Ui.Messages.Clear();
-            var seen = new HashSet<Form>();
-            Ui.Answer = null == answer ? (Func<Form, bool>)null : form => seen.Add(form) && answer(form);
+            Ui.Answer = answer;
+            Ui.Reply = reply;
             try
             {
                 Ui.Run(() => Ui.Field<ToolStripItem>(Form, item).PerformClick());
@@ -68,6 +71,7 @@ namespace DiscoveryTool.Tests
             finally
             {
                 Ui.Answer = null;
+                Ui.Reply = null;
             }
         }
 
@@ -96,6 +100,18 @@ namespace DiscoveryTool.Tests
         static void Handler(object owner, string name)
         {
             owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, new object[] { owner, EventArgs.Empty });
+        }
+
+        /// <summary>Closes a dialog that its OK left open (a refused input), so the handler goes on.</summary>
+        static void CloseLater(Form form, int seconds)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = seconds * 1000 };
+            timer.Tick += (s, e) =>
+            {
+                timer.Dispose();
+                if (!form.IsDisposed && form.Visible) form.Close();
+            };
+            timer.Start();
         }
 
         static string[][] Items(ListView list)
@@ -152,7 +168,6 @@ namespace DiscoveryTool.Tests
                 {
                     if (form is AutoConfigurationSettingsForm)
                     {
-                        Control<Button>(form, "btn_ChangeIpAddress").PerformClick();
                         Control<TextBox>(form, "txtBox_Gb1_CurrentPassword").Text = "admin";
                         Control<TextBox>(form, "txtBox_Gb1_NewPassword").Text = password;
                         Control<TextBox>(form, "txtBox_Gb1_ConfirmNewPassword").Text = password;
@@ -160,7 +175,12 @@ namespace DiscoveryTool.Tests
                         Control<TextBox>(form, "txtBox_Gb2_Port").Text = recorder.Port.ToString();
                         Control<TextBox>(form, "txtBox_Gb2_Username").Text = "rec";
                         Control<TextBox>(form, "txtBox_Gb2_Password").Text = "rec-pw";
-                        Control<Button>(form, "btn_StartAutoConfiguration").PerformClick();
+                        form.BeginInvoke((Action)(() =>
+                        {
+                            Control<Button>(form, "btn_ChangeIpAddress").PerformClick();
+                            Control<Button>(form, "btn_StartAutoConfiguration").PerformClick();
+                            CloseLater(form, 30);
+                        }));
                         return true;
                     }
                     if (form is BulkNetworkConfigurationForm)
@@ -180,8 +200,11 @@ namespace DiscoveryTool.Tests
                         ListView list = Control<ListView>(form, "listView_summary");
                         summary = Items(list);
                         list.Items[0].Selected = true;
-                        Handler(form, "moreDetailsToolStripMenuItem_Click");
-                        Control<Button>(form, "btn_continue").PerformClick();
+                        form.BeginInvoke((Action)(() =>
+                        {
+                            Handler(form, "moreDetailsToolStripMenuItem_Click");
+                            Control<Button>(form, "btn_continue").PerformClick();
+                        }));
                         return true;
                     }
                     if (form is AutoConfigurationDetailedSummaryForm)
@@ -191,7 +214,7 @@ namespace DiscoveryTool.Tests
                         return true;
                     }
                     return false;
-                });
+                }, text => text.Contains("VideoEdge") ? DialogResult.OK : DialogResult.None);
                 Assert.Contains(recorder.Requests, r => r.Contains("<name>CameraAdd</name>") && r.Contains(moved));
             }
             File.Delete(firmware);
@@ -271,8 +294,12 @@ namespace DiscoveryTool.Tests
                     if (form is NICSelectionForm)
                     {
                         Control<RadioButton>(form, "uploadIPList_Radio").Checked = true;
-                        Control<Button>(form, "uploadIPList_Browse").PerformClick();
-                        Control<Button>(form, "okButton").PerformClick();
+                        form.BeginInvoke((Action)(() =>
+                        {
+                            Control<Button>(form, "uploadIPList_Browse").PerformClick();
+                            Control<Button>(form, "okButton").PerformClick();
+                            CloseLater(form, 1);
+                        }));
                         return true;
                     }
                     ComboBox name = Descendants(form).OfType<ComboBox>().FirstOrDefault(c => ComboBoxStyle.DropDown == c.DropDownStyle);
