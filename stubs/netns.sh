@@ -118,5 +118,5 @@ case "${1:-}" in
     cameras) shift; cameras "$@" ;;
     state) state "$2" ;;
     start) start ;;
-    *) sed -n '2,15p' "$0" >&2; exit 2 ;;
+    *) sed -n '2,14p' "$0" >&2; exit 2 ;;
 esac

@@ -1030,6 +1030,7 @@ namespace DiscoveryTool
                 Dbg.WarningTrace("Device {0} can't be seen via NIC {1} (according to mask {2})", theDevice.IpAddress, theDevice.SubnetIpAddress, theDevice.SubnetMask);
 
                 theDevice.InformationObtained = false;
+                theDevice.ReadyForDisplay = true;
                 return true;
             }
 

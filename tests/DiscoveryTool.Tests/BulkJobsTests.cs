@@ -26,11 +26,14 @@ namespace DiscoveryTool.Tests
 
         public BulkJobsFixture()
         {
-            if (null != Environment.GetEnvironmentVariable("T4_TRACE")) { System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/t4-trace.log")); System.Diagnostics.Trace.AutoFlush = true; } // DEBUG
             foreach (string ip in new[] { Lobby, Stairs, Gate })
             {
                 Device device = DeviceControl.Instance.GetDevice(ip, Cameras.State(ip, "mac"), Cameras.Nic);
-                Assert.True(null != device && DeviceControl.Instance.PopulateDevice(device), ip);
+                if (null == device || !DeviceControl.Instance.PopulateDevice(device))
+                {
+                    Cameras.Dispose();
+                    throw new InvalidOperationException("camera not found: " + ip);
+                }
                 Devices[ip] = device;
             }
         }
@@ -222,7 +225,9 @@ namespace DiscoveryTool.Tests
             string success = Resources.GetString("BULK_LICENSING_RESULT_SUCCESS");
             Assert.Equal(2, summary.Count);
             Assert.All(summary, r => Assert.Equal(success, r[3]));
-            Assert.NotEmpty(details);
+            // The details of the first camera: each check the request rests on passed.
+            Assert.Equal(4, details.Count);
+            Assert.All(details, r => Assert.Equal(success, r[0]));
         }
 
         /// <summary>Bulk configuration with its device list read (the two CGI cameras supported, the ONVIF one not).</summary>
@@ -308,6 +313,81 @@ namespace DiscoveryTool.Tests
                 Assert.Equal("8554", Cameras.State(ip, "Network.Rtsp.Port"));
             }
             Assert.Equal("554", Cameras.State(BulkJobsFixture.Lobby, "Network.Rtsp.Port"));
+        }
+
+        [Fact]
+        public void BulkConfiguration_MotionDetectionFromItsDialogReachesTheCameras()
+        {
+            bool done = false;
+            string unsaved = Resources.GetString("MESSAGE_TEMPLATE_UNSAVED_CHANGES_DESCRIPTION");
+            Ui.Reply = text => text == unsaved ? DialogResult.No : DialogResult.Yes;
+            Ui.Answer = form =>
+            {
+                if (form is MotionDetectionForm)
+                {
+                    Ui.Field<CheckBox>(form, "enabledCheckBox").Checked = true;
+                    Ui.Field<CheckBox>(form, "recordCheckBox").Checked = true;
+                    Click(form, "okButton");
+                    return true;
+                }
+                if (form is BulkConfigurationSummaryForm && !Ui.Field<System.Windows.Forms.Timer>(form, "timer1").Enabled)
+                {
+                    done = true;
+                    form.Close();
+                    return true;
+                }
+                return false;
+            };
+            var bulk = OpenBulkConfiguration();
+            Ui.Run(() => Ui.Field<ComboBox>(bulk, "comboBox_iAPIKey").SelectedItem = Resources.GetString("DISPLAYKEY_MOTION_DETECTION"));
+            Assert.Contains(Template(bulk), r => r[0] == "Motion Detection");
+            Click(bulk, "btn_ApplySettings");
+            Assert.True(Ui.Until(() => done, 120), "the summary opens: " + string.Join(" | ", Ui.Messages));
+            foreach (string ip in new[] { BulkJobsFixture.Stairs, BulkJobsFixture.Gate })
+            {
+                Assert.Equal(new[] { "1", "1" }, new[] { Cameras.State(ip, "Motion.Enabled"), Cameras.State(ip, "Motion.1.Enabled") });
+            }
+            Assert.Equal("0", Cameras.State(BulkJobsFixture.Lobby, "Motion.Enabled"));
+        }
+
+        [Fact]
+        public void BulkConfiguration_EnhancedSecurityGoesOnlyPastItsDialogWithYes()
+        {
+            // A template in the template folder (under Mono: a file of that whole name in the working folder).
+            string name = "t4-" + Guid.NewGuid().ToString("N").Substring(0, 8), path = @"C:\ProgramData\Renvenor\RalraVia\Templates\" + name + ".txt";
+            File.WriteAllLines(path, new[] { "Enhanced Security Mode=Enabled", "Admin Username=keeper", "Admin Password=Str0ng-Pass" });
+            bool asked = false, summary = false;
+            string unsaved = Resources.GetString("MESSAGE_TEMPLATE_UNSAVED_CHANGES_DESCRIPTION");
+            Ui.Reply = text => text == unsaved ? DialogResult.No : DialogResult.Yes;
+            Ui.Answer = form =>
+            {
+                if (form is EnhancedSecurityCustomDialog)
+                {
+                    asked = true;
+                    form.DialogResult = DialogResult.No;
+                    return true;
+                }
+                summary |= form is BulkConfigurationSummaryForm;
+                return false;
+            };
+            try
+            {
+                var bulk = OpenBulkConfiguration();
+                ComboBox templates = Ui.Field<ComboBox>(bulk, "comboBox_SelectTemplate");
+                Ui.Run(() => templates.SelectedItem = name);
+                Assert.Contains(Template(bulk), r => r[0] == "Admin Username" && r[1] == "keeper");
+                // Apply is enabled once a row of the loaded template is clicked (loading alone leaves it as it was).
+                Ui.Run(() => { Ui.Field<ListView>(bulk, "listView_iAPIcmds").Items[0].Selected = true; Ui.Field<Button>(bulk, "btn_ApplySettings").PerformClick(); });
+                Assert.True(asked, string.Join(" | ", Ui.Messages));
+                Assert.False(summary);
+                Ui.Run(() => bulk.Close());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+            Assert.Equal("Standard", Cameras.State(BulkJobsFixture.Stairs, "Security.Mode"));
+            Assert.DoesNotContain("keeper", Log(BulkJobsFixture.Stairs));
         }
 
         [Fact]

@@ -171,7 +171,7 @@ namespace DiscoveryTool.Tests
                         Control<TextBox>(form, "txtBox_Gb1_CurrentPassword").Text = "admin";
                         Control<TextBox>(form, "txtBox_Gb1_NewPassword").Text = password;
                         Control<TextBox>(form, "txtBox_Gb1_ConfirmNewPassword").Text = password;
-                        Control<TextBox>(form, "txtBox_Gb2_IpAddress").Text = "127.0.0.1";
+                        Control<IPAddressControl>(form, "txtBox_Gb2_IpAddress").Text = "127.0.0.1";
                         Control<TextBox>(form, "txtBox_Gb2_Port").Text = recorder.Port.ToString();
                         Control<TextBox>(form, "txtBox_Gb2_Username").Text = "rec";
                         Control<TextBox>(form, "txtBox_Gb2_Password").Text = "rec-pw";
@@ -254,8 +254,7 @@ namespace DiscoveryTool.Tests
                 }
                 return false;
             });
-            Assert.True(null != results, string.Join("|", Ui.Messages) + " // " + string.Join(" / ", Devices.Instance.detectedDevices.Select(d => d.IpAddress + " " + d.MacAddress + " " + d.IsConflicted + " " + d.CurrentStatus + " " + d.IsVisibleFromNic)));
-            File.WriteAllText("/tmp/t5-res.txt", string.Join("\n", results.Select(r => string.Join(" | ", r))) + "\n" + string.Join("\n", Ui.Messages));
+            Assert.NotNull(results);
             Assert.Equal(2, asked);
             Assert.Equal(2, results.Length);
             Assert.Equal(new[] { "02:77:00:00:02:0a", "02:77:00:00:02:0b" }, results.Select(r => r[1].Replace("-", ":").ToLowerInvariant()).OrderBy(m => m));
@@ -386,18 +385,13 @@ namespace DiscoveryTool.Tests
                     {
                         Control<Button>(w.Form, button).PerformClick();
                     }
-                    foreach (string button in new string[0])
-                    {
-                        Control<Button>(w.Form, button).PerformClick();
-                    }
                     return Control<RichTextBox>(w.Form, "diagnosticTextBox").Text;
                 });
-                File.WriteAllText("/tmp/t5-diag.txt", log + new WebClient().DownloadString("http://" + ToolJobsFixture.Atrium + "/_stub/state"));
                 string stream = Ui.Run(() => Control<TextBox>(w.Form, "streamUriTextBox").Text);
                 Assert.StartsWith("rtsp://" + ToolJobsFixture.Atrium, stream);
                 Assert.Equal(stream, Ui.Run(() => Clipboard.GetText()));
                 Assert.StartsWith("http://" + ToolJobsFixture.Atrium, Ui.Run(() => Control<TextBox>(w.Form, "snapshotUriTextBox").Text));
-                foreach (string expected in new[] { "IPC-2000", "GetNetworkInterfaces", "GetSystemDateAndTime", "GetCapabilities", "GetSystemLog", stream })
+                foreach (string expected in new[] { "IPC-2000", "GetNetworkInterfacesResponse", "GetSystemDateAndTimeResponse", "GetCapabilitiesResponse", "GetSystemLogResponse", "ContinuousMoveResponse", stream })
                 {
                     Assert.Contains(expected, log);
                 }
