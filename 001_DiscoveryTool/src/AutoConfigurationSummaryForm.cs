@@ -1470,7 +1470,7 @@ namespace DiscoveryTool
 
             foreach (OutputMessage result in messages)
             {
-                if (result.UrnUuid == urnUuid)
+                if (string.Equals(result.UrnUuid, urnUuid, StringComparison.OrdinalIgnoreCase))
                 {
                     description = result.Message;
 
@@ -1719,7 +1719,7 @@ namespace DiscoveryTool
                 {
                     foreach (Device dev in this.devices)
                     {
-                        if (dev.UrnUuid == urnuuid)
+                        if (string.Equals(dev.UrnUuid, urnuuid, StringComparison.OrdinalIgnoreCase)) // the row's tag is lower case
                         {
                             device = dev;
                             break;

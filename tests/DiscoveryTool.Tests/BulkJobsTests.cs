@@ -205,7 +205,8 @@ namespace DiscoveryTool.Tests
             };
             var licensing = Open(() => new BulkCameraLicensingForm(f.All, false));
             ListView devices = Ui.Field<ListView>(licensing, "DeviceListViewCollection");
-            Assert.True(Ui.Until(() => Ui.Run(() => 3 == devices.Items.Count && !Ui.Field<Thread>(licensing, "wait_thread").IsAlive), 60), "the cameras are read");
+            Assert.True(Ui.Until(() => Ui.Run(() => 3 == devices.Items.Count && !Ui.Field<Thread>(licensing, "wait_thread").IsAlive), 60),
+                "the cameras are read: " + Ui.Run(() => devices.Items.Count + " listed, wait dialog open " + Ui.Field<Thread>(licensing, "wait_thread").IsAlive));
             // Group of each camera (the CGI cameras speak iAPI3 and have an analytics engine) and its licence state (none).
             var groups = Ui.Run(() => devices.Items.Cast<ListViewItem>().ToDictionary(i => i.SubItems[2].Text, i => i.Group.Header + "|" + i.SubItems[4].Text));
             string supported = Resources.GetString("BULK_CONFIGURATION_GROUP_SUPPORTED");

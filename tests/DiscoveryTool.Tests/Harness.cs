@@ -102,23 +102,44 @@ namespace DiscoveryTool.Tests
 
         static Control Start()
         {
-            Control control = null;
-            var ready = new ManualResetEvent(false);
-            var thread = new Thread(() =>
+            // The UI thread has been seen to die at Xvfb start-up before its loop ran: a failed
+            // start is tried again, and reported instead of waited on for good.
+            Exception failure = null;
+            for (int attempt = 0; attempt < 3; attempt++)
             {
-                control = new Control();
-                control.CreateControl();
-                Application.ThreadException += (s, e) => { lock (Errors) Errors.Add(e.Exception); };
-                var timer = new System.Windows.Forms.Timer { Interval = 250 };
-                timer.Tick += (s, e) => AnswerOpenForms();
-                timer.Start();
-                ready.Set();
-                Application.Run();
-            }) { IsBackground = true, Name = "ui" };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            ready.WaitOne();
-            return control;
+                Control control = null;
+                var ready = new ManualResetEvent(false);
+                var thread = new Thread(() =>
+                {
+                    try
+                    {
+                        control = new Control();
+                        control.CreateControl();
+                        Application.ThreadException += (s, e) => { lock (Errors) Errors.Add(e.Exception); };
+                        var timer = new System.Windows.Forms.Timer { Interval = 250 };
+                        timer.Tick += (s, e) => AnswerOpenForms();
+                        timer.Start();
+                    }
+                    catch (Exception e)
+                    {
+                        failure = e;
+                        control = null;
+                    }
+                    ready.Set();
+                    if (null != control)
+                    {
+                        Application.Run();
+                    }
+                }) { IsBackground = true, Name = "ui" };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                if (ready.WaitOne(30000) && null != control)
+                {
+                    return control;
+                }
+                Thread.Sleep(1000);
+            }
+            throw new InvalidOperationException("the UI thread did not start", failure);
         }
 
         static readonly List<Form> answered = new List<Form>();
