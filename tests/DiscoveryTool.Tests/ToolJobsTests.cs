@@ -275,7 +275,7 @@ namespace DiscoveryTool.Tests
             foreach (string[] row in results)
             {
                 string ip = string.IsNullOrEmpty(row[3]) ? row[2] : row[3];
-                Assert.Equal(row[1].Replace("-", ":").ToLowerInvariant(), StateAt(ip, "mac", 30));
+                Assert.Equal(row[1].Replace("-", ":").ToLowerInvariant(), StateAt(ip, "Network.MacAddress", 30)?.ToLowerInvariant());
             }
         }
 
