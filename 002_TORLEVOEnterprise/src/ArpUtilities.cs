@@ -187,6 +187,7 @@ namespace TORLEVO.Enterprise
                                         }
                                         else
                                         {
+                                            subnet = null; // Mono lists an adapter's IPv4 addresses first; its IPv4 mask is no IPv6 prefix.
                                             try
                                             {
                                                 IPv6InterfaceProperties iPv6 = IPProps.GetIPv6Properties();

@@ -339,3 +339,56 @@ namespace DiscoveryTool.Tests
         }
     }
 }
+
+namespace DiscoveryTool.Tests
+{
+    /// <summary>Job 7: an IPv6 camera found on its link-local address gets a manual IPv6 address through IPv6AddressForm.</summary>
+    [Collection("Cameras")]
+    public class IPv6NetworkTests
+    {
+        [Fact]
+        public void ConfigureIPv6_OneDevice_ManualAddressReachesTheCamera()
+        {
+            using (new Cameras("ip=10.77.0.110/24 kind=onvif name=Vale model=IPC-2000 ipv6=1 reboot=2"))
+            {
+                string linkLocal = System.Text.RegularExpressions.Regex.Match(new WebClient().DownloadString("http://10.77.0.110/_stub/state"), "fe80::[0-9a-f:]*[0-9a-f]").Value;
+                var form = Ui.Run(() => { var f = new DiscoveryToolForm(); f.Show(); return f; });
+                try
+                {
+                    ListView list = Ui.Field<ListView>(form, "devicesListView");
+                    Func<ListViewItem> row = () => Ui.Run(() => list.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[3].Text.Contains(linkLocal)));
+                    Assert.True(Ui.Until(() => null != row(), 90), "the search lists the camera at " + linkLocal);
+                    Device device = Devices.Instance.detectedDevices.First(d => d.IpAddress.Contains(linkLocal));
+                    Assert.True(device.IsVisibleFromNic, device.IpAddress + " via " + device.SubnetIpAddress);
+                    Ui.Run(() => { list.SelectedItems.Clear(); row().Selected = true; });
+                    lock (Ui.Messages) Ui.Messages.Clear();
+                    Ui.Answer = f =>
+                    {
+                        if (!(f is IPv6AddressForm)) return false;
+                        Ui.Field<RadioButton>(f, "manualIPRadio").Checked = true;
+                        Ui.Field<TextBox>(f, "deviceIPAddressControl").Text = "fd77::110";
+                        Ui.Field<TextBox>(f, "subnetMaskControl").Text = "64";
+                        Ui.Field<Button>(f, "okButton").PerformClick();
+                        return true;
+                    };
+                    try
+                    {
+                        Ui.Run(() => Ui.Field<ToolStripItem>(form, "configureIPToolStripButton").PerformClick());
+                    }
+                    finally
+                    {
+                        Ui.Answer = null;
+                    }
+                    Assert.Empty(Ui.Errors);
+                    Assert.True(Ui.Until(() => "fd77::110" == Cameras.State("10.77.0.110", "Network.IPv6.IPAddress"), 30), string.Join("|", Ui.Messages));
+                    Assert.Equal("64", Cameras.State("10.77.0.110", "Network.IPv6.PrefixLength"));
+                    Assert.Equal("0", Cameras.State("10.77.0.110", "Network.IPv6.Dhcp"));
+                }
+                finally
+                {
+                    Ui.Run(() => form.Close());
+                }
+            }
+        }
+    }
+}
