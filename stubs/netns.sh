@@ -15,6 +15,8 @@
 set -euo pipefail
 
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
+# The stand-ins of the Windows commands the program runs (netsh, arp.exe, xdg-open) come first on PATH.
+export PATH="$ROOT/stubs/windows/commands:$PATH"
 TOOL_NS=${DT_TOOL_NS:-dt-tool}
 CAM_NS=${DT_CAM_NS:-dt-cam}
 TOOL_IF=dt-veth-t

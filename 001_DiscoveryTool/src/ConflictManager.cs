@@ -649,6 +649,8 @@ namespace DiscoveryTool
                                             resolveConflictInfo.availableIPAddress,
                                             resolveConflictInfo.useDhcp,
                                             out rebooting);
+                                        // the pinned entry must not outlive the move, or the device left at this address stays unreachable
+                                        ArpUtilities.ClearArp(resolveConflictInfo.conflicts.conflictingIpAddress, resolveConflictInfo.conflicts.nicIpAddress);
                                     }
                                 } // need to move another device
                             } // not missing network connection information

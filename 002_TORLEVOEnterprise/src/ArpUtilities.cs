@@ -1568,6 +1568,8 @@ namespace TORLEVO.Enterprise
             // stale entry survives. Both results are ignored.
             ArpUtilities.ClearArp(ipAddress, nicAddress);
             ArpUtilities.SetArp(ipAddress, NetUtilities.MacAddressInArpFormat(macAddress), nicAddress);
+            // Mono: a kept-alive connection to the old MAC is reused and fails (.NET retries it); drop them.
+            ServicePointManager.FindServicePoint(new UriBuilder(Uri.UriSchemeHttp, ipAddress).Uri).CloseConnectionGroup(null);
         }
 
         public static void ClearAndSetArp(IPAddress ipAddress, PhysicalAddress macAddress, IPAddress nicAddress)

@@ -38,6 +38,26 @@ public static class Mime
         return null;
     }
 
+    /// <summary>The MIME headers that open a body (none if it opens with a delimiter); skip is where the content starts.</summary>
+    public static Part BodyHeaders(byte[] body, out int skip)
+    {
+        skip = IndexOf(body, Encoding.ASCII.GetBytes(Crlf + Crlf), 0);
+        if (skip < 0 || body.Length < 2 || body[0] == '-' && body[1] == '-') return null;
+        var head = new Part();
+        ReadHeaders(head, Encoding.ASCII.GetString(body, 0, skip));
+        skip += 4;
+        return head;
+    }
+
+    static void ReadHeaders(Part part, string text)
+    {
+        foreach (string line in text.Split(Crlf, StringSplitOptions.RemoveEmptyEntries))
+        {
+            int colon = line.IndexOf(':');
+            if (colon > 0) part.Headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
+        }
+    }
+
     /// <summary>
     /// Splits a multipart body. Lenient as cameras are: the body may open with CRLF and may end
     /// without the closing delimiter (the last part then loses its trailing CRLFs).
@@ -58,11 +78,7 @@ public static class Mime
             int headersEnd = IndexOf(body, Encoding.ASCII.GetBytes(Crlf + Crlf), start);
             if (headersEnd < 0 || headersEnd > end) break;
             var part = new Part();
-            foreach (string line in Encoding.UTF8.GetString(body, start, headersEnd - start).Split(Crlf, StringSplitOptions.RemoveEmptyEntries))
-            {
-                int colon = line.IndexOf(':');
-                if (colon > 0) part.Headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
-            }
+            ReadHeaders(part, Encoding.UTF8.GetString(body, start, headersEnd - start));
             int contentStart = headersEnd + 4;
             int contentEnd = end;
             if (next >= 0)

@@ -31,6 +31,7 @@ public sealed class Onvif
     IPAddress via;          // the camera's address the request came to: its URIs use it
     readonly List<(string Id, string Type, byte[] Data)> inAttachments = new();
     readonly List<(string Id, string Type, byte[] Data)> outAttachments = new();
+    bool mimeInBody;        // the request carried its MIME headers in the body: so does the reply (Mono reads them there)
     CameraState St => cam.State;
 
     Onvif(Camera cam) { this.cam = cam; }
@@ -46,6 +47,13 @@ public sealed class Onvif
         byte[] envelope = body;
         if (type.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase))
         {
+            // Mono's MTOM encoder sends no boundary in the HTTP type: the MIME headers open the body instead.
+            if (Mime.Parameter(type, "boundary") == null && Mime.BodyHeaders(body, out int skip) is Part head && head.Headers.ContainsKey("Content-Type"))
+            {
+                type = head.Type;
+                body = body[skip..];
+                op.mimeInBody = true;
+            }
             List<Part> parts = Mime.ReadMultipart(body, type);
             string start = (Mime.Parameter(type, "start") ?? "").Trim('<', '>');
             Part root = parts.FirstOrDefault(p => start.Length > 0 && p.Id == start) ?? parts.FirstOrDefault();
@@ -139,7 +147,7 @@ public sealed class Onvif
         string soapType = soap.NamespaceName.Contains("2003/05") ? "application/soap+xml" : "text/xml";
         ctx.Response.StatusCode = status;
         byte[] outBody;
-        if (outAttachments.Count == 0)
+        if (outAttachments.Count == 0 && !mimeInBody)
         {
             ctx.Response.ContentType = soapType + "; charset=utf-8";
             outBody = xml;
@@ -153,6 +161,7 @@ public sealed class Onvif
         {
             outBody = Mime.WriteMtom(xml, soapType, outAttachments, out string type);
             ctx.Response.ContentType = type;
+            if (mimeInBody) outBody = Encoding.ASCII.GetBytes("MIME-Version: 1.0\r\nContent-Type: " + type + "\r\n\r\n").Concat(outBody).ToArray();
         }
         ctx.Response.ContentLength = outBody.Length;
         await ctx.Response.Body.WriteAsync(outBody);

@@ -353,6 +353,7 @@ namespace DiscoveryTool.Tests
             {
                 string linkLocal = System.Text.RegularExpressions.Regex.Match(new WebClient().DownloadString("http://10.77.0.110/_stub/state"), "fe80::[0-9a-f:]*[0-9a-f]").Value;
                 var form = Ui.Run(() => { var f = new DiscoveryToolForm(); f.Show(); return f; });
+                bool done = false;
                 try
                 {
                     ListView list = Ui.Field<ListView>(form, "devicesListView");
@@ -362,6 +363,7 @@ namespace DiscoveryTool.Tests
                     Assert.True(device.IsVisibleFromNic, device.IpAddress + " via " + device.SubnetIpAddress);
                     Ui.Run(() => { list.SelectedItems.Clear(); row().Selected = true; });
                     lock (Ui.Messages) Ui.Messages.Clear();
+                    string stayed = null;
                     Ui.Answer = f =>
                     {
                         if (!(f is IPv6AddressForm)) return false;
@@ -369,16 +371,21 @@ namespace DiscoveryTool.Tests
                         Ui.Field<TextBox>(f, "deviceIPAddressControl").Text = "fd77::110";
                         Ui.Field<TextBox>(f, "subnetMaskControl").Text = "64";
                         Ui.Field<Button>(f, "okButton").PerformClick();
+                        if (f.Visible)
+                        {
+                            // The form stays open when the change failed: keep what it says and close it.
+                            stayed = string.Join("|", Ui.Messages);
+                            f.Close();
+                        }
                         return true;
                     };
-                    try
+                    form.BeginInvoke((Action)(() =>
                     {
-                        Ui.Run(() => Ui.Field<ToolStripItem>(form, "configureIPToolStripButton").PerformClick());
-                    }
-                    finally
-                    {
-                        Ui.Answer = null;
-                    }
+                        try { Ui.Field<ToolStripItem>(form, "configureIPToolStripButton").PerformClick(); }
+                        finally { Ui.Answer = null; done = true; }
+                    }));
+                    Assert.True(Ui.Until(() => done, 240), "the IPv6 form closes; open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name)) + "; " + string.Join("|", Ui.Messages) + "; " + Cameras.State("10.77.0.110", "Network.IPv6.IPAddress"));
+                    Assert.Null(stayed);
                     Assert.Empty(Ui.Errors);
                     Assert.True(Ui.Until(() => "fd77::110" == Cameras.State("10.77.0.110", "Network.IPv6.IPAddress"), 30), string.Join("|", Ui.Messages));
                     Assert.Equal("64", Cameras.State("10.77.0.110", "Network.IPv6.PrefixLength"));
@@ -386,7 +393,8 @@ namespace DiscoveryTool.Tests
                 }
                 finally
                 {
-                    Ui.Run(() => form.Close());
+                    Ui.Answer = null;
+                    if (done) Ui.Run(() => form.Close());
                 }
             }
         }

@@ -289,7 +289,7 @@ namespace DiscoveryTool.Tests
         }
 
         // Job 22
-        [Fact(Skip = "hangs under Mono after Options > IP list from an Excel file is accepted; cause not found yet (tests5 report)")]
+        [Fact]
         public void Options_IpListFromExcelFile_SearchesTheListedCamera()
         {
             string book = Path.Combine(Path.GetTempPath(), "cameras-" + Guid.NewGuid().ToString("N") + ".xlsx");
@@ -304,11 +304,11 @@ namespace DiscoveryTool.Tests
                     if (form is NICSelectionForm)
                     {
                         Control<RadioButton>(form, "uploadIPList_Radio").Checked = true;
+                        CloseLater(form, 30);
                         form.BeginInvoke((Action)(() =>
                         {
                             Control<Button>(form, "uploadIPList_Browse").PerformClick();
-                            Control<Button>(form, "okButton").PerformClick();
-                            CloseLater(form, 1);
+                            Control<Button>(form, "OKButton").PerformClick();
                         }));
                         return true;
                     }
@@ -319,8 +319,9 @@ namespace DiscoveryTool.Tests
                     return true;
                 });
                 Assert.Empty(Ui.Messages);
-                Assert.True(Ui.Until(() => null != w.Row(ToolJobsFixture.Listed), 30), "the listed camera is searched and shown");
-                Assert.Equal("Listed", w.Row(ToolJobsFixture.Listed)[1]);
+                // The row comes with the search, its details (host name from the camera) with the window's next display
+                // update; no friendly name: that comes from discovery scopes, which the direct query does not read.
+                Assert.True(Ui.Until(() => !string.IsNullOrEmpty(w.Row(ToolJobsFixture.Listed)?[2]), 30), "the listed camera is searched and shown");
             }
             finally
             {
@@ -330,7 +331,8 @@ namespace DiscoveryTool.Tests
                     if (!(form is NICSelectionForm)) return false;
                     Control<RadioButton>(form, "discoverBoth").Checked = true;
                     Handler(form, "discoverBoth_Click");
-                    Control<Button>(form, "okButton").PerformClick();
+                    CloseLater(form, 30);
+                    Control<Button>(form, "OKButton").PerformClick();
                     return true;
                 });
                 File.Delete(book);
