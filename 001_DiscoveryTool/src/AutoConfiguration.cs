@@ -990,7 +990,6 @@ namespace DiscoveryTool
                     bool result = iAPIManager.CreateWebRequest(device, uri, password, false, out sslError, out webError);
                     if (result)
                     {
-                        (device as OnvifDevice).Password = newPassword;
                         device.Password = newPassword;
                     }
                    

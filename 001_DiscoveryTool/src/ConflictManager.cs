@@ -568,6 +568,8 @@ namespace DiscoveryTool
                                     DiagnosticHelper.AlwaysWriteLine("{0}: warning: no need to move {1}",
                                         DiagnosticHelper.CurrentLocation, conflictingDevice.MacAddress);
                                     conflictingDevice.Status = ResolveStatus.NotMoving;
+                                    // the address stays with this device: pin it here, as a moved device answers at it until its reboot
+                                    ArpUtilities.ClearAndSetArp(resolveConflictInfo.conflicts.conflictingIpAddress, conflictingDevice.MacAddress, resolveConflictInfo.conflicts.nicIpAddress);
                                 }
                                 else
                                 {

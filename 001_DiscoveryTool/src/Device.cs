@@ -510,7 +510,7 @@ namespace DiscoveryTool
                 return currentValue;
             }
             bool newIs6 = NetUtilities.IsIPv6(newIp);
-            string bareIp = newIp.Split('%')[0];
+            string bareIp = NetUtilities.RemoveWindowsIPAddressDecorations(newIp); // the IPv6 forms give "[FD77:...]"
             var items = currentValue.Split(' ');
             for (int i = 0; i < items.Length; i++)
             {

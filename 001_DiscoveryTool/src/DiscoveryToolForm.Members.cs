@@ -70,6 +70,8 @@ namespace DiscoveryTool
         List<KeyValuePair<string, string>> autoAliasedLocalNicAddresses = new List<KeyValuePair<string, string>>();
 
         AutoConfigSettings autoConfigSettings = new AutoConfigSettings();
+        // Beside the Backup/Log/Support Files folders; holds the auto configuration settings file.
+        static readonly string AutoConfigurationFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "RalraVia", "Auto Configuration");
         bool isAutoConfigurationMode = false;
         bool isResolveIpConflictsInit = false;
 
@@ -638,6 +640,15 @@ namespace DiscoveryTool
             }
             try
             {
+                // Firmware manifest, address range and conflict choice come from the settings file in the folder.
+                var settingsFile = Path.Combine(AutoConfigurationFolder, "AutoConfigSettings.xml");
+                if (File.Exists(settingsFile))
+                {
+                    using (var stream = File.OpenRead(settingsFile))
+                    {
+                        autoConfigSettings = (AutoConfigSettings)new System.Xml.Serialization.XmlSerializer(typeof(AutoConfigSettings)).Deserialize(stream);
+                    }
+                }
                 using (var dlg = new AutoConfigurationSettingsForm(devices, autoConfigSettings, this))
                 {
                     dlg.StartPosition = FormStartPosition.CenterParent;
@@ -922,7 +933,7 @@ namespace DiscoveryTool
         /// </summary>
         private void showACFolderToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "RalraVia", "Auto Configuration");
+            var folder = AutoConfigurationFolder;
             try
             {
                 Directory.CreateDirectory(folder);
@@ -1061,8 +1072,9 @@ namespace DiscoveryTool
             {
                 try
                 {
-                    streamUriTextBox.Text = deviceControl.GetDefaultStreamUri(dev);
-                    snapshotUriTextBox.Text = deviceControl.GetUpdatedSnapshotUri(dev);
+                    // Mono: a WCF call on the UI thread can wait on its SynchronizationContext until it times out
+                    streamUriTextBox.Text = System.Threading.Tasks.Task.Run(() => deviceControl.GetDefaultStreamUri(dev)).GetAwaiter().GetResult();
+                    snapshotUriTextBox.Text = System.Threading.Tasks.Task.Run(() => deviceControl.GetUpdatedSnapshotUri(dev)).GetAwaiter().GetResult();
                 }
                 catch (Exception ex)
                 {

@@ -1163,7 +1163,8 @@ namespace DiscoveryTool
                 {
                     isAlreadySetToHttps = true;
                 }
-                if (ex.Message.ToString().Contains(ERROR_OFFLINE_CAMERA))
+                // Mono words a refused connection "Error: ConnectFailure (...)", not ERROR_OFFLINE_CAMERA
+                if (ex.Message.ToString().Contains(ERROR_OFFLINE_CAMERA) || (ex as WebException)?.Status == WebExceptionStatus.ConnectFailure)
                 {
                     isOfflineCamera = true;
                 }

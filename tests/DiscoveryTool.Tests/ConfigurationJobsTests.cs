@@ -224,7 +224,7 @@ namespace DiscoveryTool.Tests
         }
 
         /// <summary>Sync to computer: manual time from the PC's clock, in a zone whose DST the user turned off.</summary>
-        [Fact(Skip = "Passes in its class alone, fails in the full run: the camera gets GMT0 instead of the Berlin zone; order-dependent cause not found yet")]
+        [Fact]
         public void DateTime_SyncToComputer_SetsTheClockAndTheStandardTimeZone()
         {
             Device device = Find(A);
@@ -238,6 +238,7 @@ namespace DiscoveryTool.Tests
                     Ui.Field<CheckBox>(form, "dstCheckBox").Checked = false;
                 });
                 Click(form, "okButton");
+                Assert.Equal(Text("NTP_CONFIG_SUCCESS"), Ui.Run(() => Ui.Field<ListView>(form, "deviceListView").Items[0].Text));
             });
             Assert.Equal("0", Cameras.State(A, "Time.NTP.Enabled"));
             Assert.Equal("GMT-1", Cameras.State(A, "Time.ServerTime.TimeZone"));

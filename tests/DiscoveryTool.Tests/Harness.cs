@@ -214,4 +214,85 @@ namespace DiscoveryTool.Tests
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
         }
     }
+
+    /// <summary>
+    /// The main window as Program.Main runs it, opened once for a test class with its stand-in cameras:
+    /// both search protocols (Tools > Options) and every NIC, as at a first start (no remembered NIC list).
+    /// </summary>
+    public abstract class MainWindow : IDisposable
+    {
+        public readonly Cameras Cameras;
+        public readonly DiscoveryToolForm Form;
+
+        /// <param name="listed">the addresses the first search must list</param>
+        /// <param name="cameras">the cameras, as for <see cref="Cameras"/></param>
+        protected MainWindow(string[] listed, params string[] cameras)
+        {
+            Cameras = new Cameras(cameras);
+            try
+            {
+                object settings = typeof(DiscoveryToolForm).Assembly.GetType("DiscoveryTool.Properties.Settings").GetProperty("Default").GetValue(null);
+                settings.GetType().GetProperty("SearchSubnets").SetValue(settings, "");
+                Form = Ui.Run(() => { var form = new DiscoveryToolForm { SearchOnvif = true, SearchCgi = true }; form.Show(); return form; });
+                Assert.True(Ui.Until(() => listed.All(ip => null != Row(ip)), 90), "the first search lists the cameras");
+            }
+            catch
+            {
+                Cameras.Dispose();
+                throw;
+            }
+        }
+
+        public ListView List { get { return Ui.Field<ListView>(Form, "devicesListView"); } }
+
+        /// <summary>The rows as the window shows them: status label, name, host name, address, model, product code, manufacturer, firmware, MAC.</summary>
+        public string[][] Rows()
+        {
+            return Ui.Run(() => List.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray());
+        }
+
+        public string[] Row(string ip)
+        {
+            return Rows().FirstOrDefault(r => r[3] == ip);
+        }
+
+        /// <summary>Selects the rows of these addresses, as the user does before a command.</summary>
+        public void Select(params string[] ips)
+        {
+            Ui.Run(() =>
+            {
+                List.SelectedItems.Clear();
+                foreach (ListViewItem item in List.Items)
+                {
+                    item.Selected = ips.Contains(item.SubItems[3].Text);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Clicks an item of the main window; the modal forms it opens go to answer (until it returns
+        /// true), its message boxes to reply. A click that opens a further dialog is posted (BeginInvoke).
+        /// </summary>
+        public void Click(string item, Func<Form, bool> answer = null, Func<string, DialogResult> reply = null)
+        {
+            lock (Ui.Messages) Ui.Messages.Clear();
+            Ui.Answer = answer;
+            Ui.Reply = reply;
+            try
+            {
+                Ui.Run(() => Ui.Field<ToolStripItem>(Form, item).PerformClick());
+            }
+            finally
+            {
+                Ui.Answer = null;
+                Ui.Reply = null;
+            }
+        }
+
+        public void Dispose()
+        {
+            Ui.Run(() => Form.Close());
+            Cameras.Dispose();
+        }
+    }
 }

@@ -9,42 +9,13 @@ using Xunit;
 namespace DiscoveryTool.Tests
 {
     /// <summary>The main window as Program.Main runs it, started once with two stand-in cameras.</summary>
-    public sealed class MainWindowFixture : IDisposable
+    public sealed class MainWindowFixture : MainWindow
     {
         public const string Onvif = "10.77.0.31", Cgi = "10.77.0.32";
-        public readonly Cameras Cameras = new Cameras(
-            "ip=" + Onvif + "/24 kind=onvif name=Lobby model=IPC-2000",
-            "ip=" + Cgi + "/24 kind=cgi name=Stairs model=CGI-1000");
-        public readonly DiscoveryToolForm Form;
 
         public MainWindowFixture()
+            : base(new[] { Onvif, Cgi }, "ip=" + Onvif + "/24 kind=onvif name=Lobby model=IPC-2000", "ip=" + Cgi + "/24 kind=cgi name=Stairs model=CGI-1000")
         {
-            // Both protocols are searched (Tools > Options, Search protocol).
-            Form = Ui.Run(() => { var form = new DiscoveryToolForm { SearchCgi = true }; form.Show(); return form; });
-        }
-
-        public ListView List { get { return Ui.Field<ListView>(Form, "devicesListView"); } }
-
-        /// <summary>The rows as the window shows them: status label, name, host name, address, model, product code, manufacturer, firmware, MAC.</summary>
-        public List<string[]> Rows()
-        {
-            return Ui.Run(() => List.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToList());
-        }
-
-        public string[] Row(string ip)
-        {
-            return Rows().FirstOrDefault(r => r[3] == ip);
-        }
-
-        public void Click(string item)
-        {
-            Ui.Run(() => Ui.Field<ToolStripItem>(Form, item).PerformClick());
-        }
-
-        public void Dispose()
-        {
-            Ui.Run(() => Form.Close());
-            Cameras.Dispose();
         }
     }
 
@@ -87,7 +58,7 @@ namespace DiscoveryTool.Tests
         [Fact]
         public void FilterBar_NarrowsTheListAndClearRestoresIt()
         {
-            int all = w.Rows().Count;
+            int all = w.Rows().Length;
             Ui.Run(() =>
             {
                 Ui.Field<ToolStripComboBox>(w.Form, "filterToolStripComboBox").SelectedIndex = 0;
@@ -96,14 +67,14 @@ namespace DiscoveryTool.Tests
             w.Click("filterToolStripApplyButton");
             Assert.Equal(new[] { MainWindowFixture.Onvif }, w.Rows().Select(r => r[3]));
             w.Click("filterToolStripClearButton");
-            Assert.Equal(all, w.Rows().Count);
+            Assert.Equal(all, w.Rows().Length);
         }
 
         [Fact]
         public void SaveDevicesList_WritesTheCsvOfTheListedCameras()
         {
             string file = Path.Combine(Path.GetTempPath(), "camlist-" + Guid.NewGuid().ToString("N") + ".csv");
-            Ui.Answer = form =>
+            w.Click("saveDevicesListToolStripMenuItem1", form =>
             {
                 // The save dialog: its file name box gets our path, then Save.
                 var name = form.Controls.OfType<ComboBox>().FirstOrDefault(c => c.Text.EndsWith(".csv"));
@@ -111,18 +82,10 @@ namespace DiscoveryTool.Tests
                 name.Text = file;
                 form.AcceptButton.PerformClick();
                 return true;
-            };
-            try
-            {
-                w.Click("saveDevicesListToolStripMenuItem1");
-            }
-            finally
-            {
-                Ui.Answer = null;
-            }
+            });
             string[] lines = File.ReadAllLines(file);
             File.Delete(file);
-            Assert.Equal(w.Rows().Count + 1, lines.Length);
+            Assert.Equal(w.Rows().Length + 1, lines.Length);
             Assert.Contains(lines, l => l.Contains(MainWindowFixture.Onvif) && l.Contains("Lobby"));
             Assert.Contains(lines, l => l.Contains(MainWindowFixture.Cgi) && l.Contains("Stairs"));
         }
@@ -131,7 +94,6 @@ namespace DiscoveryTool.Tests
         public void ConfigureIp_WithNoDeviceSelected_GivesItsMessage()
         {
             Ui.Run(() => w.List.SelectedItems.Clear());
-            lock (Ui.Messages) Ui.Messages.Clear();
             w.Click("configureIPToolStripButton");
             var resources = new ResourceManager("DiscoveryTool.Properties.Resources", typeof(DiscoveryToolForm).Assembly);
             Assert.Equal(new[] { resources.GetString("NETWORK_SETTINGS_CANNOT_CONFIGURE_CONFLICTED") }, Ui.Messages);

@@ -11,79 +11,30 @@ using Xunit;
 namespace DiscoveryTool.Tests
 {
     /// <summary>The main window with the cameras of the network jobs (5, 6, 7, 20, 21), each test on its own camera.</summary>
-    public sealed class NetworkJobsFixture : IDisposable
+    public sealed class NetworkJobsFixture : MainWindow
     {
         public const string Hall = "10.77.0.100", Gate = "10.77.0.101", Dock = "10.77.0.102", Yard = "10.77.0.103",
-            Roof = "10.77.0.104", Locked = "10.77.0.105", Shed = "10.77.0.106";
-        public readonly Cameras Cameras = new Cameras(
-            "ip=" + Hall + "/24 kind=onvif name=Hall model=IPC-2000",
-            "ip=" + Gate + "/24 kind=onvif name=Gate model=IPC-3000 reboot=2",
-            "ip=" + Dock + "/24 kind=onvif name=Dock model=IPC-3000 reboot=2",
-            "ip=" + Yard + "/24 kind=cgi name=Yard model=CGI-1000 reboot=2",
-            "ip=" + Roof + "/24 kind=cgi name=Roof model=CGI-1000 reboot=2",
-            "ip=" + Locked + "/24 kind=onvif name=Locked password=secret",
-            "ip=" + Shed + "/24 kind=onvif name=Shed model=IPC-2000");
-        public readonly DiscoveryToolForm Form;
+            Roof = "10.77.0.104", Locked = "10.77.0.105", Shed = "10.77.0.106",
+            Vale = "10.77.0.130";
         public static readonly ResourceManager Resources = new ResourceManager("DiscoveryTool.Properties.Resources", typeof(DiscoveryToolForm).Assembly);
 
+        // Every NIC is searched, the IPv6 one too (job 7: Vale's link-local address).
         public NetworkJobsFixture()
+            : base(new[] { Hall, Gate, Dock, Yard, Roof, Locked, Shed },
+                "ip=" + Hall + "/24 kind=onvif name=Hall model=IPC-2000",
+                "ip=" + Gate + "/24 kind=onvif name=Gate model=IPC-3000 reboot=2",
+                "ip=" + Dock + "/24 kind=onvif name=Dock model=IPC-3000 reboot=2",
+                "ip=" + Yard + "/24 kind=cgi name=Yard model=CGI-1000 reboot=2",
+                "ip=" + Roof + "/24 kind=cgi name=Roof model=CGI-1000 reboot=2",
+                "ip=" + Locked + "/24 kind=onvif name=Locked password=secret",
+                "ip=" + Shed + "/24 kind=onvif name=Shed model=IPC-2000",
+                "ip=" + Vale + "/24 kind=onvif name=Vale model=IPC-2000 ipv6=1 reboot=2")
         {
-            try
-            {
-                Form = Ui.Run(() => { var form = new DiscoveryToolForm { SearchCgi = true }; form.Show(); return form; });
-                Assert.True(Ui.Until(() => new[] { Hall, Gate, Dock, Yard, Roof, Locked, Shed }.All(ip => null != Row(ip)), 90), "the first search lists the cameras");
-            }
-            catch
-            {
-                Cameras.Dispose();
-                throw;
-            }
-        }
-
-        public ListView List { get { return Ui.Field<ListView>(Form, "devicesListView"); } }
-
-        public string[] Row(string ip)
-        {
-            return Ui.Run(() => List.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).FirstOrDefault(r => r[3] == ip));
-        }
-
-        /// <summary>Selects the rows of these addresses, as the user does before a command.</summary>
-        public void Select(params string[] ips)
-        {
-            Ui.Run(() =>
-            {
-                List.SelectedItems.Clear();
-                foreach (ListViewItem item in List.Items)
-                {
-                    item.Selected = ips.Contains(item.SubItems[3].Text);
-                }
-            });
-        }
-
-        /// <summary>Clicks a toolbar or menu item of the main window; a modal form it opens goes to answer.</summary>
-        public void Click(string item, Func<Form, bool> answer)
-        {
-            lock (Ui.Messages) Ui.Messages.Clear();
-            Ui.Answer = answer;
-            try
-            {
-                Ui.Run(() => Ui.Field<ToolStripItem>(Form, item).PerformClick());
-            }
-            finally
-            {
-                Ui.Answer = null;
-            }
         }
 
         public Device Device(string ip)
         {
             return Devices.Instance.detectedDevices.First(d => d.IpAddress == ip);
-        }
-
-        public void Dispose()
-        {
-            Ui.Run(() => Form.Close());
-            Cameras.Dispose();
         }
     }
 
@@ -264,6 +215,33 @@ namespace DiscoveryTool.Tests
             });
             Assert.Equal(new[] { Resource("ERROR_CONFIGURING_NETWORK") }, Ui.Messages);
             Assert.Equal(NetworkJobsFixture.Locked, Cameras.State(NetworkJobsFixture.Locked, "Network.IPv4.IPAddress"));
+        }
+
+        // Job 7: the camera found on its link-local address (IPv6 NIC group) gets a manual IPv6 address
+        [Fact]
+        public void ConfigureIPv6_OneDevice_ManualAddressReachesTheCamera()
+        {
+            string linkLocal = System.Text.RegularExpressions.Regex.Match(new WebClient().DownloadString("http://" + NetworkJobsFixture.Vale + "/_stub/state"), "fe80::[0-9a-f:]*[0-9a-f]").Value;
+            Assert.True(Ui.Until(() => null != w.Rows().FirstOrDefault(r => r[3].Contains(linkLocal)), 90), "the search lists the camera at " + linkLocal);
+            w.Select(w.Rows().First(r => r[3].Contains(linkLocal))[3]);
+            w.Click("configureIPToolStripButton", form =>
+            {
+                if (!(form is IPv6AddressForm)) return false;
+                Control<RadioButton>(form, "manualIPRadio").Checked = true;
+                Control<TextBox>(form, "deviceIPAddressControl").Text = "fd77::130";
+                Control<TextBox>(form, "subnetMaskControl").Text = "ffff:ffff:ffff:ff00::";
+                // OK works on the UI thread: clicked from the message loop, so that its message boxes are answered;
+                // a form left open by a failure is closed.
+                form.BeginInvoke((Action)(() =>
+                {
+                    Control<Button>(form, "okButton").PerformClick();
+                    if (form.Visible) form.Close();
+                }));
+                return true;
+            });
+            Assert.Equal(new[] { Resource("IP_ADDRESS_REBOOTING") }, Ui.Messages);
+            Assert.Equal("fd77::130", StateAt(NetworkJobsFixture.Vale, "Network.IPv6.IPAddress", 30));
+            Assert.Equal("56", Cameras.State(NetworkJobsFixture.Vale, "Network.IPv6.PrefixLength"));
         }
 
         // Job 20

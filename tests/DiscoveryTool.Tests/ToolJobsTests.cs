@@ -14,70 +14,18 @@ using Xunit;
 namespace DiscoveryTool.Tests
 {
     /// <summary>The main window with the cameras of the tool jobs (15, 16, 19, 22, 23, 24).</summary>
-    public sealed class ToolJobsFixture : IDisposable
+    public sealed class ToolJobsFixture : MainWindow
     {
         public const string Atrium = "10.77.0.200", Twin = "10.77.0.201", Auto = "10.77.0.202", Listed = "10.77.0.203";
-        public readonly Cameras Cameras = new Cameras(
-            "ip=" + Atrium + "/24 kind=onvif name=Atrium model=IPC-2000 ptz=1",
-            "ip=" + Twin + "/24 kind=onvif name=TwinA mac=02:77:00:00:02:0a reboot=1",
-            "ip=" + Twin + "/24 kind=onvif name=TwinB mac=02:77:00:00:02:0b reboot=1",
-            "ip=" + Auto + "/24 kind=onvif name=Auto model=IPC-3000 productcode=IPS08-B auth=basic reboot=1",
-            "ip=" + Listed + "/24 kind=onvif name=Listed");
-        public readonly DiscoveryToolForm Form;
 
         public ToolJobsFixture()
+            : base(new[] { Atrium, Twin, Auto, Listed },
+                "ip=" + Atrium + "/24 kind=onvif name=Atrium model=IPC-2000 ptz=1",
+                "ip=" + Twin + "/24 kind=onvif name=TwinA mac=02:77:00:00:02:0a reboot=1",
+                "ip=" + Twin + "/24 kind=onvif name=TwinB mac=02:77:00:00:02:0b reboot=1",
+                "ip=" + Auto + "/24 kind=onvif name=Auto model=IPC-3000 productcode=IPS08-B auth=basic reboot=1",
+                "ip=" + Listed + "/24 kind=onvif name=Listed")
         {
-            Form = Ui.Run(() => { var form = new DiscoveryToolForm { SearchCgi = true }; form.Show(); return form; });
-            Assert.True(Ui.Until(() => new[] { Atrium, Twin, Auto, Listed }.All(ip => null != Row(ip)), 90), "the first search lists the cameras");
-        }
-
-        public ListView List { get { return Ui.Field<ListView>(Form, "devicesListView"); } }
-
-        public string[][] Rows()
-        {
-            return Ui.Run(() => List.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray());
-        }
-
-        public string[] Row(string ip)
-        {
-            return Rows().FirstOrDefault(r => r[3] == ip);
-        }
-
-        public void Select(params string[] ips)
-        {
-            Ui.Run(() =>
-            {
-                foreach (ListViewItem item in List.Items)
-                {
-                    item.Selected = ips.Contains(item.SubItems[3].Text);
-                }
-            });
-        }
-
-        /// <summary>
-        /// Clicks an item of the main window; the modal forms it opens go to answer (until it returns
-        /// true), its message boxes to reply. A click that opens a further dialog is posted (BeginInvoke).
-        /// </summary>
-        public void Click(string item, Func<Form, bool> answer = null, Func<string, DialogResult> reply = null)
-        {
-            lock (Ui.Messages) Ui.Messages.Clear();
-            Ui.Answer = answer;
-            Ui.Reply = reply;
-            try
-            {
-                Ui.Run(() => Ui.Field<ToolStripItem>(Form, item).PerformClick());
-            }
-            finally
-            {
-                Ui.Answer = null;
-                Ui.Reply = null;
-            }
-        }
-
-        public void Dispose()
-        {
-            Ui.Run(() => Form.Close());
-            Cameras.Dispose();
         }
     }
 
@@ -169,8 +117,11 @@ namespace DiscoveryTool.Tests
             Device device = Devices.Instance.detectedDevices.First(d => d.IpAddress == ToolJobsFixture.Auto);
             string firmware = Path.GetTempFileName();
             File.WriteAllText(firmware, "Model=IPC-3000\nVersion=9.1.7\n" + new string('x', 512));
-            var settings = Ui.Field<DiscoveryToolForm.AutoConfigSettings>(w.Form, "autoConfigSettings");
-            settings.FirmwareManifest.Add(new DiscoveryToolForm.FirmwareManifest { ProductCodes = { device.HardwareID }, FirmwareLocation = firmware });
+            // The firmware manifest comes from the settings file in the auto configuration folder.
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "RalraVia", "Auto Configuration");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "AutoConfigSettings.xml"), "<AutoConfigSettings><FirmwareManifest><FirmwareManifest><ProductCodes><string>" + device.HardwareID +
+                "</string></ProductCodes><FirmwareLocation>" + firmware + "</FirmwareLocation></FirmwareManifest></FirmwareManifest></AutoConfigSettings>");
             string[][] summary = null, details = null;
             using (var recorder = new Recorder())
             {
@@ -229,18 +180,20 @@ namespace DiscoveryTool.Tests
                 Assert.Contains(recorder.Requests, r => r.Contains("<name>CameraAdd</name>") && r.Contains(moved));
             }
             File.Delete(firmware);
+            File.Delete(Path.Combine(folder, "AutoConfigSettings.xml"));
             // The camera now answers on HTTPS only.
             Assert.Equal(moved, SecureState(moved, "Network.IPv4.IPAddress"));
             Assert.Equal("9.1.7", SecureState(moved, "System.Version.Firmware"));
             Assert.Equal(password, SecureState(moved, "password"));
             Assert.Equal("1", SecureState(moved, "Network.Https.Enabled"));
-            Assert.Equal(new[] { "Auto", "Success", "Success", "Success", "Success", "Success" }, summary.Single().Skip(1).Where((c, i) => 1 != i).Take(6));
+            // Overall status, name, then the five steps (the address column is left out); the camera is back after every step.
+            Assert.Equal(new[] { "Success", "Auto", "Success", "Success", "Success", "Success", "Success" }, summary.Single().Where((c, i) => 2 != i).Take(7));
             Assert.Equal(5, details.Length);
             Assert.All(details, step => Assert.False(string.IsNullOrEmpty(step[1]), step[0]));
         }
 
         // Job 16 (issue 10): two cameras on one address get different addresses; the results list each one
-        [Fact(Skip = "Passes alone (4 of 4), fails in the full run: the camera left at the shared address does not answer there afterwards (state read gives null); order-dependent cause not found yet")]
+        [Fact]
         public void ResolveConflicts_GivesTwoCamerasOnOneAddressDifferentAddressesAndListsThem()
         {
             string[][] results = null;
@@ -383,7 +336,7 @@ namespace DiscoveryTool.Tests
         }
 
         // Job 23
-        [Fact(Skip = "Passed in the 15:34 full run, failed in the next: the snapshot URI box stayed empty after about 60 s (a Mono WCF stall on a direct onvifClient call is suspected); cause not found yet")]
+        [Fact]
         public void Diagnostics_AsksTheCameraMovesItsPtzCopiesItsUrlsAndDiscovers()
         {
             w.Select(ToolJobsFixture.Atrium);
