@@ -406,9 +406,6 @@ namespace DiscoveryTool
                     {
                         sideDoorToWaitForm = new WaitOnThreadProgressForm(Resources.NTP_WAIT_DLG_TITLE,
                             Resources.NTP_WAIT_DLG_TEXT, thread, totalTime, true);
-                        // Mono: InvokeRequired is false until the handle exists, so the worker's first text update
-                        // would lay the form out on its own thread while ShowDialog builds it here; make the handle first.
-                        IntPtr waitFormHandle = sideDoorToWaitForm.Handle;
                         thread.IsBackground = true;
                         thread.Start(infoForWorkerThread);
                         // Blocks the UI thread until the wait form closes. Only after that are the

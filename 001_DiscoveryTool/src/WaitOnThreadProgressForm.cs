@@ -47,6 +47,9 @@ namespace DiscoveryTool {
         public WaitOnThreadProgressForm( string title, string text, Thread workerThread, int maxTime, bool abortOnCancel ) {
             InitializeComponent();
             Program.ApplyCultureInfo( this );
+            // Mono: InvokeRequired is false until the handle exists, so a worker's first update would lay
+            // the form out on its own thread while ShowDialog builds it here; the handle is made first.
+            IntPtr handle = this.Handle;
 
             timer1.Interval = (int)WaitOnThreadProgressForm.TimerInterval;
             this.threadsToWaitOn.Add( workerThread );
@@ -80,6 +83,9 @@ namespace DiscoveryTool {
 
             InitializeComponent();
             Program.ApplyCultureInfo( this );
+            // Mono: InvokeRequired is false until the handle exists, so a worker's first update would lay
+            // the form out on its own thread while ShowDialog builds it here; the handle is made first.
+            IntPtr handle = this.Handle;
 
             timer1.Interval = (int)WaitOnThreadProgressForm.TimerInterval;
             this.threadsToWaitOn.AddRange( workerThreads );

@@ -133,9 +133,16 @@ namespace DiscoveryTool.Tests
                 }) { IsBackground = true, Name = "ui" };
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
-                if (ready.WaitOne(30000) && null != control)
+                // Never a second UI thread while the first lives: libgdiplus and pango drawing from two
+                // threads corrupts the heap. A slow first start (font caches) is waited on.
+                for (DateTime end = DateTime.Now.AddMinutes(3); !ready.WaitOne(1000) && thread.IsAlive && DateTime.Now < end; ) { }
+                if (ready.WaitOne(0) && null != control)
                 {
                     return control;
+                }
+                if (thread.IsAlive)
+                {
+                    break;
                 }
                 Thread.Sleep(1000);
             }
