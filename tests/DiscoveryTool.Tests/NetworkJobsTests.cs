@@ -15,7 +15,7 @@ namespace DiscoveryTool.Tests
     {
         public const string Hall = "10.77.0.100", Gate = "10.77.0.101", Dock = "10.77.0.102", Yard = "10.77.0.103",
             Roof = "10.77.0.104", Locked = "10.77.0.105", Shed = "10.77.0.106",
-            Vale = "10.77.0.130";
+            Vale = "10.77.0.130", Mere = "10.77.0.131", Moor = "10.77.0.132";
         public static readonly ResourceManager Resources = new ResourceManager("DiscoveryTool.Properties.Resources", typeof(DiscoveryToolForm).Assembly);
 
         // Every NIC is searched, the IPv6 one too (job 7: Vale's link-local address).
@@ -28,7 +28,9 @@ namespace DiscoveryTool.Tests
                 "ip=" + Roof + "/24 kind=cgi name=Roof model=CGI-1000 reboot=2",
                 "ip=" + Locked + "/24 kind=onvif name=Locked password=secret",
                 "ip=" + Shed + "/24 kind=onvif name=Shed model=IPC-2000",
-                "ip=" + Vale + "/24 kind=onvif name=Vale model=IPC-2000 ipv6=1 reboot=2")
+                "ip=" + Vale + "/24 kind=onvif name=Vale model=IPC-2000 ipv6=1 reboot=2",
+                "ip=" + Mere + "/24 kind=onvif name=Mere model=IPC-2000 ipv6=1 reboot=2",
+                "ip=" + Moor + "/24 kind=onvif name=Moor model=IPC-2000 ipv6=1 reboot=2")
         {
         }
 
@@ -221,9 +223,7 @@ namespace DiscoveryTool.Tests
         [Fact]
         public void ConfigureIPv6_OneDevice_ManualAddressReachesTheCamera()
         {
-            string linkLocal = System.Text.RegularExpressions.Regex.Match(new WebClient().DownloadString("http://" + NetworkJobsFixture.Vale + "/_stub/state"), "fe80::[0-9a-f:]*[0-9a-f]").Value;
-            Assert.True(Ui.Until(() => null != w.Rows().FirstOrDefault(r => r[3].Contains(linkLocal)), 90), "the search lists the camera at " + linkLocal);
-            w.Select(w.Rows().First(r => r[3].Contains(linkLocal))[3]);
+            SelectLinkLocal(NetworkJobsFixture.Vale);
             w.Click("configureIPToolStripButton", form =>
             {
                 if (!(form is IPv6AddressForm)) return false;
@@ -242,6 +242,57 @@ namespace DiscoveryTool.Tests
             Assert.Equal(new[] { Resource("IP_ADDRESS_REBOOTING") }, Ui.Messages);
             Assert.Equal("fd77::130", StateAt(NetworkJobsFixture.Vale, "Network.IPv6.IPAddress", 30));
             Assert.Equal("56", Cameras.State(NetworkJobsFixture.Vale, "Network.IPv6.PrefixLength"));
+        }
+
+        /// <summary>Selects the rows of these cameras' link-local addresses, once the search lists them.</summary>
+        void SelectLinkLocal(params string[] cameras)
+        {
+            string[] linkLocal = cameras.Select(ip => System.Text.RegularExpressions.Regex.Match(new WebClient().DownloadString("http://" + ip + "/_stub/state"), "fe80::[0-9a-f:]*[0-9a-f]").Value).ToArray();
+            Assert.True(Ui.Until(() => linkLocal.All(a => null != w.Rows().FirstOrDefault(r => r[3].Contains(a))), 90), "the search lists the cameras at " + string.Join(", ", linkLocal));
+            w.Select(w.Rows().Where(r => linkLocal.Any(a => r[3].Contains(a))).Select(r => r[3]).ToArray());
+        }
+
+        // Job 7, several devices: each camera takes the next address of the range
+        [Fact]
+        public void ConfigureIPv6_SeveralDevices_GivesEachTheNextAddress()
+        {
+            SelectLinkLocal(NetworkJobsFixture.Mere, NetworkJobsFixture.Moor);
+            string[][] results = null;
+            bool closedByOk = false;
+            w.Click("configureIPToolStripButton", form =>
+            {
+                if (form is MultipleNetworkIPv6SettingsForm)
+                {
+                    Control<RadioButton>(form, "staticRadioButton").Checked = true;
+                    Control<TextBox>(form, "ipAddressControlMin").Text = "fd77::131";
+                    Control<TextBox>(form, "subnetMaskControl").Text = "ffff:ffff:ffff:ff00::";
+                    form.BeginInvoke((Action)(() =>
+                    {
+                        try
+                        {
+                            Control<Button>(form, "okButton").PerformClick();
+                            closedByOk = DialogResult.OK == form.DialogResult;
+                        }
+                        finally
+                        {
+                            if (form.Visible) form.Close();
+                        }
+                    }));
+                    return true;
+                }
+                if (form is MultipleNetworkSettingsResultsForm)
+                {
+                    results = Control<ListView>(form, "resultsListView").Items.Cast<ListViewItem>()
+                        .Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
+                    form.Close();
+                    return true;
+                }
+                return false;
+            });
+            Assert.True(closedByOk, "OK closes the form");
+            Assert.Equal(2, results.Length);
+            Assert.Equal(new[] { "fd77::131", "fd77::132" }, new[] { NetworkJobsFixture.Mere, NetworkJobsFixture.Moor }
+                .Select(ip => IPAddress.Parse(StateAt(ip, "Network.IPv6.IPAddress", 30)).ToString()).OrderBy(a => a));
         }
 
         // Job 20
