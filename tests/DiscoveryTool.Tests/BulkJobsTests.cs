@@ -86,7 +86,7 @@ namespace DiscoveryTool.Tests
 
         static List<string[]> Rows(ListView list)
         {
-            return list.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToList();
+            return Ui.Items(list).ToList();
         }
 
         /// <summary>The camera's state (keys and log) as text, over HTTP or (https) over HTTPS with its self-made certificate.</summary>

@@ -215,6 +215,12 @@ namespace DiscoveryTool.Tests
             return true;
         }
 
+        /// <summary>The texts of a list view's rows, sub-item by sub-item.</summary>
+        public static string[][] Items(ListView list)
+        {
+            return list.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
+        }
+
         /// <summary>A private field of the program's object (designer controls, state).</summary>
         public static T Field<T>(object owner, string name)
         {
@@ -255,7 +261,7 @@ namespace DiscoveryTool.Tests
         /// <summary>The rows as the window shows them: status label, name, host name, address, model, product code, manufacturer, firmware, MAC.</summary>
         public string[][] Rows()
         {
-            return Ui.Run(() => List.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray());
+            return Ui.Run(() => Ui.Items(List));
         }
 
         public string[] Row(string ip)

@@ -156,8 +156,7 @@ namespace DiscoveryTool.Tests
                 }
                 if (form is MultipleNetworkSettingsResultsForm)
                 {
-                    results = Control<ListView>(form, "resultsListView").Items.Cast<ListViewItem>()
-                        .Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
+                    results = Ui.Items(Control<ListView>(form, "resultsListView"));
                     form.Close();
                     return true;
                 }
@@ -282,8 +281,7 @@ namespace DiscoveryTool.Tests
                 }
                 if (form is MultipleNetworkSettingsResultsForm)
                 {
-                    results = Control<ListView>(form, "resultsListView").Items.Cast<ListViewItem>()
-                        .Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
+                    results = Ui.Items(Control<ListView>(form, "resultsListView"));
                     form.Close();
                     return true;
                 }

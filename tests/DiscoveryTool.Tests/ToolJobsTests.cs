@@ -61,11 +61,6 @@ namespace DiscoveryTool.Tests
             timer.Start();
         }
 
-        static string[][] Items(ListView list)
-        {
-            return list.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
-        }
-
         /// <summary>A value of the camera's state read over HTTPS (its own certificate), once HTTP is off.</summary>
         static string SecureState(string ip, string key)
         {
@@ -160,7 +155,7 @@ namespace DiscoveryTool.Tests
                         if ((int)delay.GetValue(form) > 5) delay.SetValue(form, 5);
                         if (!Control<Button>(form, "btn_continue").Enabled) return false;
                         ListView list = Control<ListView>(form, "listView_summary");
-                        summary = Items(list);
+                        summary = Ui.Items(list);
                         list.Items[0].Selected = true;
                         form.BeginInvoke((Action)(() =>
                         {
@@ -171,7 +166,7 @@ namespace DiscoveryTool.Tests
                     }
                     if (form is AutoConfigurationDetailedSummaryForm)
                     {
-                        details = Items(Control<ListView>(form, "stepsListView"));
+                        details = Ui.Items(Control<ListView>(form, "stepsListView"));
                         form.Close();
                         return true;
                     }
@@ -212,7 +207,7 @@ namespace DiscoveryTool.Tests
                 }
                 if (form is ResolveResultsForm)
                 {
-                    results = Items(Control<ListView>(form, "resultsListView"));
+                    results = Ui.Items(Control<ListView>(form, "resultsListView"));
                     form.Close();
                     return true;
                 }
