@@ -112,7 +112,7 @@ namespace DiscoveryTool
         /// speaks iAPI3 or (502 from the iAPI3 path) iAPI2. HTTPS is used when the options say so,
         /// or when the camera does not answer plain HTTP. False when it does not answer.
         /// </summary>
-        private static bool ProbeAuthentication(Device device)
+        internal static bool ProbeAuthentication(Device device)
         {
             if (HttpMethodType.Https == HttpMethod)
             {

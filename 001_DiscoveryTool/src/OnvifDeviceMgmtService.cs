@@ -230,6 +230,11 @@ namespace DiscoveryTool
             theDevice.SerialNumber = summary.SerialNumber;
             theDevice.HardwareID = summary.HardwareID;
             theDevice.Manufacturer = summary.Manufacturer;
+            // iAPI version and authentication, found as for a CGI camera; a camera that answers no iAPI has none.
+            if (!MelralinControl.ProbeAuthentication(theDevice) || Authentication.Unknown == theDevice.Authentication)
+            {
+                theDevice.IAPIVersion = IAPIType.UnSupported;
+            }
 
             string nic = theDevice.SubnetIpAddress;
             string user = theDevice.Username, pass = theDevice.Password;

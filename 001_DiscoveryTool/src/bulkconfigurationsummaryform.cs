@@ -1190,7 +1190,8 @@ namespace DiscoveryTool
                 detailedResultList.Add(dResult);
                 // timer1_Tick treats the run as finished when this count reaches numberOfThreads.
                 // The count only rises when QueryDevices gets to its end without an exception.
-                currentThreadNumber = currentThreadNumber + 1;
+                // The devices' threads may end at once: the count rises atomically, or one is lost.
+                Interlocked.Increment(ref currentThreadNumber);
             }
             catch (Exception ex)
             {

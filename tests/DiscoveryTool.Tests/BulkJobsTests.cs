@@ -12,14 +12,14 @@ using Xunit;
 namespace DiscoveryTool.Tests
 {
     /// <summary>
-    /// Two CGI cameras (iAPI3, Digest and Basic) and one ONVIF camera, found as Diagnostics > Add device finds a
+    /// Two CGI cameras (iAPI3, Digest and Basic) and one ONVIF camera (iAPI3, Basic), found as Diagnostics > Add device finds a
     /// camera (DeviceControl.GetDevice, then PopulateDevice as the main window does for a new device).
     /// </summary>
     public sealed class BulkJobsFixture : IDisposable
     {
         public const string Lobby = "10.77.0.170", Stairs = "10.77.0.172", Gate = "10.77.0.173";
         public readonly Cameras Cameras = new Cameras(
-            "ip=" + Lobby + "/24 kind=onvif name=Lobby model=IPC-2000 mac=00:50:f9:00:01:70 productcode=IPS05-D serial=SN170",
+            "ip=" + Lobby + "/24 kind=onvif name=Lobby model=IPC-2000 mac=00:50:f9:00:01:70 productcode=IPS05-D serial=SN170 auth=basic",
             "ip=" + Stairs + "/24 kind=cgi name=Stairs model=CGI-1000 mac=00:50:f9:00:01:72 productcode=IPS02-D serial=SN172 auth=digest",
             "ip=" + Gate + "/24 kind=cgi name=Gate model=CGI-1000 mac=00:50:f9:00:01:73 productcode=IPS08-B serial=SN173 auth=basic");
         public readonly Dictionary<string, Device> Devices = new Dictionary<string, Device>();
@@ -207,12 +207,10 @@ namespace DiscoveryTool.Tests
             ListView devices = Ui.Field<ListView>(licensing, "DeviceListViewCollection");
             Assert.True(Ui.Until(() => Ui.Run(() => 3 == devices.Items.Count && !Ui.Field<Thread>(licensing, "wait_thread").IsAlive), 60),
                 "the cameras are read: " + Ui.Run(() => devices.Items.Count + " listed, wait dialog open " + Ui.Field<Thread>(licensing, "wait_thread").IsAlive));
-            // Group of each camera (the CGI cameras speak iAPI3 and have an analytics engine) and its licence state (none).
+            // Group of each camera (each speaks iAPI3, the ONVIF one too, and has an analytics engine) and its licence state (none).
             var groups = Ui.Run(() => devices.Items.Cast<ListViewItem>().ToDictionary(i => i.SubItems[2].Text, i => i.Group.Header + "|" + i.SubItems[4].Text));
             string supported = Resources.GetString("BULK_CONFIGURATION_GROUP_SUPPORTED");
-            Assert.Equal(supported + "|", groups[BulkJobsFixture.Stairs]);
-            Assert.Equal(supported + "|", groups[BulkJobsFixture.Gate]);
-            Assert.StartsWith(Resources.GetString("BULK_LICENSING_GROUP_UNSUPPORTED"), groups[BulkJobsFixture.Lobby]);
+            Assert.All(new[] { BulkJobsFixture.Lobby, BulkJobsFixture.Stairs, BulkJobsFixture.Gate }, ip => Assert.Equal(supported + "|", groups[ip]));
 
             Ui.Run(() => Ui.Field<Button>(licensing, "btn_GenerateLRF").PerformClick());
             Assert.True(Ui.Until(() => null != details, 60), "the summary and its details open: " + string.Join(" | ", Ui.Messages));
@@ -220,18 +218,18 @@ namespace DiscoveryTool.Tests
             var request = System.Xml.Linq.XDocument.Load(file + ".xml");
             File.Delete(file + ".xml");
             var cameras = request.Root.Elements("camera").ToList();
-            Assert.Equal(new[] { "00:50:f9:00:01:72", "00:50:f9:00:01:73" }, cameras.Select(c => (string)c.Attribute("mac_address")).OrderBy(m => m));
+            Assert.Equal(new[] { "00:50:f9:00:01:70", "00:50:f9:00:01:72", "00:50:f9:00:01:73" }, cameras.Select(c => (string)c.Attribute("mac_address")).OrderBy(m => m));
             var stairs = cameras.Single(c => (string)c.Attribute("mac_address") == "00:50:f9:00:01:72");
             Assert.Equal(new[] { "SN172", "IPS02-D", "Stairs", "-" }, new[] { (string)stairs.Element("serial_number"), (string)stairs.Element("product_code"), (string)stairs.Element("name"), (string)stairs.Element("licenses").Element("name") });
             string success = Resources.GetString("BULK_LICENSING_RESULT_SUCCESS");
-            Assert.Equal(2, summary.Count);
+            Assert.Equal(3, summary.Count);
             Assert.All(summary, r => Assert.Equal(success, r[3]));
             // The details of the first camera: each check the request rests on passed.
             Assert.Equal(4, details.Count);
             Assert.All(details, r => Assert.Equal(success, r[0]));
         }
 
-        /// <summary>Bulk configuration with its device list read (the two CGI cameras supported, the ONVIF one not).</summary>
+        /// <summary>Bulk configuration with its device list read (each camera supported, the ONVIF one through its iAPI too).</summary>
         BulkCameraConfigurationForm OpenBulkConfiguration()
         {
             var form = Open(() => new BulkCameraConfigurationForm(f.All, false));
@@ -302,18 +300,17 @@ namespace DiscoveryTool.Tests
             Assert.True(Ui.Until(() => null != details, 120), "the summary and the detailed report open: " + string.Join(" | ", Ui.Messages));
 
             // One row per supported camera: completed, all settings applied; the detailed report lists each setting.
-            Assert.Equal(new[] { BulkJobsFixture.Stairs, BulkJobsFixture.Gate }, summary.Select(r => r[1]).OrderBy(ip => ip));
+            Assert.Equal(new[] { BulkJobsFixture.Lobby, BulkJobsFixture.Stairs, BulkJobsFixture.Gate }, summary.Select(r => r[1]).OrderBy(ip => ip));
             Assert.All(summary, r => Assert.Equal(Resources.GetString("REPORT_STATUS_COMPLATED"), r[0]));
             Assert.All(summary, r => Assert.Equal(Resources.GetString("REPORT_RESULT_SUCCESS") + "100%", r[3]));
             string success = Resources.GetString("REPORT_RESULT_SUCCESS");
             Assert.Equal(new[] { "Picture Brightness=70|" + success, "RTSP Port=8554|" + success }, details.Select(r => r[1] + "|" + r[2]));
-            foreach (string ip in new[] { BulkJobsFixture.Stairs, BulkJobsFixture.Gate })
+            foreach (string ip in new[] { BulkJobsFixture.Lobby, BulkJobsFixture.Stairs, BulkJobsFixture.Gate })
             {
                 // Picture settings 0..100 go to iAPI3 as -100..100.
                 Assert.Equal("40", Cameras.State(ip, "ImageSource.Sensor.Brightness"));
                 Assert.Equal("8554", Cameras.State(ip, "Network.Rtsp.Port"));
             }
-            Assert.Equal("554", Cameras.State(BulkJobsFixture.Lobby, "Network.Rtsp.Port"));
         }
 
         [Fact]
@@ -344,11 +341,10 @@ namespace DiscoveryTool.Tests
             Assert.Contains(Template(bulk), r => r[0] == "Motion Detection");
             Click(bulk, "btn_ApplySettings");
             Assert.True(Ui.Until(() => done, 120), "the summary opens: " + string.Join(" | ", Ui.Messages));
-            foreach (string ip in new[] { BulkJobsFixture.Stairs, BulkJobsFixture.Gate })
+            foreach (string ip in new[] { BulkJobsFixture.Lobby, BulkJobsFixture.Stairs, BulkJobsFixture.Gate })
             {
                 Assert.Equal(new[] { "1", "1" }, new[] { Cameras.State(ip, "Motion.Enabled"), Cameras.State(ip, "Motion.1.Enabled") });
             }
-            Assert.Equal("0", Cameras.State(BulkJobsFixture.Lobby, "Motion.Enabled"));
         }
 
         [Fact]
