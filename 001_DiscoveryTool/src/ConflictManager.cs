@@ -1248,6 +1248,13 @@ namespace DiscoveryTool
                         continue;
                     }
 
+                    // a device listed before its twin arrived was tested only against the devices
+                    // listed then: test it against the list as it is now
+                    if (!ourDevice.IsConflicted && devices.IsDeviceInNvtIPConflict(ourDevice.IpAddress, ourDevice.MacAddress))
+                    {
+                        ourDevice.CurrentStatus = DeviceStatus.DeviceConflict;
+                    }
+
                     // handle isValidForDisplay devices
                     if (ourDevice.IsConflicted)
                     {

@@ -19,10 +19,8 @@ namespace DiscoveryTool.Tests
         public const string Atrium = "10.77.0.200", Twin = "10.77.0.201", Auto = "10.77.0.202", Listed = "10.77.0.203";
 
         public ToolJobsFixture()
-            : base(new[] { Atrium, Twin, Auto, Listed },
+            : base(new[] { Atrium, Auto, Listed },
                 "ip=" + Atrium + "/24 kind=onvif name=Atrium model=IPC-2000 ptz=1",
-                "ip=" + Twin + "/24 kind=onvif name=TwinA mac=02:77:00:00:02:0a reboot=1",
-                "ip=" + Twin + "/24 kind=onvif name=TwinB mac=02:77:00:00:02:0b reboot=1",
                 "ip=" + Auto + "/24 kind=onvif name=Auto model=IPC-3000 productcode=IPS08-B auth=basic reboot=1",
                 "ip=" + Listed + "/24 kind=onvif name=Listed")
         {
@@ -187,43 +185,49 @@ namespace DiscoveryTool.Tests
             Assert.All(details, step => Assert.False(string.IsNullOrEmpty(step[1]), step[0]));
         }
 
-        // Job 16 (issue 10): two cameras on one address get different addresses; the results list each one
+        // Job 16 (issue 10): two cameras on one address get different addresses; the results list each one.
+        // As a user meets them (issue 19): the twins start while the program runs, after its first search.
         [Fact]
         public void ResolveConflicts_GivesTwoCamerasOnOneAddressDifferentAddressesAndListsThem()
         {
-            string[][] results = null;
-            int asked = 0;
-            w.Click("searchForDevices");
-            w.Click("resolveConflictsTool", form =>
+            using (new Cameras(
+                "ip=" + ToolJobsFixture.Twin + "/24 kind=onvif name=TwinA mac=02:77:00:00:02:0a reboot=1",
+                "ip=" + ToolJobsFixture.Twin + "/24 kind=onvif name=TwinB mac=02:77:00:00:02:0b reboot=1"))
             {
-                if (form is ResolveQuestionForm)
+                string[][] results = null;
+                int asked = 0;
+                w.Click("searchForDevices");
+                w.Click("resolveConflictsTool", form =>
                 {
-                    asked = Control<ListView>(form, "devicesListView").Items.Count;
-                    Control<RadioButton>(form, "staticRadioButton").Checked = true;
-                    Control<TextBox>(form, "startAddressTextBox").Text = "10.77.0.230";
-                    Control<TextBox>(form, "endAddressTextBox").Text = "10.77.0.239";
-                    Control<Button>(form, "okButton").PerformClick();
-                    return true;
-                }
-                if (form is ResolveResultsForm)
+                    if (form is ResolveQuestionForm)
+                    {
+                        asked = Control<ListView>(form, "devicesListView").Items.Count;
+                        Control<RadioButton>(form, "staticRadioButton").Checked = true;
+                        Control<TextBox>(form, "startAddressTextBox").Text = "10.77.0.230";
+                        Control<TextBox>(form, "endAddressTextBox").Text = "10.77.0.239";
+                        Control<Button>(form, "okButton").PerformClick();
+                        return true;
+                    }
+                    if (form is ResolveResultsForm)
+                    {
+                        results = Ui.Items(Control<ListView>(form, "resultsListView"));
+                        form.Close();
+                        return true;
+                    }
+                    return false;
+                });
+                Assert.NotNull(results);
+                Assert.Equal(2, asked);
+                Assert.Equal(2, results.Length);
+                Assert.Equal(new[] { "02:77:00:00:02:0a", "02:77:00:00:02:0b" }, results.Select(r => r[1].Replace("-", ":").ToLowerInvariant()).OrderBy(m => m));
+                var addresses = results.Select(r => string.IsNullOrEmpty(r[3]) ? r[2] : r[3]).ToArray();
+                Assert.Equal(2, addresses.Distinct().Count());
+                Assert.Contains(results, r => r[3].StartsWith("10.77.0.23"));
+                foreach (string[] row in results)
                 {
-                    results = Ui.Items(Control<ListView>(form, "resultsListView"));
-                    form.Close();
-                    return true;
+                    string ip = string.IsNullOrEmpty(row[3]) ? row[2] : row[3];
+                    Assert.Equal(row[1].Replace("-", ":").ToLowerInvariant(), StateAt(ip, "Network.MacAddress", 30)?.ToLowerInvariant());
                 }
-                return false;
-            });
-            Assert.NotNull(results);
-            Assert.Equal(2, asked);
-            Assert.Equal(2, results.Length);
-            Assert.Equal(new[] { "02:77:00:00:02:0a", "02:77:00:00:02:0b" }, results.Select(r => r[1].Replace("-", ":").ToLowerInvariant()).OrderBy(m => m));
-            var addresses = results.Select(r => string.IsNullOrEmpty(r[3]) ? r[2] : r[3]).ToArray();
-            Assert.Equal(2, addresses.Distinct().Count());
-            Assert.Contains(results, r => r[3].StartsWith("10.77.0.23"));
-            foreach (string[] row in results)
-            {
-                string ip = string.IsNullOrEmpty(row[3]) ? row[2] : row[3];
-                Assert.Equal(row[1].Replace("-", ":").ToLowerInvariant(), StateAt(ip, "Network.MacAddress", 30)?.ToLowerInvariant());
             }
         }
 
