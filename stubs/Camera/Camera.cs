@@ -31,7 +31,7 @@ public sealed class Camera
 
     public Camera(CameraSettings s) { S = s; }
 
-    /// <summary>iAPI "Security.SessionAuthentication": Digest cameras take only Digest; Basic ones take both and challenge with Basic.</summary>
+    /// <summary>iAPI "Security.SessionAuthentication": Digest cameras challenge with Digest, Basic ones with Basic; both take either.</summary>
     public bool DigestOnly => State["Security.SessionAuthentication"].Equals("Digest", StringComparison.OrdinalIgnoreCase);
     public bool HttpsOn => State["Network.Https.Enabled"] == "1";
     public bool HttpOn => State["Network.Http.Enabled"] == "1" || !HttpsOn;

@@ -37,7 +37,8 @@ public static class Iapi
         bool digestOnly = cam.DigestOnly;
         if (cam.State.Users.Count > 0)
         {
-            CameraUser user = HttpAuth.Authorize(ctx, cam, !digestOnly, out bool presented);
+            // Digest cameras challenge with Digest but also take right Basic credentials sent up front (as the program sends them).
+            CameraUser user = HttpAuth.Authorize(ctx, cam, true, out bool presented);
             if (user == null)
             {
                 // Upload bodies of refused requests are read away so the client sees the 401.
