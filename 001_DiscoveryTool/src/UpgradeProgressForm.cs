@@ -43,9 +43,10 @@ namespace DiscoveryTool {
 
         public void StopProgressIndicator() {
             this.timer1.Stop();
-            // Hides rather than closes. The resulting VisibleChanged with Visible false does not
-            // restart the timer.
-            this.Visible = false;
+            // Ends the dialog as hiding it does on Windows. The resulting VisibleChanged with Visible
+            // false does not restart the timer. Mono: a modal form only hidden never raises FormClosed,
+            // where Mono enables again the forms its ShowDialog disabled (the firmware form for good).
+            this.DialogResult = DialogResult.Cancel;
         }
 
         private void timer1_Tick( object sender, EventArgs e ) {
