@@ -297,10 +297,13 @@ namespace DiscoveryTool
                     }
                 }
 
-                MessageBox.Show(Properties.Resources.UPLOAD_LICENSE_ATTEMPT_DESC,
+                // Mono: a message box made on this worker thread disables and draws the UI thread's
+                // forms from here (libgdiplus from two threads); it is shown on the UI thread, whose
+                // wait dialog's loop runs it while this worker waits.
+                this.Invoke(new Action(() => MessageBox.Show(Properties.Resources.UPLOAD_LICENSE_ATTEMPT_DESC,
                                 Properties.Resources.UPLOAD_LICENSE_ATTEMPT_TITLE,
                                 MessageBoxButtons.OK,
-                                MessageBoxIcon.Information);
+                                MessageBoxIcon.Information)));
 
             }
             catch(Exception ex)
