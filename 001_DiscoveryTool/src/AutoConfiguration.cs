@@ -197,6 +197,9 @@ namespace DiscoveryTool
             
             public void AddNewResult(Device device, bool isSuccess, ConfigurationType autoConfigurationStep)
             {
+                // The workers of a step report at once: one adding while another walks the list
+                // threw, and that camera's result, row and count were lost.
+                lock (results)
                 if (device != null)
                 {
                     bool deviceExist = true;

@@ -265,6 +265,10 @@ namespace DiscoveryTool
             try
             {
                 this.InitializeComponent();
+                // Mono: InvokeRequired is false until the handle exists, so results that came before
+                // ShowDialog started the timer on their worker thread, where it never ticks; the
+                // handle is made first.
+                IntPtr handle = this.Handle;
                 this.FormBorderStyle = FormBorderStyle.FixedSingle;
                 this.label_DevicesRebooting.Visible = false;
                 this.btn_continue.Enabled = false;
@@ -291,8 +295,6 @@ namespace DiscoveryTool
         {
             try
             {
-                this.resultsCounter++;
-
                 foreach (PingDetails details in this.pingDetails)
                 {
                     // Matched on the camera's old address, since that is the address stored when
@@ -326,8 +328,9 @@ namespace DiscoveryTool
                 }
 
                 // The last expected result starts the timer. This happens on the calling thread,
-                // before the row is updated.
-                if (this.resultsCounter == this.expectedNumberOfResults)
+                // before the row is updated. Several workers report at once, so the count is raised
+                // and read in one step.
+                if (Interlocked.Increment(ref this.resultsCounter) == this.expectedNumberOfResults)
                 {
                     this.StartTimer();
                 }
@@ -384,8 +387,6 @@ namespace DiscoveryTool
 
                 if (errorCode == 0) success = true;
 
-                this.resultsCounter++;
-
                 foreach (PingDetails details in this.pingDetails)
                 {
                     if (dev.IpAddress == details.IpAddress)
@@ -411,7 +412,7 @@ namespace DiscoveryTool
                     this.acResults.AddNewResult(dev, success, this.currentAcStep);
                 }
 
-                if (this.resultsCounter == this.expectedNumberOfResults)
+                if (Interlocked.Increment(ref this.resultsCounter) == this.expectedNumberOfResults)
                 {
                     this.StartTimer();
                 }
@@ -464,8 +465,6 @@ namespace DiscoveryTool
         {
             try
             {
-                this.resultsCounter++;
-
                 foreach (PingDetails details in this.pingDetails)
                 {
                     if (dev.IpAddress == details.IpAddress && success)
@@ -476,7 +475,7 @@ namespace DiscoveryTool
                     }
                 }
 
-                if (this.resultsCounter == this.expectedNumberOfResults)
+                if (Interlocked.Increment(ref this.resultsCounter) == this.expectedNumberOfResults)
                 {
                     this.StartTimer();
                 }
