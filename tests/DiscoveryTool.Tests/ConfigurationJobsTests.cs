@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using TORLEVO.Enterprise.OnvifClient;
@@ -325,15 +326,30 @@ namespace DiscoveryTool.Tests
             foreach (var run in new[] { Tuple.Create(good, "2.0.1", 2, Text("FIRMWARE_UPGRADE_STATUS_SUCCESS")), Tuple.Create(bad, "2.0.1", 1, Text("FIRMWARE_UPGRADE_INVALID_MESSAGE")) })
             {
                 int starts = Starts(A);
-                WithForm(() => new FirmwareUpgradeForm(new List<Device> { Find(A) }), form =>
+                var devices = new List<Device> { Find(A) };
+                // As Tools > Upgrade firmware opens it: modal over the main window (a plain form here).
+                Form main = Ui.Run(() => { var m = new Form(); m.Show(); return m; });
+                FirmwareUpgradeForm form = Ui.Run(() => new FirmwareUpgradeForm(devices));
+                Ui.Run(() => SynchronizationContext.Current.Post(_ => form.ShowDialog(), null));
+                try
                 {
+                    Assert.True(Ui.Until(() => Ui.Run(() => form.Visible), 20), "the firmware form opens");
                     Ui.Reply = text => DialogResult.Yes;
                     Ui.Run(() => Ui.Field<TextBox>(form, "fileTextBox").Text = run.Item1);
                     Click(form, "okButton");
                     ListViewItem row = Ui.Run(() => Ui.Field<ListView>(form, "deviceListView").Items[0]);
                     Assert.True(Ui.Until(() => Ui.Run(() => row.ImageIndex) == run.Item3, 30), Ui.Run(() => row.Text + ": " + row.SubItems[4].Text));
                     Assert.Contains(run.Item4, Ui.Run(() => row.Text + " " + row.SubItems[4].Text));
-                });
+                    // The OK button is now Close; the form ends and the main window takes input again.
+                    Click(form, "okButton");
+                    Assert.True(Ui.Until(() => Ui.Run(() => !form.Visible), 10), "Close ends the firmware form");
+                    Assert.True(Ui.Run(() => main.Enabled), "the main window takes input again");
+                }
+                finally
+                {
+                    Ui.Reply = null;
+                    Ui.Run(() => { form.Close(); main.Close(); });
+                }
                 Assert.Equal(run.Item2, Cameras.State(A, "System.Version.Firmware"));
                 Assert.True(Ui.Until(() => starts + (run.Item1 == good ? 1 : 0) == Starts(A), 20));
             }
