@@ -580,17 +580,22 @@ namespace DiscoveryTool
 
         private NetworkConfigurationHelper FindOrCreateHelper(Device device)
         {
-            foreach (NetworkConfigurationHelper helper in networkConfigurationResults)
+            // The network workers call this at once: one adding while another walked the list
+            // threw, and that camera was never configured nor reported.
+            lock (networkConfigurationResults)
             {
-                if (helper.device == device)
-                    return helper;
+                foreach (NetworkConfigurationHelper helper in networkConfigurationResults)
+                {
+                    if (helper.device == device)
+                        return helper;
+                }
+
+                NetworkConfigurationHelper newHelper = new NetworkConfigurationHelper(device);
+                newHelper.oldAddress = device.IpAddress;
+                networkConfigurationResults.Add(newHelper);
+
+                return newHelper;
             }
-
-            NetworkConfigurationHelper newHelper = new NetworkConfigurationHelper(device);
-            newHelper.oldAddress = device.IpAddress;
-            networkConfigurationResults.Add(newHelper);
-
-            return newHelper;
         }
         
         private void SetNetworkInterfaces(Device device, bool skipNetworkConfiguration, bool useDHCP, string newIpAddress, string subnetMask, string dnsAddress, string gatewayAddress)
