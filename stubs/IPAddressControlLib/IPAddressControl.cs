@@ -24,6 +24,8 @@ namespace IPAddressControlLib
                 TextBox field = new TextBox { BorderStyle = BorderStyle.None, MaxLength = 3, TextAlign = HorizontalAlignment.Center };
                 int index = i;
                 field.KeyPress += (s, e) => OnFieldKeyPress(index, e);
+                // The control raises its fields' keys as its own (the forms' Enter and Escape handlers).
+                field.KeyDown += (s, e) => OnKeyDown(e);
                 field.TextChanged += (s, e) => OnTextChanged(EventArgs.Empty);
                 field.Leave += (s, e) => ClampField(index);
                 fields[i] = field;
@@ -110,6 +112,13 @@ namespace IPAddressControlLib
                 fields[i].Text = (bytes != null && i < bytes.Length) ? bytes[i].ToString() : String.Empty;
         }
 
+        // Focus() on the control puts the caret in its first field, where typing starts.
+        protected override void OnGotFocus(EventArgs e)
+        {
+            base.OnGotFocus(e);
+            fields[0].Focus();
+        }
+
         protected override void OnSizeChanged(EventArgs e)
         {
             base.OnSizeChanged(e);
@@ -157,6 +166,7 @@ namespace IPAddressControlLib
 
         private void OnFieldKeyPress(int index, KeyPressEventArgs e)
         {
+            OnKeyPress(e);
             if (e.KeyChar == '.' || e.KeyChar == ' ')
             {
                 e.Handled = true;
