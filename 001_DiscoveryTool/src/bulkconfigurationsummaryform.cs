@@ -1271,16 +1271,16 @@ namespace DiscoveryTool
         /// </summary>
         private void BgWorkCheck()
         {
-            // The waiting dialog is created and shown on its own thread, so ShowDialog blocks that
-            // thread rather than the form's. timer1_Tick closes it once all devices are done.
-            Thread t = new Thread(() =>
+            // The waiting dialog is shown from the form's own loop, once it runs, so this constructor
+            // is not blocked. timer1_Tick closes it once all devices are done. Mono: a dialog on a
+            // thread of its own drew (libgdiplus) beside the UI thread and corrupted the native heap.
+            SynchronizationContext.Current.Post(_ =>
             {
                 waitForDeviceToLoad = new WaitForDeviceListToLoad(DiscoveryTool.Properties.Resources.WAITING_DIALOG_TITLE, DiscoveryTool.Properties.Resources.WAITING_DIALOG_TEXT);
                 waitForDeviceToLoad.StartPosition = FormStartPosition.CenterParent;
                 waitForDeviceToLoad.ShowDialog();
                 
-            }) { IsBackground = true };
-            t.Start();
+            }, null);
            
         }
 
