@@ -197,6 +197,9 @@ namespace DiscoveryTool
             SetupImageList();
 
             // The device list loads on a background worker, so the form appears at once.
+            // Mono: Invoke throws until the handle exists, and the worker then added the rows on its
+            // own thread, drawing (libgdiplus) beside the UI thread; the handle is made first.
+            IntPtr handle = this.Handle;
             bgWorker_AddDevice.RunWorkerAsync();
         }
         #endregion

@@ -34,6 +34,9 @@ namespace DiscoveryTool
             masterPassword = DeviceControl.MasterPassword;
             SetupGUI();
             SetupImageList();
+            // Mono: Invoke throws until the handle exists, and the worker then added the rows on its
+            // own thread, drawing (libgdiplus) beside the UI thread; the handle is made first.
+            IntPtr handle = this.Handle;
             GroupSelectedDevices();
         }
 
