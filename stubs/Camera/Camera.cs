@@ -285,7 +285,7 @@ public sealed class Camera
             ctx.Response.StatusCode = 404;
             return;
         }
-        if (State.Users.Count > 0 && HttpAuth.Authorize(ctx, this, true, out _) == null)
+        if (State.Users.Count > 0 && HttpAuth.Authorize(ctx, this, out _) == null)
         {
             await ctx.Request.Body.CopyToAsync(Stream.Null);
             await HttpAuth.Challenge(ctx, this, DigestOnly);

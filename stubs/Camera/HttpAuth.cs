@@ -15,14 +15,13 @@ public static class HttpAuth
     public static string Realm(Camera cam) => cam.S.Model + " " + cam.S.MacHex;
 
     /// <summary>The user the request's Authorization header proves, or null; presented tells whether it had one.</summary>
-    public static CameraUser Authorize(HttpContext ctx, Camera cam, bool allowBasic, out bool presented)
+    public static CameraUser Authorize(HttpContext ctx, Camera cam, out bool presented)
     {
         string header = ctx.Request.Headers.Authorization.ToString();
         presented = !string.IsNullOrEmpty(header);
         if (!presented) return null;
         if (header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
         {
-            if (!allowBasic) return null;
             string pair;
             try { pair = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim())); }
             catch (FormatException) { return null; }

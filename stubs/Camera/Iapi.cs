@@ -38,7 +38,7 @@ public static class Iapi
         if (cam.State.Users.Count > 0)
         {
             // Digest cameras challenge with Digest but also take right Basic credentials sent up front (as the program sends them).
-            CameraUser user = HttpAuth.Authorize(ctx, cam, true, out bool presented);
+            CameraUser user = HttpAuth.Authorize(ctx, cam, out bool presented);
             if (user == null)
             {
                 // Upload bodies of refused requests are read away so the client sees the 401.

@@ -91,7 +91,7 @@ public sealed class Onvif
                     return;
                 }
             }
-            else if (HttpAuth.Authorize(ctx, cam, true, out _) == null)
+            else if (HttpAuth.Authorize(ctx, cam, out _) == null)
             {
                 await HttpAuth.Challenge(ctx, cam, true);
                 return;
