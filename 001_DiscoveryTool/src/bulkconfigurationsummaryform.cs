@@ -193,6 +193,8 @@ namespace DiscoveryTool
             OrderIAPIsCmds(_iAPICommands);            
             SetGUI();
             PopulateIAPIVersionList();
+            // Mono: Invoke works only once the handle exists.
+            IntPtr handle = this.Handle;
             bgThread.RunWorkerAsync();
             BgWorkCheck();
             radioBtn_txtFormat.Checked = true;
@@ -550,7 +552,8 @@ namespace DiscoveryTool
                     
                     if (device != null)
                     {
-                        AddDeviceToListView(device);
+                        // Mono: on the UI thread, as the rows' later updates.
+                        this.Invoke(new Action(() => AddDeviceToListView(device)));
                         // One background thread per device. Each blocks on mSem in RunHttpRequest,
                         // so they all start but at most five run at a time. IsBackground lets the
                         // process exit while some are still waiting.
@@ -1157,30 +1160,38 @@ namespace DiscoveryTool
                     // therefore always shows the latest status, address, name and percentage, and
                     // the item gains four sub-items per command. Any code that reads SubItems by
                     // index sees only the newest values at 0 to 3.
-                    item.SubItems.Insert(STATUSCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Resources.REPORT_STATUS_IN_PROGRESS));
-                    item.SubItems.Insert(IPADDRESSCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, iAPIdevice.IPAddress.ToString()));
-                    item.SubItems.Insert(NAMECOLUMNINDEX, new ListViewItem.ListViewSubItem(item, name));
-                    item.SubItems.Insert(RESULTCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Convert.ToString(percentage + "%")));
+                    // Mono: the row is written on the UI thread (a list measured from here beside it corrupted libgdiplus).
+                    this.Invoke(new Action(() =>
+                    {
+                        item.SubItems.Insert(STATUSCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Resources.REPORT_STATUS_IN_PROGRESS));
+                        item.SubItems.Insert(IPADDRESSCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, iAPIdevice.IPAddress.ToString()));
+                        item.SubItems.Insert(NAMECOLUMNINDEX, new ListViewItem.ListViewSubItem(item, name));
+                        item.SubItems.Insert(RESULTCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Convert.ToString(percentage + "%")));
+                    }));
                 }
 
                 // The final row shows status completed and a label picked from the rounded
                 // percentage: 100 is success, 0 is failure, anything between is partial. Example:
                 // 67 shows partial with 67%.
-                item.SubItems.Insert(STATUSCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Resources.REPORT_STATUS_COMPLATED));
-                item.SubItems.Insert(IPADDRESSCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, iAPIdevice.IPAddress.ToString()));
-                item.SubItems.Insert(NAMECOLUMNINDEX, new ListViewItem.ListViewSubItem(item, name));
-                if (percentage == 100)
+                // Mono: on the UI thread, as above.
+                this.Invoke(new Action(() =>
                 {
-                    item.SubItems.Insert(RESULTCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Convert.ToString(Resources.REPORT_RESULT_SUCCESS + percentage + "%")));
-                }
-                else if (percentage == 0)
-                {
-                    item.SubItems.Insert(RESULTCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Convert.ToString(Resources.REPORT_RESULT_FAILURE + percentage + "%")));
-                }
-                else if ((percentage > 0) && (percentage < 100))
-                {
-                    item.SubItems.Insert(RESULTCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Convert.ToString(Resources.REPORT_RESULT_PARTIAL_SUCCESS + percentage + "%")));
-                }
+                    item.SubItems.Insert(STATUSCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Resources.REPORT_STATUS_COMPLATED));
+                    item.SubItems.Insert(IPADDRESSCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, iAPIdevice.IPAddress.ToString()));
+                    item.SubItems.Insert(NAMECOLUMNINDEX, new ListViewItem.ListViewSubItem(item, name));
+                    if (percentage == 100)
+                    {
+                        item.SubItems.Insert(RESULTCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Convert.ToString(Resources.REPORT_RESULT_SUCCESS + percentage + "%")));
+                    }
+                    else if (percentage == 0)
+                    {
+                        item.SubItems.Insert(RESULTCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Convert.ToString(Resources.REPORT_RESULT_FAILURE + percentage + "%")));
+                    }
+                    else if ((percentage > 0) && (percentage < 100))
+                    {
+                        item.SubItems.Insert(RESULTCOLUMNINDEX, new ListViewItem.ListViewSubItem(item, Convert.ToString(Resources.REPORT_RESULT_PARTIAL_SUCCESS + percentage + "%")));
+                    }
+                }));
                 //END OF: Setting up percentage
 
                 iAPICommandsConversion conversion = new iAPICommandsConversion(streamConfigurationSettings);
