@@ -232,6 +232,7 @@ namespace DiscoveryTool
       this.txtBox_Gb1_CurrentPassword.Name = "txtBox_Gb1_CurrentPassword";
       this.txtBox_Gb1_CurrentPassword.Size = new System.Drawing.Size(100, 20);
       this.txtBox_Gb1_CurrentPassword.TabIndex = 1;
+      this.txtBox_Gb1_CurrentPassword.UseSystemPasswordChar = true;
       // 
       // label_ConfirmNewPassword
       // 
