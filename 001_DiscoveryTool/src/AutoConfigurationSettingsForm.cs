@@ -629,6 +629,7 @@ namespace DiscoveryTool
 
       // Build a list of missing productCodes
       List<string> missingProductCodes = new List<string>();
+      fwUpgradeDetails.Clear();
 
       // Validate all the product codes
       foreach (var device in deviceList)
@@ -866,8 +867,13 @@ namespace DiscoveryTool
       {
         // Check ip address and port is reachable
         // Check credentials
+        // The entries are read here on the UI thread; only the VideoEdge calls run on the worker thread.
+        string veIpAddress = txtBox_Gb2_IpAddress.Text;
+        string vePort = txtBox_Gb2_Port.Text;
+        string veUsername = txtBox_Gb2_Username.Text;
+        string vePassword = txtBox_Gb2_Password.Text;
 
-        Thread getPswdGroupList = new Thread(() => QueryTheVideoEdge());
+        Thread getPswdGroupList = new Thread(() => QueryTheVideoEdge(veIpAddress, vePort, veUsername, vePassword));
 
         getPswdGroupList.IsBackground = true;
         getPswdGroupList.Start();
@@ -878,7 +884,7 @@ namespace DiscoveryTool
       }
     }
 
-    private void QueryTheVideoEdge()
+    private void QueryTheVideoEdge(string veIpAddress, string vePort, string veUsername, string vePassword)
     {
       try
       {
@@ -888,8 +894,8 @@ namespace DiscoveryTool
         bool is401Error     = false;
         bool isMaxGroupError = false;
 
-        isSuccess = SendVeApiCall(VEAPI_PswdGroupList, txtBox_Gb2_IpAddress.Text, txtBox_Gb2_Port.Text, 
-                                  txtBox_Gb2_Username.Text, txtBox_Gb2_Password.Text, 
+        isSuccess = SendVeApiCall(VEAPI_PswdGroupList, veIpAddress, vePort, 
+                                  veUsername, vePassword, 
                                   out is401Error, out isMaxGroupError, out values);
 
         returnedValues = values;
@@ -899,8 +905,8 @@ namespace DiscoveryTool
           foreach (string id in returnedValues)
           {
             // Onto the next call
-            isSuccess = SendVeApiCall(VEAPI_PswdGroupName, txtBox_Gb2_IpAddress.Text, txtBox_Gb2_Port.Text, 
-                                      txtBox_Gb2_Username.Text, txtBox_Gb2_Password.Text, 
+            isSuccess = SendVeApiCall(VEAPI_PswdGroupName, veIpAddress, vePort, 
+                                      veUsername, vePassword, 
                                       out is401Error, out isMaxGroupError, out values, id);
 
             if (isSuccess)
@@ -919,8 +925,8 @@ namespace DiscoveryTool
             if (autoConfigurationSteps.IsPasswordConfigurationStepEnabled)
             {
               // It doesn't exist so lets create it
-              isSuccess = SendVeApiCall(VEAPI_PswdGroupAdd, txtBox_Gb2_IpAddress.Text, txtBox_Gb2_Port.Text,
-                                        txtBox_Gb2_Username.Text, txtBox_Gb2_Password.Text,
+              isSuccess = SendVeApiCall(VEAPI_PswdGroupAdd, veIpAddress, vePort,
+                                        veUsername, vePassword,
                                         out is401Error, out isMaxGroupError, out values, "");
               if (isSuccess)
               {
@@ -936,38 +942,38 @@ namespace DiscoveryTool
 
           if(isSuccess)
           {
-            StartAutoConfiguration();
+            this.Invoke((MethodInvoker)StartAutoConfiguration);
           }
           else if (isMaxGroupError)
           {
-            MessageBox.Show(VEAPI_MESSAGE_MAXIUM_GROUP_NUMBER_REACHED,
+            this.Invoke((MethodInvoker)(() => MessageBox.Show(VEAPI_MESSAGE_MAXIUM_GROUP_NUMBER_REACHED,
                             "Auto Configuration",
                             MessageBoxButtons.OK,
-                            MessageBoxIcon.Error);
+                            MessageBoxIcon.Error)));
           }
           else
           {
-            MessageBox.Show("Something went wrong please try again.",
+            this.Invoke((MethodInvoker)(() => MessageBox.Show("Something went wrong please try again.",
                             "Auto Configuration",
                             MessageBoxButtons.OK,
-                            MessageBoxIcon.Error);
+                            MessageBoxIcon.Error)));
           }
         }
         else
         {
           if (is401Error)
           {
-            MessageBox.Show("Incorrect Credentials. Please ensure that the entered credentials are correct and try again.",
+            this.Invoke((MethodInvoker)(() => MessageBox.Show("Incorrect Credentials. Please ensure that the entered credentials are correct and try again.",
                             "Auto Configuration",
                             MessageBoxButtons.OK,
-                            MessageBoxIcon.Error);
+                            MessageBoxIcon.Error)));
           }
           else
           {
-            MessageBox.Show("Destination host unreachable. Please check the IP address and port number and try again.",
+            this.Invoke((MethodInvoker)(() => MessageBox.Show("Destination host unreachable. Please check the IP address and port number and try again.",
                             "Auto Configuration",
                             MessageBoxButtons.OK,
-                            MessageBoxIcon.Error);
+                            MessageBoxIcon.Error)));
           }
         }
       }
