@@ -357,7 +357,7 @@ namespace DiscoveryTool
                     ListViewItem.ListViewSubItem(streamItem, valuesToAdd[i].ToString()));
 
                     // Store the string (and value) of each row against list item's tag
-                    streamItem.Tag = TranslateKeyToTag(streamKeys[i].ToString(), streamValues[i].ToString());
+                    streamItem.Tag = TranslateKeyToTag(keysToAdd[i].ToString(), valuesToAdd[i].ToString());
 
                     //Add the item to the iAPI commands list
                     listView_iAPIcmds.Items.Add(streamItem);
