@@ -735,42 +735,58 @@ namespace DiscoveryTool {
                     foreach (ListViewItem item in listView_iAPIcmds.SelectedItems) {
                         lastIndex = listView_iAPIcmds.Items.IndexOf(item);
                         bool itemFound = false;
+                        bool isStreamItem = false;
+                        bool isTrickleStorItem = false;
+                        bool isSecurityItem = false;
+                        bool isMotionItem = false;
                         if (GetKeyPartFromTag(item.Tag.ToString()).Contains("Stream")) {
                             itemFound = true;
+                            isStreamItem = true;
                         } else if (GetKeyPartFromTag(item.Tag.ToString()).Contains("TrickleStor")) {
                             itemFound = true;
+                            isTrickleStorItem = true;
                         } else if (GetKeyPartFromTag(item.Tag.ToString()).Contains("Enhanced Security") ||
                             GetKeyPartFromTag(item.Tag.ToString()).Contains("Admin Username") ||
                             GetKeyPartFromTag(item.Tag.ToString()).Contains("Admin Password")) {
                             itemFound = true;
+                            isSecurityItem = true;
                         } else if (item.Tag.ToString().Equals("Motion Detection=Action Event: Record") ||
                             item.Tag.ToString().Equals("Motion Detection=Action Event: SMTP") ||
                             item.Tag.ToString().Equals("Motion Detection=Action Event: FTP") ||
                             item.Tag.ToString().Equals("Motion Detection=Action Event: CIFS") ||
                             item.Tag.ToString().Equals("Motion Detection=Enabled")) {
                             itemFound = true;
+                            isMotionItem = true;
                         }
                         if (itemFound) {
                             if ((isEnhancedSecurityFound || isMotionDetectionFound || isStreamPropertyFound || isTrickleStorPropertyFound)) {
                                 // Motion detection takes priority, and removing it also removes
                                 // every stream setting.
-                                if (isMotionDetectionFound && !isPrevMotionFound) {
-                                    msgDescription = string.Format(Properties.Resources.MESSAGE_DELETE_MOTION_STREAM_PROPERTIES_TEXT, item.Text.ToString());
-                                    removeMotionDetectionGroupSettings(msgDescription);
-                                    isPrevMotionFound = true;
+                                if (isMotionDetectionFound && (isMotionItem || isStreamItem)) {
+                                    if (!isPrevMotionFound) {
+                                        msgDescription = string.Format(Properties.Resources.MESSAGE_DELETE_MOTION_STREAM_PROPERTIES_TEXT, item.Text.ToString());
+                                        removeMotionDetectionGroupSettings(msgDescription);
+                                        isPrevMotionFound = true;
+                                    }
                                 } else {
-                                    if (isStreamPropertyFound && !isPrevStreamFound) {
-                                        msgDescription = string.Format(Properties.Resources.MESSAGE_DELETE_STREAM_PROPERTIES_TEXT, item.Text.ToString());
-                                        removeStreamConfigurationGroupSettings(msgDescription, true);
-                                        isPrevStreamFound = true;
-                                    } else if (isTrickleStorPropertyFound && !isPrevTrickleStrgFound) {
-                                        msgDescription = string.Format(Properties.Resources.MESSAGE_DELETE_TRICKLESTOR_PROPERTIES_TEXT, item.Text.ToString());
-                                        removeTrickleStorGroupSettings(msgDescription);
-                                        isPrevTrickleStrgFound = true;
-                                    } else if (isEnhancedSecurityFound && !isPrevEnhancedSecurityFound) {
-                                        msgDescription = string.Format(Properties.Resources.MESSAGE_DELETE_ENHANCED_SECURITY_PROPERTIES_DESCRIPTION, item.Text.ToString());
-                                        removeEnhancedSecurityGroupSettings(msgDescription);
-                                        isPrevEnhancedSecurityFound = true;
+                                    if (isStreamItem && isStreamPropertyFound) {
+                                        if (!isPrevStreamFound) {
+                                            msgDescription = string.Format(Properties.Resources.MESSAGE_DELETE_STREAM_PROPERTIES_TEXT, item.Text.ToString());
+                                            removeStreamConfigurationGroupSettings(msgDescription, true);
+                                            isPrevStreamFound = true;
+                                        }
+                                    } else if (isTrickleStorItem && isTrickleStorPropertyFound) {
+                                        if (!isPrevTrickleStrgFound) {
+                                            msgDescription = string.Format(Properties.Resources.MESSAGE_DELETE_TRICKLESTOR_PROPERTIES_TEXT, item.Text.ToString());
+                                            removeTrickleStorGroupSettings(msgDescription);
+                                            isPrevTrickleStrgFound = true;
+                                        }
+                                    } else if (isSecurityItem && isEnhancedSecurityFound) {
+                                        if (!isPrevEnhancedSecurityFound) {
+                                            msgDescription = string.Format(Properties.Resources.MESSAGE_DELETE_ENHANCED_SECURITY_PROPERTIES_DESCRIPTION, item.Text.ToString());
+                                            removeEnhancedSecurityGroupSettings(msgDescription);
+                                            isPrevEnhancedSecurityFound = true;
+                                        }
                                     } else {
                                         item.Remove();
                                         iAPITemplateHasChanged = true;
