@@ -448,9 +448,9 @@ namespace DiscoveryTool
             bool isRateControlsDifferent = false;
             try
             {
-                // The UI is disabled for the whole read. It is re-enabled only on the success
-                // path; if an exception is caught, the message box is shown and the UI stays
-                // disabled.
+                // The UI is disabled for the whole read. It is re-enabled on the success
+                // path; if an exception is caught, the message box is shown and the UI is
+                // re-enabled as well.
                 SetUISettings(false);
                 string loginName = dev.UserName;
                 string loginPassword = dev.Password;
@@ -735,6 +735,7 @@ namespace DiscoveryTool
             catch (Exception exception)
             {
                 MessageBox.Show(exception.ToString(), "Error");
+                SetUISettings(true);
             }
         }
         /// <summary>
