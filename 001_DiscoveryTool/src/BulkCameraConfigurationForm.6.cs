@@ -185,7 +185,7 @@ namespace DiscoveryTool
 
                         // The skip counter and the per-action flags were cleared just above, so
                         // this group's parse starts from a clean state.
-                        AddMotionDetectionTemplateGroups(index + 1, contents);
+                        AddMotionDetectionTemplateGroups(i + 1, contents);
 
                         MotionDetectionForm mdForm = new MotionDetectionForm(isIAPI2DeviceFoundInTheDeviceList);
                         LoadPreviousUserFormSettings(mdForm);
@@ -430,6 +430,7 @@ namespace DiscoveryTool
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                MessageBox.Show(e.Message, Properties.Resources.SAVE_FILE_FORM_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 		
