@@ -145,13 +145,13 @@ namespace DiscoveryTool
 			    }
 			    else if (key.Equals(DiscoveryTool.Properties.Resources.DISPLAYKEY_GAMING_MODE))
 			    {
-				    if (value.Equals("Enabled"))
+				    if (value.Equals(DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE))
 				    {
-					    translatedKey = "Gaming Mode=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE;
+					    translatedKey = "Gaming Mode=Enabled";
 				    }
-				    else if (value.Equals("Disabled"))
+				    else if (value.Equals(DiscoveryTool.Properties.Resources.DISPLAYKEY_DISABLED_VALUE))
 				    {
-					    translatedKey = "Gaming Mode=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_DISABLED_VALUE;
+					    translatedKey = "Gaming Mode=Disabled";
 				    }
 				    else
 				    {
