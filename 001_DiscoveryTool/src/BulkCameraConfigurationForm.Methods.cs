@@ -278,7 +278,7 @@ namespace DiscoveryTool
                 {
                     switch (key)
                     {
-                        // Splits a value such as "12/31/2023" on "/" into three ints.
+                        // Splits a value such as "31/12/2023" (day/month/year) on "/" into three ints.
                         // Convert.ToInt32 throws on an empty or non-numeric part. A value with
                         // more than two "/" overruns the three-slot array, and the catch below
                         // absorbs the exception.
@@ -295,6 +295,7 @@ namespace DiscoveryTool
                                 ++dateArr;
                             }
                             dateArray[2] = Convert.ToInt32(value);
+                            datePicker_EditProperty.Value = new DateTime(dateArray[2], dateArray[1], dateArray[0]);
                             control = datePicker_EditProperty;
                             break;
 
@@ -312,6 +313,7 @@ namespace DiscoveryTool
                                 ++timeArr;
                             }
                             timeArray[2] = Convert.ToInt32(value);
+                            timePicker_EditProperty.Value = DateTime.Today.Add(new TimeSpan(timeArray[0], timeArray[1], timeArray[2]));
                             control = timePicker_EditProperty;
                             break;
 
