@@ -1010,7 +1010,7 @@ namespace DiscoveryTool
                                     // A product code is accepted when it starts with any of the
                                     // supported codes, so one code can cover a whole family of
                                     // longer codes.
-                                    if (dev.ProductCode.StartsWith(productCode))
+                                    if (!string.IsNullOrEmpty(dev.ProductCode) && dev.ProductCode.StartsWith(productCode))
                                     {
                                         is_supported_product_code = true;
                                     }
