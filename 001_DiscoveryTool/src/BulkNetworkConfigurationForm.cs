@@ -283,7 +283,7 @@ namespace DiscoveryTool
                 {
                     // A stored entry is reused only when both MAC and original address match; the
                     // first match wins.
-                    if ((item.MACAddress == dev.MacAddress) && (item.OriginalIPAddress == dev.IpAddress))
+                    if ((item.MACAddress == dev.MacAddress) && (item.OriginalIPAddress == shortIpAddress))
                     {
                         NewIpAddress = item.NewIPAddress;
                         break;
