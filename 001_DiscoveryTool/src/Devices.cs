@@ -195,7 +195,7 @@ namespace DiscoveryTool
                 {
                     _cgiOnlyModels = new List<string>();
                     _cgiOnlyModels.Add("adci400<0.3.01");
-                    _cgiOnlyModels.Add("Illustra 400<0.3.01");
+                    _cgiOnlyModels.Add("illustra 400<0.3.01");
                 }
                 return _cgiOnlyModels.AsReadOnly();
             }
@@ -449,9 +449,9 @@ namespace DiscoveryTool
                 foreach (var str in version.Split(delimiter))
                 {
                     int zed = 0;
-                    // The '0' characters are trimmed from both ends before parsing. A part made
+                    // The leading '0' characters are trimmed before parsing. A part made
                     // only of zeros trims to "", the parse fails, and zed stays 0.
-                    int.TryParse(str.Trim('0'), out zed);
+                    int.TryParse(str.TrimStart('0'), out zed);
                     parts.Add(zed);
                 }
             }
@@ -1001,25 +1001,27 @@ namespace DiscoveryTool
                         incomingIPv6 ? "IPv6" : "IPv4", incomingDevice.UrnUuid, incomingDevice.IpAddress
                         );
 
-                    // Opposite of the cross-protocol rule: credentials are moved from the incoming
-                    // report onto the old object. That old object is dropped from the list a few
-                    // lines later.
-                    if ((int)incomingDevice.SecurityType != (int)DeviceSecurityType.None)
+                    // As in the cross-protocol rule, if the new report carries no security but the
+                    // old one does, the old credentials are copied onto the new object. That old
+                    // object is dropped from the list a few lines later.
+                    if (   ((int)incomingDevice.SecurityType == (int)DeviceSecurityType.None)
+                        && ((int)existingDevice.SecurityType != (int)DeviceSecurityType.None)
+                        )
                     {
                         if (existingDevice.SecurityType != incomingDevice.SecurityType)
                         {
-                            Dbg.WarningTrace("SecurityType {0} ::= {1} on {2}", existingDevice.SecurityType, incomingDevice.SecurityType, existingDevice);
-                            existingDevice.SecurityType = incomingDevice.SecurityType;
+                            Dbg.WarningTrace("SecurityType {0} ::= {1} on {2}", incomingDevice.SecurityType, existingDevice.SecurityType, incomingDevice);
+                            incomingDevice.SecurityType = existingDevice.SecurityType;
                         }
                         if (existingDevice.Username != incomingDevice.Username)
                         {
-                            Dbg.WarningTrace("Username {0} ::= {1} on {2}", existingDevice.Username, incomingDevice.Username, existingDevice);
-                            existingDevice.Username = incomingDevice.Username;
+                            Dbg.WarningTrace("Username {0} ::= {1} on {2}", incomingDevice.Username, existingDevice.Username, incomingDevice);
+                            incomingDevice.Username = existingDevice.Username;
                         }
                         if (existingDevice.Password != incomingDevice.Password)
                         {
-                            Dbg.WarningTrace("Password changed on {0}", existingDevice);
-                            existingDevice.Password = incomingDevice.Password;
+                            Dbg.WarningTrace("Password changed on {0}", incomingDevice);
+                            incomingDevice.Password = existingDevice.Password;
                         }
                     }
 
@@ -1178,9 +1180,12 @@ namespace DiscoveryTool
             existingDevice.CommunicationSuccessful();
 
             // Update all fields oh existing device
-            existingDevice.SecurityType = incomingDevice.SecurityType;
-            existingDevice.Username = incomingDevice.Username;
-            existingDevice.Password = incomingDevice.Password;
+            if ((int)incomingDevice.SecurityType != (int)DeviceSecurityType.None)
+            {
+                existingDevice.SecurityType = incomingDevice.SecurityType;
+                existingDevice.Username = incomingDevice.Username;
+                existingDevice.Password = incomingDevice.Password;
+            }
 
             existingDevice.FoundOnLatestSearch = true;
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using DiscoveryTool;
 using Xunit;
 
@@ -80,6 +81,28 @@ namespace DiscoveryTool.Tests
             Assert.Equal("False", device.Capability(".FirmwareUpgrade"));
             Assert.Equal("http://10.0.0.1/support", device.Capability("SystemUri.SupportInformation"));
             Assert.Equal(6, device.Capabilities.Count);
+        }
+
+        [Fact]
+        public void FirmwareVersions_CompareTenAsNewerThanOne()
+        {
+            MethodInfo compare = typeof(Devices).GetMethod("CompareFirmwareVersion", BindingFlags.Static | BindingFlags.NonPublic);
+            Assert.True(0 < (int)compare.Invoke(null, new object[] { "0.3.10", "0.3.01" }));
+        }
+
+        [Fact]
+        public void CrossProtocolReport_WithoutCredentials_KeepsTheSavedLogin()
+        {
+            var saved = new Device { IpAddress = "10.77.0.98", SecurityType = SecurityType.MasterCredentials, Username = "admin", Password = "pw" };
+            saved.MacAddress = "02:77:00:00:09:98";
+            var report = new Device { IpAddress = "10.77.0.98", SecurityType = SecurityType.None };
+            report.MacAddress = "02:77:00:00:09:98";
+
+            Devices.Instance.UpdateExistingCrossProtocolDevice(saved, report);
+
+            Assert.Equal(SecurityType.MasterCredentials, saved.SecurityType);
+            Assert.Equal("admin", saved.Username);
+            Assert.Equal("pw", saved.Password);
         }
 
         [Fact]
