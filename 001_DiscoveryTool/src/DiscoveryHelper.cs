@@ -1033,8 +1033,8 @@ namespace DiscoveryTool
 				diagInfo += string.Format("AUTH: {0}\n", TORLEVO.Enterprise.OnvifClient.onvifClient.DisplayCredentials(device.Username, device.Password));
 			}
 			// The query string is broken onto indented lines so a long snapshot URL fits the
-			// picture; a null SnapshotUri would throw here.
-			diagInfo += string.Format("URI : {0}\n", device.SnapshotUri.Replace("?", "\n       ?").Replace("&", "\n       &"));
+			// picture; a null SnapshotUri shows as empty.
+			diagInfo += string.Format("URI : {0}\n", (device.SnapshotUri ?? string.Empty).Replace("?", "\n       ?").Replace("&", "\n       &"));
 
 			// append device specific info
 			diagInfo += "\n" + text;
@@ -3425,7 +3425,7 @@ namespace DiscoveryTool
         	// The DST form is fetched and trimmed, so the standard abbreviation and offset are
         	// kept: "EST5EDT,M3.2.0,M11.1.0" gives "EST5".
         	string fullPosix = GetPosixTimeZoneFromTimeZoneInfo(timezoneWithDaylightSavings.Id, true);
-            string separators = "0123456789-";
+            string separators = "0123456789-:";
             int indexSomething = fullPosix.IndexOfAny(separators.ToArray());
             // A string with no digit or sign, or one starting with one, is returned unchanged.
             if (0 < indexSomething)
@@ -4772,7 +4772,7 @@ namespace DiscoveryTool
 							DiagnosticHelper.CurrentLocation, posix,
 							matchPosix.Groups[2].Value, matchPosix.Groups[3].Value,
 							o);
-						if (TimeZoneInfo.Local.BaseUtcOffset.TotalSeconds == -o)
+						if (TimeZoneInfo.Local.BaseUtcOffset.TotalSeconds == o)
 						{
 							DiagnosticHelper.AlwaysWriteLine("{0}: warning: FindByPosix( {1} ) parsed to offset {2}{3}  == {4} seconds; maybe they meant: {5}",
 								DiagnosticHelper.CurrentLocation, posix,
@@ -4875,7 +4875,7 @@ namespace DiscoveryTool
 												 posix, 
 												 zPosixStdOffset, hours);
 
-				if (TimeZoneInfo.Local.BaseUtcOffset.TotalSeconds == -hours)
+				if (TimeZoneInfo.Local.BaseUtcOffset.TotalSeconds == hours)
 				{
 					DiagnosticHelper.AlwaysWriteLine("{0}: warning: FindByPosix( {1} ) parsed to offset {2}  == {3} seconds; maybe they meant: {4}",
 					                                 DiagnosticHelper.CurrentLocation,

@@ -244,6 +244,8 @@ namespace DiscoveryTool.Tests
             Assert.Equal("0", Cameras.State(A, "Time.NTP.Enabled"));
             Assert.Equal("GMT-1", Cameras.State(A, "Time.ServerTime.TimeZone"));
             Assert.InRange(DateTime.Parse(Cameras.State(A, "utc")).ToUniversalTime(), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+            // A zone whose offset has minutes keeps them.
+            Assert.Equal("IST-5:30", DiscoveryHelper.GetPosixStandardTimeOnlyFromTimeZoneInfo(TimeZoneInfo.CreateCustomTimeZone("India Standard Time", TimeSpan.FromMinutes(330), "India", "IST")));
         }
 
         // ---------------------------------------------------------------- job 10
