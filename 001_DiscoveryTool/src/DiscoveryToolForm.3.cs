@@ -454,6 +454,7 @@ namespace DiscoveryTool
                         "Resolve.ProbeDevice: {0} : {1}",
                         DateTime.Now - start, device.ToString());
                     OnNewDeviceDetected(this, args);
+                    needUpdate = true;
                 }
             }
 
