@@ -137,6 +137,9 @@ namespace DiscoveryTool {
 			if ( string.IsNullOrWhiteSpace( u ) ) {
 				u = this.snapshotUriTextBox.Text;
 			}
+			if ( string.IsNullOrEmpty( u ) ) {
+				return;
+			}
 			Clipboard.SetText( u );
 			this.diagnosticTextBox.Select( this.diagnosticTextBox.TextLength, 0 );
 			this.diagnosticTextBox.SelectedText = u + Environment.NewLine;
@@ -149,6 +152,9 @@ namespace DiscoveryTool {
 			string u = this.streamUriTextBox.SelectedText;
 			if ( string.IsNullOrWhiteSpace( u ) ) {
 				u = this.streamUriTextBox.Text;
+			}
+			if ( string.IsNullOrEmpty( u ) ) {
+				return;
 			}
 			Clipboard.SetText( u );
 			this.diagnosticTextBox.Select( this.diagnosticTextBox.TextLength, 0 );
