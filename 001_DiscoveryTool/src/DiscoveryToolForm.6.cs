@@ -457,14 +457,14 @@ namespace DiscoveryTool
 
             bool handled = false;
 
-            // F5 requests a refresh of pending devices. Every other key is reported as unhandled.
+            // F5 requests a refresh of pending devices. Every other key goes to base processing.
             if( keyData == Keys.F5 )
             {
                 RefreshPendingDevices( );
                 handled = true;
             }
 
-            return handled;
+            return handled || base.ProcessCmdKey(ref msg, keyData);
         }
 
         private void httpsConfigurationToolStripMenuItem_Click(object sender, EventArgs e)
@@ -486,7 +486,12 @@ namespace DiscoveryTool
         {
             try
             {   
-                HttpsConfigurationForm DlgHttps = new HttpsConfigurationForm(GetSelectedNotForeignDevices());
+                List<Device> selectedDevicesList = GetSelectedNotForeignDevices();
+                if (selectedDevicesList.Count == 0)
+                {
+                    selectedDevicesList = GetDisplayedNotForeignDevices();
+                }
+                HttpsConfigurationForm DlgHttps = new HttpsConfigurationForm(selectedDevicesList);
                 DlgHttps.StartPosition = FormStartPosition.CenterParent;
 
                 DlgHttps.ShowDialog();
@@ -743,7 +748,7 @@ namespace DiscoveryTool
                             }
                             finally
                             {
-                                Dbg.DebugTrace("{0} iteration{1} needed to search {2} subnet{3} and populate {4} device{5} and remember {6} non-displayed device{7}", loops, 1 == loops ? "" : "s", total, 1 == total ? "" : "s");
+                                Dbg.DebugTrace("{0} iteration{1} needed to search {2} subnet{3} and populate {4} device{5} and remember {6} non-displayed device{7}", loops, 1 == loops ? "" : "s", total, 1 == total ? "" : "s", count, 1 == count ? "" : "s", devicesNotFound.Count, 1 == devicesNotFound.Count ? "" : "s");
                             }
                         }
                     })
