@@ -465,8 +465,8 @@ namespace DiscoveryTool {
 			var index = 0;
 			try {
 				var found = false;
+				index = GetSnapshotImageIndex( dev.UrnUuid );
 				if( !forceUpdate ) {
-					index = GetSnapshotImageIndex( dev.UrnUuid );
 					found = ( 0 != index );
 				}
 				var s = GetStatusImageIndex( dev );
@@ -485,7 +485,6 @@ namespace DiscoveryTool {
 						// not keep GDI handles alive.
 						if( devicesSnapshotList.Images[index] != null ) {
 							devicesSnapshotList.Images[index].Dispose( );
-							devicesSnapshotList.Images[index] = null;
 						}
 						devicesSnapshotList.Images[index] = img;
 						Dbg.DebugTrace( "set devicesImageList.Images[{0}] as [{1}]", index, s );

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Resources;
 using Xunit;
@@ -68,6 +70,22 @@ namespace DiscoveryTool.Tests
             Assert.Equal(new[] { MainWindowFixture.Onvif }, w.Rows().Select(r => r[3]));
             w.Click("filterToolStripClearButton");
             Assert.Equal(all, w.Rows().Length);
+        }
+
+        [Fact]
+        public void RefreshSnapshot_ReplacesTheCameraPictureInPlace()
+        {
+            Device device = Devices.Instance.detectedDevices.First(d => d.IpAddress == MainWindowFixture.Onvif);
+            var picture = new Bitmap(64, 48);
+            picture.SetResolution(96, 96);
+            device.Snapshot = picture;
+            MethodInfo add = typeof(DiscoveryToolForm).GetMethod("AddSnapshotToImageList", BindingFlags.Instance | BindingFlags.NonPublic);
+            Func<bool, int[]> refresh = force => Ui.Run(() => new[] { (int)add.Invoke(w.Form, new object[] { device, force }),
+                Ui.Field<ImageList>(w.Form, "devicesSnapshotList").Images.Count });
+
+            int[] first = refresh(false);
+            Assert.NotEqual(0, first[0]);
+            Assert.Equal(first, refresh(true));
         }
 
         [Fact]
