@@ -21,6 +21,7 @@ namespace DiscoveryTool
 
         private string currentUuid = "";
         private bool upgradeComplete = false;
+        private string firmwareFile = "";
 
         /// <summary>
         /// The constructor replaces this list with the caller's own instance. Status changes made
@@ -121,6 +122,7 @@ namespace DiscoveryTool
                     {
                         using (new SpinCursor())
                         {
+                            firmwareFile = fileTextBox.Text;
                             foreach (Device device in selectedDevices)
                             {
                                 try
@@ -233,7 +235,7 @@ namespace DiscoveryTool
 
                     int deviceResult = 0;
                     // Note: regardless if this is an accepting client device... we DO NOT switch ports on firmware upgrade
-                    deviceResult = deviceControl.UpgradeDevice(deviceInfo, fileTextBox.Text, false, deviceInfo.IsInsightCamera, out message);
+                    deviceResult = deviceControl.UpgradeDevice(deviceInfo, firmwareFile, false, deviceInfo.IsInsightCamera, out message);
 
                     if (0 == deviceResult)
                     {
@@ -328,8 +330,8 @@ namespace DiscoveryTool
             if (this.InvokeRequired)
             {
                 Dbg.DebugTrace("Task: CurrentUpgradeSucceeded on: {0}", value);
-                // Invoke blocks until the UI thread runs the delegate. Calling it from a task lets
-                // the worker return without waiting. The UI thread is inside the progress form's
+                // Invoke blocks until the UI thread runs the delegate. The worker waits on the task,
+                // so it ends only after the row is updated. The UI thread is inside the progress form's
                 // ShowDialog at that time, and that modal loop processes the call.
                 Task.Factory.StartNew(() =>
                 {
@@ -342,8 +344,8 @@ namespace DiscoveryTool
                     {
                         Dbg.ReportException(e);
                     }
-                });
-                // On the worker thread the method only queues the call. The row update happens
+                }).Wait();
+                // On the worker thread the method only waits for the call. The row update happens
                 // when the method runs again on the UI thread.
                 return;
             }
@@ -374,7 +376,7 @@ namespace DiscoveryTool
                     {
                         Dbg.ReportException(e);
                     }
-                });
+                }).Wait();
                 return;
             }
             
