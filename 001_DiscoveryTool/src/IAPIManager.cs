@@ -892,7 +892,7 @@ namespace DiscoveryTool
             Authentication authType = Authentication.Basic;
             if (device.Authentication == Authentication.Unknown)
             {
-                if (!IsFlexCamera(device.HardwareID) || !IsInsightCamera(device.HardwareID))
+                if (IsFlexCamera(device.HardwareID) || IsInsightCamera(device.HardwareID))
                 {
                     authType = Authentication.Digest;
                 }
