@@ -896,7 +896,7 @@ namespace DiscoveryTool
                         gateway = "";
                     }
 
-                    setSuccessCurrentCall = setSuccess || deviceControl.SetDefaultGateway(this.selectedDevice, gateway);
+                    setSuccessCurrentCall = deviceControl.SetDefaultGateway(this.selectedDevice, gateway);
 
                     setSuccess |= setSuccessCurrentCall;
 

@@ -136,6 +136,24 @@ namespace DiscoveryTool.Tests
             Assert.Equal("0", Cameras.State("10.77.0.120", "Network.IPv4.Dhcp"));
         }
 
+        // Job 6, one device: a new gateway and DNS server, the address kept
+        [Fact]
+        public void ConfigureIp_OneDevice_GatewayAndDnsAloneReachTheCamera()
+        {
+            w.Select(NetworkJobsFixture.Hall);
+            w.Click("configureIPToolStripButton", form =>
+            {
+                if (!(form is IPAddressForm)) return false;
+                Control<IPAddressControlLib.IPAddressControl>(form, "gatewayAddressControl").Text = "10.77.0.9";
+                Control<IPAddressControlLib.IPAddressControl>(form, "primaryDNSAddress").Text = "10.77.0.8";
+                Control<Button>(form, "okButton").PerformClick();
+                return true;
+            });
+            Assert.Empty(Ui.Messages);
+            Assert.True(Ui.Until(() => "10.77.0.9" == Cameras.State(NetworkJobsFixture.Hall, "Network.IPv4.Gateway"), 10), "the gateway reaches the camera");
+            Assert.Equal("10.77.0.8", Cameras.State(NetworkJobsFixture.Hall, "Network.IPv4.DNS"));
+        }
+
         // Job 6, several devices (ONVIF and CGI) and the results list
         [Fact]
         public void ConfigureIp_SeveralDevices_GivesEachTheNextAddressAndListsTheResults()
