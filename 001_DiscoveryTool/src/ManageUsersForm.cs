@@ -237,10 +237,9 @@ namespace DiscoveryTool
         {
             usersListView.Items.Clear();
 
-            // Get the list of working devices, which may be null
-            List<Device> working = GetSelectedList();
-
-            RefreshUserListAsync(working);
+            // Users are fetched from every device, then only the selected devices are listed.
+            RefreshUserListAsync(this.Devices);
+            UpdateUserList();
 
         }// RefreshUserListAsync()
 
