@@ -313,6 +313,14 @@ namespace DiscoveryTool
                 helper.oldAddress = device.IpAddress;
                 helper.newAddress = address;
                 helper.useDHCP = useDHCP;
+                if (!useDHCP && 0 < NetUtilities.CompareIPAddress(address, ipAddressEnd))
+                {
+                    allOK = false;
+                    helper.success = false;
+                    helper.failed = true;
+                    helper.message = Properties.Resources.ERROR_CONFIGURING_NETWORK;
+                    continue;
+                }
                 helper.success = SetNetwork(device, useDHCP, address, subnetMask, dnsAddress, gatewayAddress, out helper.rebooting, out helper.failed);
                 helper.message = String.Empty;
 
@@ -352,10 +360,13 @@ namespace DiscoveryTool
                         helper.message = Properties.Resources.DHCP_NOT_SUPPORTED;
                     }
                 }
-                // The address advances even after a failed device, so each device's address
+                // In static mode the address advances even after a failed device, so each device's address
                 // depends only on its position. With a start of ...:0010, the third device gets
                 // ...:0012.
-                address = NextIPAddress(address);
+                if (!useDHCP)
+                {
+                    address = NextIPAddress(address);
+                }
             }
 
             DiscoveryTool.DiagnosticHelper.DetailedWriteLine("{0}: debug: There are {1} devices in question", 
