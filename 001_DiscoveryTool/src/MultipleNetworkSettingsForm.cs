@@ -327,6 +327,15 @@ namespace DiscoveryTool
                 c.newAddress = ipAddressCurrent;
                 c.useDHCP = useDHCP;
 
+                if (!useDHCP && 0 < NetUtilities.CompareIPAddress(ipAddressCurrent, ipAddressEnd))
+                {
+                    success = false;
+                    c.success = false;
+                    c.failed = true;
+                    c.message = Properties.Resources.ERROR_CONFIGURING_NETWORK;
+                    continue;
+                }
+
                 c.success = SetNetwork(d, useDHCP, ipAddressCurrent, subnetMask, dnsAddress, gatewayAddress, out c.rebooting, out c.failed);
                 c.message = string.Empty;
                 if (c.success)
@@ -367,10 +376,13 @@ namespace DiscoveryTool
                     }
                 }
 
-                // The address advances for every device, even under DHCP or after a failure. Each
+                // In static mode the address advances for every device, even after a failure. Each
                 // device's planned address therefore depends only on its position: with a start of
                 // .10, the third device gets .12.
-                ipAddressCurrent = NextIpAddress(ipAddressCurrent);
+                if (!useDHCP)
+                {
+                    ipAddressCurrent = NextIpAddress(ipAddressCurrent);
+                }
             }
 
             DiagnosticHelper.DetailedWriteLine("{0}: debug: There are {1} devices in question", DiagnosticHelper.CurrentLocation, configResults.Count);
