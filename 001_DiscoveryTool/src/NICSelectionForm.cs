@@ -265,8 +265,8 @@ namespace DiscoveryTool
 
             this.subnetListBox.Items.Clear();
             // Both cached lists are cleared so NicInfoList is read fresh below. If it is still
-            // null or empty, reload is set and the whole method runs again on a worker task, and
-            // it keeps doing so until the list has entries.
+            // null or empty, reload is set and the whole method is posted back to the UI thread
+            // once a second until the list has entries or the dialog is closed.
             NetUtilities.AllNicInfo = null;
             NetUtilities.NicInfoList = null;
 
@@ -308,7 +308,10 @@ namespace DiscoveryTool
                 Task.Factory.StartNew(() => 
                 {
                     Thread.Sleep(1);
-                    ipv4ONLY_Click(null, null); 
+                    if (!this.IsDisposed && this.IsHandleCreated)
+                    {
+                        this.BeginInvoke((MethodInvoker)(() => ipv4ONLY_Click(null, null)));
+                    }
                 });
             }
             else
@@ -317,8 +320,11 @@ namespace DiscoveryTool
                 {
                     Task.Factory.StartNew(() => 
                     {
-                        Thread.Sleep(1);
-                        InitializeNicDisplayList(includeIPv4, includeIPv6); 
+                        Thread.Sleep(1000);
+                        if (!this.IsDisposed && this.IsHandleCreated)
+                        {
+                            this.BeginInvoke((MethodInvoker)(() => InitializeNicDisplayList(includeIPv4, includeIPv6)));
+                        }
                     });
                 }
             }
