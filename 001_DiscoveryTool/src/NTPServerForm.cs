@@ -465,7 +465,7 @@ namespace DiscoveryTool
                                 device.TimeUsesNtp = BooleanFlag.True;
                                 device.NtpServerAddress = deviceInfo.NtpServer;
                             }
-                            else if (manualTimeRadioButton.Checked)
+                            else if (manualTimeRadioButton.Checked || computerTimeRadioButton.Checked)
                             {
                                 device.TimeUsesNtp = BooleanFlag.False;
                             }

@@ -229,6 +229,7 @@ namespace DiscoveryTool.Tests
         public void DateTime_SyncToComputer_SetsTheClockAndTheStandardTimeZone()
         {
             Device device = Find(A);
+            device.TimeUsesNtp = BooleanFlag.True;
             Assert.Equal(0, onvifClient.FnSetSystemDateAndTime(Cameras.Nic, "http://" + A + "/onvif/device_service", "admin", "admin", true, false, "GMT0", 2001, 2, 3, 4, 5, 6));
             WithForm(() => new NTPServerForm(new List<Device> { device }, "", ""), form =>
             {
@@ -242,6 +243,7 @@ namespace DiscoveryTool.Tests
                 Assert.Equal(Text("NTP_CONFIG_SUCCESS"), Ui.Run(() => Ui.Field<ListView>(form, "deviceListView").Items[0].Text));
             });
             Assert.Equal("0", Cameras.State(A, "Time.NTP.Enabled"));
+            Assert.Equal(BooleanFlag.False, device.TimeUsesNtp);
             Assert.Equal("GMT-1", Cameras.State(A, "Time.ServerTime.TimeZone"));
             Assert.InRange(DateTime.Parse(Cameras.State(A, "utc")).ToUniversalTime(), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
             // A zone whose offset has minutes keeps them.
