@@ -131,6 +131,8 @@ namespace DiscoveryTool
             //  General
             // -----------------------------------------------------
             this.deviceNameBox.Text = this.selectedDevice.DeviceName;
+            this.nameChanged = false;
+            this.applyButton.Enabled = nameChanged;
             // A transform without its own text maps to None.
             this.cameraTransform.SelectedItem = StringFromTransform(this.selectedDevice.SnapshotTransform);
 
@@ -275,7 +277,7 @@ namespace DiscoveryTool
                             uriText = uriText.Trim();
                             if (String.Compare(webGuiAddress, uriText, StringComparison.OrdinalIgnoreCase) != 0)
                             {
-                                AddOrUpdateItem(groupAD, Properties.Resources.PROPERTY_FORM_WEB_GUI_ADDRESS, 1, webGuiAddress);
+                                AddOrUpdateItem(groupAD, Properties.Resources.PROPERTY_FORM_WEB_GUI_ADDRESS, 1, uriText);
                             }
                         }
                         catch (Exception e)
