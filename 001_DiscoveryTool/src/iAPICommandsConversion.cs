@@ -736,10 +736,9 @@ namespace DiscoveryTool {
                                 } else if (key.Contains("ImageSource.Device.DayNight.Mode")) {
                                     #region TDN Mode setting with Day/Night thresholds
                                     String dayNightFormat = @"ImageSource.Device.DayNight.Mode={0}&ImageSource.Device.DayNight.D2NThreshold={1}&ImageSource.Device.DayNight.N2DThreshold={2}";
-                                    // Reads the raw device line at the same position as the key.
-                                    // This holds only while no earlier key-only entry has shifted
-                                    // keys against the input list.
-                                    String dayNightValue = iAPIList.ElementAt(indexCounter).ToString();
+                                    // Rebuilds the device line from the key and its value, which
+                                    // were split on the first '=' only.
+                                    String dayNightValue = key + "=" + values.ElementAt(indexCounter).ToString();
                                     // Each Auto level was written with one of two night-to-day
                                     // thresholds depending on the IR illuminator flag (see
                                     // ConvertIAPI3TDNModesValue), so both variants map to the same
@@ -835,9 +834,9 @@ namespace DiscoveryTool {
                             case "ImageSource.Device.ICR.Mode":
                                 #region TDN Mode setting with Int from 0 to 2
                                 // The ICR mode value may chain a ThresholdLevel setting with '&',
-                                // so the raw device line is compared in full. Threshold 2, 1 and 0
-                                // correspond to Auto Low, Mid and High.
-                                String iAPIsetValue = iAPIList.ElementAt(indexCounter).ToString();
+                                // so the device line, rebuilt from key and value, is compared in
+                                // full. Threshold 2, 1 and 0 correspond to Auto Low, Mid and High.
+                                String iAPIsetValue = key + "=" + values.ElementAt(indexCounter).ToString();
                                 if (iAPIsetValue == @"ImageSource.Device.ICR.Mode=0&ImageSource.Device.ICR.ThresholdLevel=2") {
                                     friendlyKeys.Add(Properties.Resources.DISPLAYKEY_TDN_MODES + "=" + Properties.Resources.DISPLAYKEY_TDN_AUTO_LOW);
                                 } else if (iAPIsetValue == @"ImageSource.Device.ICR.Mode=0&ImageSource.Device.ICR.ThresholdLevel=1") {
@@ -1040,6 +1039,7 @@ namespace DiscoveryTool {
                         checkValue += 128;
                     } else {
                         uiValue = checkValue.ToString().Substring(1);
+                        checkValue += 127;
                     }
                     convert_by = (int)Math.Round(checkValue / 2.55);
                     uiValue = convert_by.ToString();

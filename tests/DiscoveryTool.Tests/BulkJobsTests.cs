@@ -263,6 +263,19 @@ namespace DiscoveryTool.Tests
             return Ui.Run(() => Rows(Ui.Field<ListView>(form, "listView_iAPIcmds")));
         }
 
+        // The camera's own settings as the template list shows them (select as template).
+        [Fact]
+        public void BulkConfiguration_ReadsIapi2PictureValuesAndTheDayNightModeAfterAutoFocus()
+        {
+            var iapi2 = new iAPIDevice { IAPIVersion = IAPIType.iAPI2 };
+            Assert.Contains(Resources.GetString("DISPLAYKEY_PICTURE_BRIGHTNESS") + "=49",
+                new iAPICommandsConversion(new UsersStreamConfigurationSettings()).ConvertInToFriendlyKey(iapi2, new List<string> { "ImageSource.Sensor.Brightness=-2" }));
+            var iapi3 = new iAPIDevice { IAPIVersion = IAPIType.iAPI3 };
+            Assert.Contains(Resources.GetString("DISPLAYKEY_TDN_MODES") + "=" + Resources.GetString("DISPLAYKEY_TDN_FORCED_BW"),
+                new iAPICommandsConversion(new UsersStreamConfigurationSettings()).ConvertInToFriendlyKey(iapi3,
+                    new List<string> { "AutoFocus", "ImageSource.WB.Mode=Auto", "ImageSource.Device.DayNight.Mode=Forced B/W" }));
+        }
+
         [Fact]
         public void BulkConfiguration_AppliesTheSettingsToTheSupportedCamerasAndReportsEach()
         {
