@@ -80,7 +80,10 @@ namespace TORLEVO.Enterprise
             List<NetshEntry> result = new List<NetshEntry>();
             lock (_syncRecentNeighbors)
             {
-                AllNicNeighbors.TryGetValue(nicAddress, out result);
+                if (!AllNicNeighbors.TryGetValue(nicAddress, out result))
+                {
+                    result = new List<NetshEntry>();
+                }
             }
             return result;
         }
@@ -1441,6 +1444,7 @@ namespace TORLEVO.Enterprise
             string stdErr;
             int timeoutMs;
             int iteration;
+            bool elementNotFound = false;
             NetUtilities.RunCommandResult result;
 
             // An "arp -d" without an interface address deletes the entry on every interface.
@@ -1488,6 +1492,7 @@ namespace TORLEVO.Enterprise
                 // Truncate any white space.
                 stdOut = stdOut.Trim();
                 stdErr = stdErr.Trim();
+                elementNotFound = stdOut.Contains("Element not found");
 
                 if ((0 == String.Compare("Ok.", stdOut, StringComparison.OrdinalIgnoreCase)))
                 {
@@ -1534,7 +1539,7 @@ namespace TORLEVO.Enterprise
             while (useArp && (null == nicInfo) && (NetUtilities.RunCommandResult.Success == result) && iteration < 10);
 
             // If the output says "Element not found", the entry is already gone.
-            if (useArp && (NetUtilities.RunCommandResult.Failure == result) && (null != stdOut) && stdOut.Contains("Element not found"))
+            if (useArp && (NetUtilities.RunCommandResult.Failure == result) && elementNotFound)
             {
                 // cleared or does not exist, it's not there, call it good.
                 result = NetUtilities.RunCommandResult.Success;
@@ -1917,7 +1922,7 @@ namespace TORLEVO.Enterprise
 
                     byte[] targetArray = argfirstTarget.GetAddressBytes();
 
-                    while (NetUtilities.CompareIPAddress(argfirstTarget, IPAddress.Broadcast) != 0 && 0 > NetUtilities.CompareIPAddress(argfirstTarget, arglastTarget))
+                    while (NetUtilities.CompareIPAddress(argfirstTarget, IPAddress.Broadcast) != 0 && 0 >= NetUtilities.CompareIPAddress(argfirstTarget, arglastTarget))
                     {
                         byte tgtOctet = targetArray[3];
 
