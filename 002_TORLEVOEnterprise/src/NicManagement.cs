@@ -686,6 +686,11 @@ namespace TORLEVO.Enterprise
 			}
 
 			ReadOnlyCollection<MaskedIPAddress> addresses = GetNicAddresses( nicName );
+			if( addresses.Count == 0 )
+			{
+				Dbg.WarningTrace( "No addresses found for: {0}", nicName );
+				return false;
+			}
 			// The first sorted address is set, which replaces what the NIC holds; the rest are
 			// then added. Adding before the set would be undone by it. The result of each add is
 			// not checked.
@@ -735,7 +740,7 @@ namespace TORLEVO.Enterprise
 			Dbg.DebugTrace( "netsh: {0}", cmd );
 			string ret = UseCommand( CommandType.NETSH, cmd );
 			Dbg.DebugTrace( "netsh= {0}", ret );
-			return string.IsNullOrEmpty( ret );
+			return ret != null && ret.Length == 0;
 		}
 
 		public static bool SetSTATIC( string nicName, string ip, string mask )
@@ -759,7 +764,7 @@ namespace TORLEVO.Enterprise
 			Dbg.DebugTrace( "netsh: {0}", cmd );
 			string ret = UseCommand( CommandType.NETSH, cmd );
 			Dbg.DebugTrace( "netsh= {0}", ret );
-			return string.IsNullOrEmpty( ret );
+			return ret != null && ret.Length == 0;
 		}
 		public static bool SetSTATIC( string nicName, string ip, int lenMask )
 		{
@@ -780,7 +785,7 @@ namespace TORLEVO.Enterprise
 			Dbg.DebugTrace( "netsh: {0}", cmd );
 			string ret = UseCommand( CommandType.NETSH, cmd );
 			Dbg.DebugTrace( "netsh= {0}", ret );
-			return string.IsNullOrEmpty( ret );
+			return ret != null && ret.Length == 0;
 		}
 
 
@@ -810,7 +815,7 @@ namespace TORLEVO.Enterprise
 			Dbg.DebugTrace( "netsh: {0}", cmd );
 			string ret = UseCommand( CommandType.NETSH, cmd );
 			Dbg.DebugTrace( "netsh= {0}", ret );
-			return string.IsNullOrEmpty( ret );
+			return ret != null && ret.Length == 0;
 		}
 		/// <summary>
 		/// Here the prefix length is sent for both IPv4 and IPv6.
@@ -839,7 +844,7 @@ namespace TORLEVO.Enterprise
 			Dbg.DebugTrace( "netsh: {0}", cmd );
 			string ret = UseCommand( CommandType.NETSH, cmd );
 			Dbg.DebugTrace( "netsh= {0}", ret );
-			return string.IsNullOrEmpty( ret );
+			return ret != null && ret.Length == 0;
 		}
 
 
@@ -870,7 +875,7 @@ namespace TORLEVO.Enterprise
 			Dbg.DebugTrace( "netsh: {0}", cmd );
 			string ret = UseCommand( CommandType.NETSH, cmd );
 			Dbg.DebugTrace( "netsh= {0}", ret );
-			return string.IsNullOrEmpty( ret );
+			return ret != null && ret.Length == 0;
 		}
 
 
@@ -925,7 +930,8 @@ namespace TORLEVO.Enterprise
 		private static object thisLock = new object();
 		/// <summary>
 		/// The lock makes calls run one at a time. Returns trimmed stdout; stderr is read but
-		/// dropped. Returns null for an unknown type or when running the command throws. A thread
+		/// dropped. Returns null for an unknown type, when running the command throws, or when it
+		/// failed without output (for example, it could not be started). A thread
 		/// abort is rethrown.
 		/// </summary>
 		public static string UseCommand( CommandType commandType, string command )
@@ -948,10 +954,11 @@ namespace TORLEVO.Enterprise
 			{
 				try
 				{
-					NetUtilities.RunCommand( execPath_relative, command, COMMAND_REPLY_TIMEOUT, out stdout, out stderr );
+					NetUtilities.RunCommandResult result = NetUtilities.RunCommand( execPath_relative, command, COMMAND_REPLY_TIMEOUT, out stdout, out stderr );
 					stdout = stdout.Trim();
 					stderr = stderr.Trim();
-					return stdout;
+					// A run that failed without output (not started, killed on timeout) is a failure too.
+					return ( NetUtilities.RunCommandResult.Failure == result && 0 == stdout.Length ) ? null : stdout;
 				} catch( Exception ex ) {
 					Console.WriteLine( string.Format( "{0}: {1}", ex.GetType().Name, ex.Message ) );
 					if( Dbg.ContainsThreadAbortException( ex ) ) { throw; }

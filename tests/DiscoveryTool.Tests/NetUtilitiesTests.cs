@@ -85,6 +85,21 @@ namespace DiscoveryTool.Tests
         }
 
         [Fact]
+        public void Netsh_ThatCannotRun_IsAFailure()
+        {
+            string netsh = NicManagement.NETSH_PATH;
+            NicManagement.NETSH_PATH = "no-such-netsh";
+            try
+            {
+                Assert.False(NicManagement.SetDHCP("lo"));
+            }
+            finally
+            {
+                NicManagement.NETSH_PATH = netsh;
+            }
+        }
+
+        [Fact]
         public void IsTcpPortOpen_OnLoopback()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
