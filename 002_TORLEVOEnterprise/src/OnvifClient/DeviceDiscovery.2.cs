@@ -858,9 +858,22 @@ namespace TORLEVO.Enterprise.OnvifClient
 							return;
 						}
 					}
-					// Dictionary.Add throws ArgumentException if this uuid is already a key.
+					// A node whose uuid is already a key is merged when related, else skipped.
 					// Search packets always give the empty string as their uuid.
-					Add( SsdpNode.GetUuid( node ), node );
+					string key = SsdpNode.GetUuid( node );
+					if( ContainsKey( key ) )
+					{
+						if( this[ key ].IsThatRelated( node ) )
+						{
+							this[ key ] = SsdpNode.MergeToParent( this[ key ], node );
+						}
+						else
+						{
+							Dbg.WarningTrace( "Unrelated node with uuid '{0}' not added.", key );
+						}
+						return;
+					}
+					Add( key, node );
 				}
 				public void AddNode(SsdpPacket packet)
 				{
