@@ -153,8 +153,10 @@ namespace TORLEVO.Enterprise.OnvifClient
                 , out DiscoveredDevice dd)
             {
                 // BeginResolve gets no callback here, so a completed result goes to the completed
-                // list and DeviceDiscoveryEvent fires as well.
-                return EndResolve(BeginResolve(urnuuid, localIP, null, null), out dd);
+                // list and DeviceDiscoveryEvent fires as well. Waits at most 5 s for the match.
+                IAsyncResult ar = BeginResolve(urnuuid, localIP, null, null);
+                ar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5));
+                return EndResolve(ar, out dd);
             }
 
             /// <summary>Begin asynchronous Resolve-Advertisement.</summary>
@@ -194,6 +196,12 @@ namespace TORLEVO.Enterprise.OnvifClient
                 if (null == resolveAR)
                 {
                     throw new System.ArgumentException("Not a ResolveAsyncResult from BeginResolve!", "ar");
+                }
+
+                // An unanswered Resolve leaves the pending list here.
+                lock (_pendingResolveResults)
+                {
+                    _pendingResolveResults.Remove(resolveAR);
                 }
 
                 lock (_completedResolveResults)
