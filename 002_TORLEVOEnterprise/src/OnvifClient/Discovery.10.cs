@@ -328,12 +328,16 @@ namespace TORLEVO.Enterprise.OnvifClient
                     _udpSniffer.UdpSnifferEvent -= OnUdpSnifferEvent;
 
                     _udpSniffer.Stop();
+                    _udpSniffer.Dispose();
+                    _udpSniffer = null;
                 }
                 if (null != _ndpSniffer)
                 {
                     _ndpSniffer.NdpSnifferEvent -= OnNdpSnifferEvent;
 
                     _ndpSniffer.Stop();
+                    _ndpSniffer.Dispose();
+                    _ndpSniffer = null;
                 }
             }
 
