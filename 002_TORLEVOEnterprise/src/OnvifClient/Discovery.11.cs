@@ -244,7 +244,7 @@ namespace TORLEVO.Enterprise.OnvifClient
                 {
                   get
                   {
-                    return this.GetOption(51, (byte)0 );
+                    return this.GetOption(51, (uint)0 );
                   }
                 }
                 #endregion
