@@ -588,27 +588,28 @@ namespace TORLEVO.Enterprise.OnvifClient
 				{
 					// The type bytes differ, so at most one of these tests matches and at most one
 					// constructor runs.
-					if (IsNdpRouterSolicitation(data))
+					byte[] msg = (null == data) ? null : data.Skip(offset).Take(length).ToArray();
+					if (IsNdpRouterSolicitation(msg))
 					{
 						ndp = new NdpRouterSolicitation(data.Skip(offset).Take(length).ToArray());
 					}
-					if (IsNdpRouterAdvertisement(data))
+					if (IsNdpRouterAdvertisement(msg))
 					{
 						ndp = new NdpRouterAdvertisement(data.Skip(offset).Take(length).ToArray());
 					}
-					if (IsNdpNeighborSolicitation(data))
+					if (IsNdpNeighborSolicitation(msg))
 					{
 						ndp = new NdpNeighborSolicitation(data.Skip(offset).Take(length).ToArray());
 					}
-					if (IsNdpNeighborAdvertisement(data))
+					if (IsNdpNeighborAdvertisement(msg))
 					{
 						ndp = new NdpNeighborAdvertisement(data.Skip(offset).Take(length).ToArray());
 					}
-					if (IsNdpRedirect(data))
+					if (IsNdpRedirect(msg))
 					{
 						ndp = new NdpRedirect(data.Skip(offset).Take(length).ToArray());
 					}
-					if (IsNdpError(data))
+					if (IsNdpError(msg))
 					{
 						ndp = new NdpError(data.Skip(offset).Take(length).ToArray());
 					}
