@@ -180,10 +180,10 @@ namespace TORLEVO.Enterprise.OnvifClient	/* Assembly "onvifClient" */
 				ret.Add((byte)(this.icmpv6Header.icmpv6Checksum & 0xFF));	// icmpv6Checksum
 
 				// R, S and O go back into the top three bits of the reserved word.
-				ret.AddRange(BitConverter.GetBytes((UInt32)(this.reserved
+				ret.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder((Int32)(this.reserved
 															| (this.R ? 0x80000000 : 0)
 															| (this.S ? 0x40000000 : 0)
-															| (this.O ? 0x20000000 : 0))));						// reserved
+															| (this.O ? 0x20000000 : 0)))));						// reserved
 				// Requires targetIP; it is null when the parsed packet was too short.
 				ret.AddRange(this.targetIP.GetAddressBytes());		// .messageHeader.target.ipv6_address
 
@@ -539,6 +539,7 @@ namespace TORLEVO.Enterprise.OnvifClient	/* Assembly "onvifClient" */
 						for (int pos = 0; pos < this._sniffers.Count; ++pos)
 						{
 							this._sniffers[pos].SimpleNdpSnifferEvent -= this.OnSimpleNdpSnifferEvent;
+							this._sniffers[pos].Dispose();
 						}
 						this._sniffers.Clear();
 					}
@@ -560,6 +561,7 @@ namespace TORLEVO.Enterprise.OnvifClient	/* Assembly "onvifClient" */
 							if (0 == NetUtilities.CompareIPAddress(localNIC, this._sniffers[pos].LocalAddress))
 							{
 								this._sniffers[pos].SimpleNdpSnifferEvent -= this.OnSimpleNdpSnifferEvent;
+								this._sniffers[pos].Dispose();
 								this._sniffers.RemoveAt(pos);
 							}
 						}
@@ -726,9 +728,10 @@ namespace TORLEVO.Enterprise.OnvifClient	/* Assembly "onvifClient" */
 
 				NdpSnifferEventHandler handler = null;
 				handler = new NdpSnifferEventHandler((s, e) => {
-														// The handler removes itself on the first event it
-														// sees, whichever NIC or remote raised it, so only
-														// that one event decides the result.
+														// The handler ignores events from other remotes and
+														// removes itself on the first event from targetIP, so
+														// only that one event decides the result.
+														if ((null == e) || (null == e.RemoteIPAddress) || (0 != NetUtilities.CompareIPAddress(e.RemoteIPAddress, targetIP))) { return; }
 														this.NdpSnifferEvent -= handler;
 														if ((null != e) && (null != e.RemoteMAC)) {
 															theMAC = NetUtilities.PhysicalAddressFromMACAddress(e.RemoteMAC.GetAddressBytes());
@@ -774,7 +777,15 @@ namespace TORLEVO.Enterprise.OnvifClient	/* Assembly "onvifClient" */
 					// is disposed when the loop ends or returns.
 					using (NdpSniffer sniffer = new NdpSniffer())
 					{
-						sniffer.Start();
+						try
+						{
+							sniffer.Start();
+						}
+						catch (Exception ex)
+						{
+							Dbg.ReportException(ex, "( {0}, {1}, {2}, ..., {3} )", localIP, localMAC, targetIP, timeoutMS);
+							if (Dbg.ContainsThreadAbortException(ex)) { throw; }
+						}
 
 						foreach (NicInfoSummary nic in ArpUtilities.AllUsefulNicInfo)
 						{
