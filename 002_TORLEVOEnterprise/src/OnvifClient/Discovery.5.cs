@@ -443,6 +443,18 @@ namespace TORLEVO.Enterprise.OnvifClient
       //----------[ catch ]-----------------------------------------------------------  try  --------
       catch(System.ObjectDisposedException x)
         { Dbg.DebugTrace("ignoring {0} : {1}", x.GetType().Name, x.Message); }
+      catch(SocketException x)
+        {
+         Dbg.DebugTrace("{0} : {1}", x.GetType().Name, x.Message);
+         if(ar.CompletedSynchronously || p._ar == ar) { p._ar = null; }
+         try
+           { p.BeginRawReceiveMessageFrom(); }
+         catch(Exception x2)
+           {
+            Dbg.DebugTrace("{0} : {1}", x2.GetType().Name, x2.Message);
+            if(Dbg.ContainsThreadAbortException(x2)) { throw; }
+           }
+        }
       catch(Exception x)
         {
          Dbg.DebugTrace("{0} : {1}", x.GetType().Name, x.Message);
@@ -612,12 +624,9 @@ namespace TORLEVO.Enterprise.OnvifClient
             else
               { Dbg.WarningTrace("Failed to GetNicInfo( {0} )", _localIEP.Address); }
            }
-         SocketFlags sf = SocketFlags.None;
-         if(NetUtilities.IsMulticast(ip.Address)) { sf = SocketFlags.Multicast; }
-         // Broadcast overrides Multicast if both tests match.
-         if(NetUtilities.IsBroadcast(ip.Address)) { sf = SocketFlags.Broadcast; }
+         // Multicast and broadcast targets are sent without flags; those flags only mark received packets.
          // The result is true only when SendTo reports every byte as sent.
-         return (packet.Length == SendTo(packet, 0, packet.Length, sf, ip));
+         return (packet.Length == SendTo(packet, 0, packet.Length, SocketFlags.None, ip));
         }
       catch(Exception x)
         {
