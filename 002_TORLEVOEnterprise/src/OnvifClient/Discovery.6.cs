@@ -197,6 +197,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             public RawSocketSniffer()
             {
                 _channels = new List<RawSocket>();
+                _filterPorts = new List<int>();
             }
 
             public void Close()
@@ -941,7 +942,7 @@ namespace TORLEVO.Enterprise.OnvifClient
                 message += ">";
                 message += "<s:Header>";
 
-                message += "<a:Action s:mustUnderstand=\"0\">http://schemas.xmlsoap.org/ws/2005/04/discovery/Probe</a:Action>";
+                message += "<a:Action s:mustUnderstand=\"0\">http://schemas.xmlsoap.org/ws/2005/04/discovery/Resolve</a:Action>";
                 message += "<a:MessageID>urn:uuid:" + messageId.ToString() + "</a:MessageID>";
                 message += "<a:ReplyTo><a:Address>http://schemas.xmlsoap.org/ws/2004/08/addressing/role/anonymous</a:Address></a:ReplyTo>";
                 message += "<a:To s:mustUnderstand=\"1\">urn:schemas-xmlsoap-org:ws:2005:04:discovery</a:To>";
