@@ -65,7 +65,7 @@ namespace TORLEVO.Enterprise.OnvifClient {
                     // Keeps the first 23 characters, which is the first four groups of a standard
                     // uuid: 8+1+4+1+4+1+4 = 23, e.g. "e14b19a0-9f11-11df-981c". That is the form
                     // the literals below are written in.
-                    urnUuid = urnUuid.Substring( 0, 23 );
+                    urnUuid = urnUuid.Substring( 0, Math.Min( 23, urnUuid.Length ) );
 
                     if ( urnUuid.StartsWith( "adci" ) ) {
                         MACAddress = NetUtilities.PhysicalAddressFromMACAddress( uuid );
@@ -263,7 +263,7 @@ namespace TORLEVO.Enterprise.OnvifClient {
                     if ( ( IPAddress != null ) && ( NicIPAddress != null ) ) {
                         if ( IPAddress.AddressFamily != NicIPAddress.AddressFamily) {
                             visible = false;
-                        } else if (NetUtilities.IsIPv6(IPAddress) && NetUtilities.IsIPv6(NicIPAddress) && (IPAddress.ScopeId != 0) && (NicIPAddress.ScopeId != 0) && IPAddress.ScopeId == NicIPAddress.ScopeId) {
+                        } else if (NetUtilities.IsIPv6(IPAddress) && NetUtilities.IsIPv6(NicIPAddress) && (IPAddress.ScopeId != 0) && (NicIPAddress.ScopeId != 0) && IPAddress.ScopeId != NicIPAddress.ScopeId) {
                             // do we match global/site? nope. 
                             visible = false;
                         } else if (NetUtilities.IsIPv4LinkLocal(NicIPAddress)) {
@@ -583,7 +583,7 @@ namespace TORLEVO.Enterprise.OnvifClient {
 
                 foreach (DiscoveredDevice existingDD in this) {
                     if (NetUtilities.IsKnownBadMACAddress(existingDD.MACAddress)) {
-                        if ( ! string.IsNullOrWhiteSpace(existingDD.UrnUuid) || NetUtilities.CompareMacAddress(existingDD.UrnUuid, remoteMAC) == 0) {
+                        if ( string.IsNullOrWhiteSpace(existingDD.UrnUuid) || NetUtilities.CompareMacAddress(existingDD.UrnUuid, remoteMAC) == 0) {
                             NicInfoSummary nic = ArpUtilities.GetRawNicInfo( existingDD.NicIPAddress );
                             // The entry's NIC must be able to reach remoteIP. Entries whose NIC
                             // has no summary are skipped.
