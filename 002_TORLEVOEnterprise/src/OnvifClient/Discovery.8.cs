@@ -209,7 +209,7 @@ namespace TORLEVO.Enterprise.OnvifClient
                     // Entries only match when address family, device address and receiving NIC
                     // address are all the same. The same device seen on two NICs stays as two
                     // entries.
-                    if (incoming.IPAddress.AddressFamily != existing.IPAddress.AddressFamily
+                    if ((null != incoming.IPAddress && null != existing.IPAddress && incoming.IPAddress.AddressFamily != existing.IPAddress.AddressFamily)
                         || NetUtilities.CompareIPAddress(incoming.IPAddress, existing.IPAddress) != 0
                         || NetUtilities.CompareIPAddress(incoming.NicIPAddress, existing.NicIPAddress) != 0)
                     {
