@@ -903,6 +903,8 @@ namespace TORLEVO.Enterprise.OnvifClient
                 if (null == nicAddresses)
                     return (false);
 
+                nicAddresses = new String[] { nicAddress }.Concat(nicAddresses).ToArray();
+
                 if (nicAddresses.Length == 0)
                     return (false);
 
