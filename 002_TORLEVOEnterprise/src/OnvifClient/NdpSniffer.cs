@@ -301,7 +301,7 @@ namespace TORLEVO.Enterprise.OnvifClient
 						argument.RemoteIPAddress		= new System.Net.IPAddress(_senderIEP.Address.GetAddressBytes());
 
 						argument.NdpMessage = NdpMessage.Create(_buffer, 0, n);
-						if (null == argument.NdpMessage) { return; }
+						if (null == argument.NdpMessage) { Start(); return; }
                             // RS, RA and NS take the hardware address from the source option,
                             // while NA takes it from the target option. The ICMPv6 error types
                             // 1–4, type 127 and redirect (137) leave RemoteMAC unset.
@@ -360,6 +360,13 @@ namespace TORLEVO.Enterprise.OnvifClient
 					catch (NullReferenceException x)
 					{
 						Dbg.ReportException(x, "SimpleNdpSniffer( {0} ).OnReceiveMessageFrom(ar)", _localNIC);
+					}
+					catch (System.Net.Sockets.SocketException x)
+					{
+						// A failed receive (e.g. an oversized datagram) re-arms the receive as well.
+						Dbg.ReportException(x, "SimpleNdpSniffer( {0} ).OnReceiveMessageFrom(ar)", _localNIC);
+						try { Start(); }
+						catch (Exception x2) { Dbg.ReportException(x2, "SimpleNdpSniffer( {0} ).Start()", _localNIC); if (Dbg.ContainsThreadAbortException(x2)) { throw; } }
 					}
 					catch (Exception x)
 					{
