@@ -84,5 +84,22 @@ namespace DiscoveryTool.Tests
             Assert.Equal("2", rc);  // ErrorCodes.NotAuthorized
             Assert.IsAssignableFrom<FaultException>(onvifClient.MostRecentException);
         }
+
+        [Fact]
+        public void BackupAndLogFiles_PackAndUnpackNonAsciiText()
+        {
+            var backup = new OnvifBackupFile { FileName = "sauvegarde-été.cfg", FileId = "cid:1", FileType = "application/octet-stream", FileData = new byte[] { 1, 2, 3 } };
+            var backupRead = new OnvifBackupFile();
+            Assert.Equal(backup.CountPackedBytes(), backupRead.UnpackFrom(backup.ToArray(), 0));
+            Assert.Equal(backup.FileName, backupRead.FileName);
+            Assert.Equal(backup.FileId, backupRead.FileId);
+            Assert.Equal(backup.FileData, backupRead.FileData);
+
+            var log = new OnvifMixedFile { FileText = "Journal système", FileId = "cid:2", FileType = "text/plain", FileData = new byte[] { 4 } };
+            var logRead = new OnvifMixedFile();
+            Assert.Equal(log.CountPackedBytes(), logRead.UnpackFrom(log.ToArray(), 0));
+            Assert.Equal(log.FileText, logRead.FileText);
+            Assert.Equal(log.FileType, logRead.FileType);
+        }
     }
 }

@@ -27,10 +27,10 @@ namespace TORLEVO.Enterprise.OnvifClient
                    4 +                                  // FileType.Length + 
                    4 +                                  // FileOptions.Length + 
                    4 +                                  // Length.FileData + 
-                   (string.IsNullOrEmpty(FileName)     ? 0 : FileName.Length) + 1 + 
-                   (string.IsNullOrEmpty(FileId)       ? 0 : FileId.Length) + 1 + 
-                   (string.IsNullOrEmpty(FileType)     ? 0 : FileType.Length) + 1 + 
-                   (string.IsNullOrEmpty(FileOptions)  ? 0 : FileOptions.Length) + 1 + 
+                   (string.IsNullOrEmpty(FileName)     ? 0 : Encoding.UTF8.GetByteCount(FileName)) + 1 + 
+                   (string.IsNullOrEmpty(FileId)       ? 0 : Encoding.UTF8.GetByteCount(FileId)) + 1 + 
+                   (string.IsNullOrEmpty(FileType)     ? 0 : Encoding.UTF8.GetByteCount(FileType)) + 1 + 
+                   (string.IsNullOrEmpty(FileOptions)  ? 0 : Encoding.UTF8.GetByteCount(FileOptions)) + 1 + 
                    (FileData == null                   ? 0 : FileData.Length);
         }
 
@@ -43,18 +43,18 @@ namespace TORLEVO.Enterprise.OnvifClient
             var offset = 0;
             // Lengths are in the machine's byte order via BitConverter. Null and empty strings
             // both write 0.
-            BitConverter.GetBytes(string.IsNullOrEmpty(FileName)     ? 0 : FileName.Length).CopyTo(target, index + offset);    offset += 4;
-            BitConverter.GetBytes(string.IsNullOrEmpty(FileId)       ? 0 : FileId.Length).CopyTo(target, index + offset);      offset += 4;
-            BitConverter.GetBytes(string.IsNullOrEmpty(FileType)     ? 0 : FileType.Length).CopyTo(target, index + offset);    offset += 4;
-            BitConverter.GetBytes(string.IsNullOrEmpty(FileOptions)  ? 0 : FileOptions.Length).CopyTo(target, index + offset); offset += 4;
+            BitConverter.GetBytes(string.IsNullOrEmpty(FileName)     ? 0 : Encoding.UTF8.GetByteCount(FileName)).CopyTo(target, index + offset);    offset += 4;
+            BitConverter.GetBytes(string.IsNullOrEmpty(FileId)       ? 0 : Encoding.UTF8.GetByteCount(FileId)).CopyTo(target, index + offset);      offset += 4;
+            BitConverter.GetBytes(string.IsNullOrEmpty(FileType)     ? 0 : Encoding.UTF8.GetByteCount(FileType)).CopyTo(target, index + offset);    offset += 4;
+            BitConverter.GetBytes(string.IsNullOrEmpty(FileOptions)  ? 0 : Encoding.UTF8.GetByteCount(FileOptions)).CopyTo(target, index + offset); offset += 4;
             BitConverter.GetBytes(FileData                           == null ? 0 : FileData.Length).CopyTo(target, index + offset);  offset += 4;
 
             // The byte after each string is skipped and left untouched, keeping one spare byte per
             // string even when the string is empty.
-            if (!string.IsNullOrEmpty(FileName))    { Encoding.UTF8.GetBytes(FileName).CopyTo(target, index + offset);      offset += FileName.Length; }    offset++;
-            if (!string.IsNullOrEmpty(FileId))      { Encoding.UTF8.GetBytes(FileId).CopyTo(target, index + offset);        offset += FileId.Length; }      offset++;
-            if (!string.IsNullOrEmpty(FileType))    { Encoding.UTF8.GetBytes(FileType).CopyTo(target, index + offset);      offset += FileType.Length; }    offset++;
-            if (!string.IsNullOrEmpty(FileOptions)) { Encoding.UTF8.GetBytes(FileOptions).CopyTo(target, index + offset);   offset += FileOptions.Length; } offset++;
+            if (!string.IsNullOrEmpty(FileName))    { Encoding.UTF8.GetBytes(FileName).CopyTo(target, index + offset);      offset += Encoding.UTF8.GetByteCount(FileName); }    offset++;
+            if (!string.IsNullOrEmpty(FileId))      { Encoding.UTF8.GetBytes(FileId).CopyTo(target, index + offset);        offset += Encoding.UTF8.GetByteCount(FileId); }      offset++;
+            if (!string.IsNullOrEmpty(FileType))    { Encoding.UTF8.GetBytes(FileType).CopyTo(target, index + offset);      offset += Encoding.UTF8.GetByteCount(FileType); }    offset++;
+            if (!string.IsNullOrEmpty(FileOptions)) { Encoding.UTF8.GetBytes(FileOptions).CopyTo(target, index + offset);   offset += Encoding.UTF8.GetByteCount(FileOptions); } offset++;
             if (FileData != null)                   { FileData.CopyTo(target, index + offset);                              offset += FileData.Length; }
 
             return offset;
