@@ -27,10 +27,10 @@ namespace TORLEVO.Enterprise.OnvifClient
                    4 +                                  // FileType.Length + 
                    4 +                                  // FileOptions.Length + 
                    4 +                                  // Length.FileData + 
-                   (string.IsNullOrEmpty(FileText)     ? 0 : FileText.Length) + 1 + 
-                   (string.IsNullOrEmpty(FileId)       ? 0 : FileId.Length) + 1 + 
-                   (string.IsNullOrEmpty(FileType)     ? 0 : FileType.Length) + 1 + 
-                   (string.IsNullOrEmpty(FileOptions)  ? 0 : FileOptions.Length) + 1 + 
+                   (string.IsNullOrEmpty(FileText)     ? 0 : Encoding.UTF8.GetByteCount(FileText)) + 1 + 
+                   (string.IsNullOrEmpty(FileId)       ? 0 : Encoding.UTF8.GetByteCount(FileId)) + 1 + 
+                   (string.IsNullOrEmpty(FileType)     ? 0 : Encoding.UTF8.GetByteCount(FileType)) + 1 + 
+                   (string.IsNullOrEmpty(FileOptions)  ? 0 : Encoding.UTF8.GetByteCount(FileOptions)) + 1 + 
                    (FileData == null                   ? 0 : FileData.Length);
         }
 
@@ -43,19 +43,19 @@ namespace TORLEVO.Enterprise.OnvifClient
             // Lengths use BitConverter, so their byte order is the machine's own. Null and empty
             // strings both write 0.
             var offset = 0;
-            BitConverter.GetBytes(string.IsNullOrEmpty(FileText)     ? 0 : FileText.Length).CopyTo(target, index + offset);    offset += 4;
-            BitConverter.GetBytes(string.IsNullOrEmpty(FileId)       ? 0 : FileId.Length).CopyTo(target, index + offset);      offset += 4;
-            BitConverter.GetBytes(string.IsNullOrEmpty(FileType)     ? 0 : FileType.Length).CopyTo(target, index + offset);    offset += 4;
-            BitConverter.GetBytes(string.IsNullOrEmpty(FileOptions)  ? 0 : FileOptions.Length).CopyTo(target, index + offset); offset += 4;
+            BitConverter.GetBytes(string.IsNullOrEmpty(FileText)     ? 0 : Encoding.UTF8.GetByteCount(FileText)).CopyTo(target, index + offset);    offset += 4;
+            BitConverter.GetBytes(string.IsNullOrEmpty(FileId)       ? 0 : Encoding.UTF8.GetByteCount(FileId)).CopyTo(target, index + offset);      offset += 4;
+            BitConverter.GetBytes(string.IsNullOrEmpty(FileType)     ? 0 : Encoding.UTF8.GetByteCount(FileType)).CopyTo(target, index + offset);    offset += 4;
+            BitConverter.GetBytes(string.IsNullOrEmpty(FileOptions)  ? 0 : Encoding.UTF8.GetByteCount(FileOptions)).CopyTo(target, index + offset); offset += 4;
             BitConverter.GetBytes(FileData                           == null ? 0 : FileData.Length).CopyTo(target, index + offset);  offset += 4;
 
             // The spare byte after each string is skipped, not written, so it keeps whatever the
             // target already held (zero in a new array). The offset advances by the string's
-            // Length.
-            if (!string.IsNullOrEmpty(FileText))    { Encoding.UTF8.GetBytes(FileText).CopyTo(target, index + offset);      offset += FileText.Length; }    offset++;
-            if (!string.IsNullOrEmpty(FileId))      { Encoding.UTF8.GetBytes(FileId).CopyTo(target, index + offset);        offset += FileId.Length; }      offset++;
-            if (!string.IsNullOrEmpty(FileType))    { Encoding.UTF8.GetBytes(FileType).CopyTo(target, index + offset);      offset += FileType.Length; }    offset++;
-            if (!string.IsNullOrEmpty(FileOptions)) { Encoding.UTF8.GetBytes(FileOptions).CopyTo(target, index + offset);   offset += FileOptions.Length; } offset++;
+            // UTF-8 byte count.
+            if (!string.IsNullOrEmpty(FileText))    { Encoding.UTF8.GetBytes(FileText).CopyTo(target, index + offset);      offset += Encoding.UTF8.GetByteCount(FileText); }    offset++;
+            if (!string.IsNullOrEmpty(FileId))      { Encoding.UTF8.GetBytes(FileId).CopyTo(target, index + offset);        offset += Encoding.UTF8.GetByteCount(FileId); }      offset++;
+            if (!string.IsNullOrEmpty(FileType))    { Encoding.UTF8.GetBytes(FileType).CopyTo(target, index + offset);      offset += Encoding.UTF8.GetByteCount(FileType); }    offset++;
+            if (!string.IsNullOrEmpty(FileOptions)) { Encoding.UTF8.GetBytes(FileOptions).CopyTo(target, index + offset);   offset += Encoding.UTF8.GetByteCount(FileOptions); } offset++;
             if (FileData != null)                   { FileData.CopyTo(target, index + offset);                              offset += FileData.Length; }
 
             return offset;
