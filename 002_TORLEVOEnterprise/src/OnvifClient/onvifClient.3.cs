@@ -140,7 +140,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             lpHostname = new byte[0];
             string hostname;
             int status = FnGetHostname(nicIpAddress, serviceAddress, username, password, out hostname);
-            lpHostname = System.Text.UTF8Encoding.UTF8.GetBytes(hostname);
+            lpHostname = System.Text.UTF8Encoding.UTF8.GetBytes(hostname ?? string.Empty);
             return status;
         }
         /// <summary>
