@@ -271,8 +271,8 @@ namespace TORLEVO.Enterprise.OnvifClient {
         ) {
             var tmp = new List<string>();
             // Splitting on '|' parses the string form from FnGetScopes, where the trailing "||"
-            // yields empty pieces that are passed on as empty entries.
-            foreach (var pair in scopes.Split(new char[] { '|' })) {
+            // yields empty pieces that are skipped.
+            foreach (var pair in scopes.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries)) {
                 // Splitting at most in two keeps commas that appear inside the scope value itself.
                 var fld = pair.Split(new char[] { ',' }, 2);
                 // A piece with no comma is taken whole as a scope.
