@@ -429,6 +429,8 @@ namespace TORLEVO.Enterprise.OnvifClient
                 statusMessage = webResponse.StatusDescription;
                 // The response body is decoded as UTF-8 whatever charset the server declares.
                 response = Encoding.UTF8.GetString(buffer);
+                r2.Close();
+                webResponse.Close();
                 return 0;
             }
             catch (Exception e)
