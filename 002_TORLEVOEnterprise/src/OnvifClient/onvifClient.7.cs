@@ -215,13 +215,19 @@ namespace TORLEVO.Enterprise.OnvifClient
                 for (int i = 0; i < devicePresets.Length; i++)
                 {
                     OnvifPtzPosition position = default(OnvifPtzPosition);
-                    // The preset is assumed to carry both PanTilt and Zoom. If the device leaves
-                    // either one out, a NullReferenceException is raised and reported as Failure.
-                    position.PanPosition = devicePresets[i].PTZPosition.PanTilt.x;
-                    position.TiltPosition = devicePresets[i].PTZPosition.PanTilt.y;
-                    position.PanTiltSpace = devicePresets[i].PTZPosition.PanTilt.space;
-                    position.ZoomPosition = devicePresets[i].PTZPosition.Zoom.x;
-                    position.ZoomSpace = devicePresets[i].PTZPosition.Zoom.space;
+                    // A preset may leave out its position, PanTilt or Zoom. Missing parts keep
+                    // their default values.
+                    if (devicePresets[i].PTZPosition != null && devicePresets[i].PTZPosition.PanTilt != null)
+                    {
+                        position.PanPosition = devicePresets[i].PTZPosition.PanTilt.x;
+                        position.TiltPosition = devicePresets[i].PTZPosition.PanTilt.y;
+                        position.PanTiltSpace = devicePresets[i].PTZPosition.PanTilt.space;
+                    }
+                    if (devicePresets[i].PTZPosition != null && devicePresets[i].PTZPosition.Zoom != null)
+                    {
+                        position.ZoomPosition = devicePresets[i].PTZPosition.Zoom.x;
+                        position.ZoomSpace = devicePresets[i].PTZPosition.Zoom.space;
+                    }
                     presets[i] = new OnvifPtzPreset(
                         devicePresets[i].Name,
                         devicePresets[i].token,
@@ -276,11 +282,22 @@ namespace TORLEVO.Enterprise.OnvifClient
         public static int FnPtzGotoPreset(string nicAddress, string serviceAddress, string username, string password,
             string profileToken, OnvifPtzPreset preset)
         {
-            // The preset's stored position values are passed in the speed slots of the full
-            // overload, so they go out as the GotoPreset speed and not as a target position.
-            return FnPtzGotoPreset(nicAddress, serviceAddress, username, password, profileToken, preset.Token,
-                preset.Position.PanPosition, preset.Position.TiltPosition, preset.Position.PanTiltSpace,
-                preset.Position.ZoomPosition, preset.Position.ZoomSpace);
+            // The preset is recalled by its token only. No speed is sent, so the device uses its
+            // default speed.
+            try
+            {
+                Onvif.Ptz.PTZClient ptzClient = CreatePTZClient(nicAddress, serviceAddress, username, password);
+                ptzClient.GotoPreset(profileToken, preset.Token, null);
+                return ((int)ErrorCodes.Success);
+            }
+            catch (Exception e)
+            {
+                Dbg.ReportException(e, "GotoPreset: Creds = {0} ServiceAddress = {1}", DisplayCredentials(username, password), serviceAddress );
+                SyslogClient.Instance.Send(SyslogFacility.User, SyslogSeverity.Information, "GotoPreset( {0} ) {1}: {2}", 
+                    serviceAddress, e.GetType().Name, e.Message);
+                if (Dbg.ContainsThreadAbortException(e)) { throw; }
+                return ((int)ReturnExceptionCode(e));
+            }
         }
         public static int FnPtzGotoPreset(string nicAddress, string serviceAddress, string username, string password,
             string profileToken, string presetToken, OnvifPtzSpeed speed)
