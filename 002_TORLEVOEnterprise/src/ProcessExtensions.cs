@@ -13,7 +13,11 @@ namespace TORLEVO.Enterprise {
 				// Matches direct children only; an empty result yields an empty list.
 				ManagementObjectSearcher processSearcher = new ManagementObjectSearcher(string.Format("Select * From Win32_Process Where ParentProcessID={0}", process.Id));
 				foreach(ManagementObject obj in processSearcher.Get()) {
-					childProcesses.Add(Process.GetProcessById(Convert.ToInt32(obj["ProcessID"])));
+					try {
+						childProcesses.Add(Process.GetProcessById(Convert.ToInt32(obj["ProcessID"])));
+					} catch (ArgumentException) {
+						// The process exited after the query returned it; skip it.
+					}
 				}
 			}
 
