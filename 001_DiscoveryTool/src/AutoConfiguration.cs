@@ -535,7 +535,7 @@ namespace DiscoveryTool
                     {
                         foreach (Device eachDevice in deviceList)
                         {
-                            if (eachDevice.IpAddress == eachNWconfig.OriginalIPAddress && eachDevice.MacAddress == eachNWconfig.MACAddress)
+                            if (TORLEVO.Enterprise.NetUtilities.ShortFormIPAddress(eachDevice.IpAddress) == eachNWconfig.OriginalIPAddress && eachDevice.MacAddress == eachNWconfig.MACAddress)
                             {
                                 ipChangeHelper.Add(new IpChangeHelper(eachDevice, eachNWconfig.NewIPAddress));
                                 break;
