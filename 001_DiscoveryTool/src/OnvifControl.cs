@@ -1443,7 +1443,7 @@ namespace DiscoveryTool
             string doc;
             EndpointDiscoveryMetadata edm;
 
-            if (null != (edm = ZalvoLix.ToEndpointDiscoveryMetadata(packet, out doc)))
+            if (null != (edm = WsDiscoveryTranslator.ToEndpointDiscoveryMetadata(packet, out doc)))
             {
                 // check if this is actually an NVT: if not, maybe treat it like a hello?
                 if (!onvifDiscovery.IsNetworkVideoTransmitter(edm))
@@ -1464,7 +1464,7 @@ namespace DiscoveryTool
                 // dispatch the good stuff
                 ProbedDeviceDetected(edm, nicAddress);
             }
-            else if (null != (fe = ZalvoLix.ToSoapFaultException(packet, out packetText)))
+            else if (null != (fe = WsDiscoveryTranslator.ToSoapFaultException(packet, out packetText)))
             {
                 Dbg.ReportException(fe);
             }

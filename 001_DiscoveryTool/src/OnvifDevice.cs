@@ -498,7 +498,7 @@ namespace DiscoveryTool
 			string nicIpAddress)
 		{
 			string messageType;
-			EndpointDiscoveryMetadata edm = TORLEVO.Enterprise.OnvifClient.Discovery.ZalvoLix.ToEndpointDiscoveryMetadata(udpPacket, out messageType);
+			EndpointDiscoveryMetadata edm = TORLEVO.Enterprise.OnvifClient.Discovery.WsDiscoveryTranslator.ToEndpointDiscoveryMetadata(udpPacket, out messageType);
 			// Probe, Resolve and Fault messages are not device announcements. Only packets that
 			// parse, have some other message type and come from a NetworkVideoTransmitter produce
 			// a device; everything else gives null.

@@ -40,7 +40,7 @@ namespace DiscoveryTool.Tests
             Assert.EndsWith("</d:ProbeMatch>", element);
 
             string messageType;
-            EndpointDiscoveryMetadata edm = Discovery.ZalvoLix.ToEndpointDiscoveryMetadata(ProbeMatches, out messageType);
+            EndpointDiscoveryMetadata edm = Discovery.WsDiscoveryTranslator.ToEndpointDiscoveryMetadata(ProbeMatches, out messageType);
             Assert.Equal("ProbeMatch", messageType);
             Assert.Equal("urn:uuid:11111111-2222-3333-4444-555555555555", edm.Address.Uri.ToString());
             Assert.Equal(new XmlQualifiedName("NetworkVideoTransmitter", "http://www.onvif.org/ver10/network/wsdl"), edm.ContractTypeNames.Single());

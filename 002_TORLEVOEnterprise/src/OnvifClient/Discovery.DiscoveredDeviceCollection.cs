@@ -236,7 +236,7 @@ namespace TORLEVO.Enterprise.OnvifClient
                     if (incomingIsOnvifFault && DiscoveryProtocol.Onvif == existing.Protocol)
                     {
                         string faultText;
-                        FaultException fault = ZalvoLix.ToSoapFaultException(incoming.Data, out faultText);
+                        FaultException fault = WsDiscoveryTranslator.ToSoapFaultException(incoming.Data, out faultText);
                         if (null != fault)
                         {
                             // Code, Reason and Message are inserted without escaping. Text

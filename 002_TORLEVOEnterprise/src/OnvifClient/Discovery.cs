@@ -767,14 +767,14 @@ namespace TORLEVO.Enterprise.OnvifClient
             }
         }   // class OnvifResponse
         #endregion
-        #region ZalvoLix
+        #region WsDiscoveryTranslator
 
-        public partial class ZalvoLix
+        public partial class WsDiscoveryTranslator
         {
             /// <summary>
             /// Private to avoid instantiation.
             /// </summary>
-            private ZalvoLix()
+            private WsDiscoveryTranslator()
             {
             }
 
@@ -1321,7 +1321,7 @@ namespace TORLEVO.Enterprise.OnvifClient
                 }
                 return a.Count.CompareTo(b.Count);
             }
-        }   // class ZalvoLix
+        }   // class WsDiscoveryTranslator
         #endregion
         #endregion Discovery
     }   // class Discovery

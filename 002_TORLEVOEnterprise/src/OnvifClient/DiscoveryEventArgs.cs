@@ -107,7 +107,7 @@ namespace TORLEVO.Enterprise.OnvifClient
         }
 
         /// <summary>
-        /// WS-Discovery packet, parsed by ZalvoLix into an EndpointDiscoveryMetadata (or a SOAP
+        /// WS-Discovery packet, parsed by WsDiscoveryTranslator into an EndpointDiscoveryMetadata (or a SOAP
         /// fault into a FaultException).
         /// </summary>
         public class OnvifDiscoveryEventArgs : RawDiscoveryEventArgs
@@ -119,7 +119,7 @@ namespace TORLEVO.Enterprise.OnvifClient
                 EndpointDiscoveryMetadata edm = null;
                 try
                 {
-                    edm = ZalvoLix.ToEndpointDiscoveryMetadata(payload, out messageType);
+                    edm = WsDiscoveryTranslator.ToEndpointDiscoveryMetadata(payload, out messageType);
                 }
                 catch (Exception e)
                 {
@@ -137,7 +137,7 @@ namespace TORLEVO.Enterprise.OnvifClient
                 else
                 {
                     string text;
-                    ParsedDeviceData = ZalvoLix.ToSoapFaultException(payload, out text);
+                    ParsedDeviceData = WsDiscoveryTranslator.ToSoapFaultException(payload, out text);
                 }
             }
 

@@ -12,12 +12,12 @@ namespace TORLEVO.Enterprise.OnvifClient
     /// WS-Discovery searches and Hello/Bye/Scanport listening for the application, on the
     /// library's discovery engine Discovery.DeviceDiscovery: its sniffer sends the probes from
     /// each chosen NIC (WS-Discovery to 239.255.255.250 or FF02::C port 3702, Scanport broadcast
-    /// to port 8992) and its raw events, parsed by ZalvoLix, carry the EndpointDiscoveryMetadata
+    /// to port 8992) and its raw events, parsed by WsDiscoveryTranslator, carry the EndpointDiscoveryMetadata
     /// handed to the callbacks.
     /// </summary>
     public static class onvifDiscovery
     {
-        /// <summary>Namespace of the extensions added here, the one ZalvoLix uses for MessageType.</summary>
+        /// <summary>Namespace of the extensions added here, the one WsDiscoveryTranslator uses for MessageType.</summary>
         private const string ExtensionNamespace = "http://schemas.vendor.example/camera/schema";
 
         /// <summary>How long ProbeDevice, and a paced probe of a listener, wait for ProbeMatches (the PT5S of the probes).</summary>
@@ -372,7 +372,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             return Discovery.OnvifResponse.IsOnvifNVT(edm);
         }
 
-        /// <summary>Hello, Bye, ProbeMatch, ... as ZalvoLix recorded it; null when absent.</summary>
+        /// <summary>Hello, Bye, ProbeMatch, ... as WsDiscoveryTranslator recorded it; null when absent.</summary>
         public static string ExtensionMessageType(EndpointDiscoveryMetadata edm)
         {
             return ExtensionValue(edm, "MessageType");
