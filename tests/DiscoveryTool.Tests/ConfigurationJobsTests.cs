@@ -27,7 +27,7 @@ namespace DiscoveryTool.Tests
 
     /// <summary>
     /// Jobs 8-11 (users, date and time, maintenance, firmware) from their forms through DeviceControl to
-    /// the stand-in cameras; issue 4's onvifClient calls and issue 7's DeviceControl calls against them.
+    /// the stand-in cameras; onvifClient's and DeviceControl's own calls against them.
     /// </summary>
     [Collection("Cameras")]
     public class ConfigurationJobsTests : IClassFixture<ConfigurationCameras>
@@ -359,7 +359,7 @@ namespace DiscoveryTool.Tests
             }
         }
 
-        // ---------------------------------------------------------------- issue 4
+        // ---------------------------------------------------------------- onvifClient
         /// <summary>onvifClient's own calls against the stand-in (OnvifClientTests checks the messages themselves).</summary>
         [Fact]
         public void OnvifClient_ReadsSetsBacksUpAndReportsFaults()
@@ -383,7 +383,7 @@ namespace DiscoveryTool.Tests
             Assert.Equal("dock-one", Cameras.State(B, "System.Hostname"));
         }
 
-        // ---------------------------------------------------------------- issue 7
+        // ---------------------------------------------------------------- DeviceControl
         /// <summary>DeviceControl.Instance as the forms call it: device information, then hostname, NTP and a user, each read back.</summary>
         [Fact]
         public void DeviceControl_ChangesHostnameNtpAndAUserAndReadsThemBack()

@@ -192,7 +192,7 @@ namespace DiscoveryTool.Tests
             Assert.Equal("10.77.0.4", Cameras.State(results.Single(r => r[0] == "Yard")[2], "Network.IPv4.DNS"));
         }
 
-        // Issue 7: a CGI camera's network through MelralinControl, then DHCP, read back from the camera
+        // A CGI camera's network through MelralinControl, then DHCP, read back from the camera
         [Fact]
         public void SetNetwork_CgiCamera_StaticThenDhcpReadBackFromTheCamera()
         {
@@ -213,7 +213,7 @@ namespace DiscoveryTool.Tests
             Assert.True(Ui.Until(() => "1" == StateAt("10.77.0.125", "Network.IPv4.Dhcp", 5), 30), "DHCP on");
         }
 
-        // Issue 7: the error result the IP form shows for a camera whose password the tool does not know
+        // The error result the IP form shows for a camera whose password the tool does not know
         [Fact]
         public void ConfigureIp_WrongPassword_ShowsTheErrorAndLeavesTheCamera()
         {

@@ -185,8 +185,8 @@ namespace DiscoveryTool.Tests
             Assert.All(details, step => Assert.False(string.IsNullOrEmpty(step[1]), step[0]));
         }
 
-        // Job 16 (issue 10): two cameras on one address get different addresses; the results list each one.
-        // As a user meets them (issue 19): the twins start while the program runs, after its first search.
+        // Job 16: two cameras on one address get different addresses; the results list each one.
+        // As a user meets them: the twins start while the program runs, after its first search.
         [Fact]
         public void ResolveConflicts_GivesTwoCamerasOnOneAddressDifferentAddressesAndListsThem()
         {
@@ -231,7 +231,7 @@ namespace DiscoveryTool.Tests
             }
         }
 
-        // Job 19 (issue 11): Launch web GUI hands the camera's address to xdg-open
+        // Job 19: Launch web GUI hands the camera's address to xdg-open
         [Fact]
         public void LaunchWebGui_HandsTheCamerasAddressToTheBrowser()
         {
