@@ -22,7 +22,7 @@ CAM_NS=${DT_CAM_NS:-dt-cam}
 TOOL_IF=dt-veth-t
 CAM_IF=dt-veth-c
 CAMERA_DLL=${CAMERA_DLL:-$ROOT/stubs/Camera/bin/Debug/net10.0/Camera.dll}
-TOOL_EXE=${TOOL_EXE:-$ROOT/001_DiscoveryTool/bin/Debug/net48/DiscoveryTool.exe}
+TOOL_EXE=${TOOL_EXE:-$ROOT/DiscoveryTool/bin/Debug/net48/DiscoveryTool.exe}
 CAM_PID=
 
 exists() { ip netns list | awk '{print $1}' | grep -qxF "$1"; }
