@@ -139,7 +139,6 @@ namespace DiscoveryTool
         /// </summary>
         private void UploadTextBaseTemplate(String filePath)
         {            
-            int index = 0;
             try
             {
                 List<String> temp = new List<String>();                
@@ -167,9 +166,7 @@ namespace DiscoveryTool
                     usersMDSettings = new UsersMotionDetectionSettings();
                 }
 
-                // index moves only with the loop step. Lines jumped over by numberOfLinesSkiped
-                // are added to i but not to index.
-                for (int i = 0; i < contents.Length; i++, index++)
+                for (int i = 0; i < contents.Length; i++)
                 {
 
                     if (contents[i] != "" && contents[i].Equals("[Motion Detection]"))//This locates the points at which the templates need to be broken up.
