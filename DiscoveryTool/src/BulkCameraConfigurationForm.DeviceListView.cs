@@ -760,8 +760,8 @@ namespace DiscoveryTool {
                         }
                         if (itemFound) {
                             if ((isEnhancedSecurityFound || isMotionDetectionFound || isStreamPropertyFound || isTrickleStorPropertyFound)) {
-                                // Motion detection takes priority, and removing it also removes
-                                // every stream setting.
+                                // For a motion or stream row, motion detection takes priority, and
+                                // removing it also removes every stream setting.
                                 if (isMotionDetectionFound && (isMotionItem || isStreamItem)) {
                                     if (!isPrevMotionFound) {
                                         msgDescription = string.Format(Properties.Resources.MESSAGE_DELETE_MOTION_STREAM_PROPERTIES_TEXT, item.Text.ToString());
