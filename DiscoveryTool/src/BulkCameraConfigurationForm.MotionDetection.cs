@@ -29,8 +29,8 @@ namespace DiscoveryTool
             string value = "";
 
             // The loop stops at the "[Motion Detection Action Event: FTP]" header.
-            // ConvertMotionDetectionGroup writes that header both before and after the section, so
-            // the closing one ends this read.
+            // AddMotionDetectionTemplateGroups puts that header in the list both before and after
+            // the section's lines, so the closing one ends this read.
             for (int i = indexToStartFrom; i < list.Count; i++)
             {
                 if (list.ElementAt(i).Equals("[Motion Detection Action Event: FTP]"))
