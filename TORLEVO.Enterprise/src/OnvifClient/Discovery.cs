@@ -167,10 +167,8 @@ namespace TORLEVO.Enterprise.OnvifClient
             try
             {
                 DeviceDiscovery discovery = onvifDiscovery.Discover(String.IsNullOrEmpty(nicAddress) ? null : new string[] { nicAddress });
-                IAsyncResult ar = discovery.BeginResolve(urnUuid, String.IsNullOrEmpty(nicAddress) ? null : NetUtilities.ParseIPAddress(nicAddress), null, null);
-                ar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5));
                 DiscoveredDevice dd;
-                if (discovery.EndResolve(ar, out dd) && dd.ParsedData is EndpointDiscoveryMetadata)
+                if (discovery.InvokeResolve(urnUuid, String.IsNullOrEmpty(nicAddress) ? null : NetUtilities.ParseIPAddress(nicAddress), out dd) && dd.ParsedData is EndpointDiscoveryMetadata)
                     xAddrs = String.Join(" ", ((EndpointDiscoveryMetadata)dd.ParsedData).ListenUris);
                 Dbg.AlwaysWriteLine("{0}: debug: ResolveUrnUuid( {1}, {2} ) == {3}", Dbg.CurrentLocation, nicAddress, urnUuid, xAddrs);
             }
