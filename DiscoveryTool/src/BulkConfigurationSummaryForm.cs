@@ -27,6 +27,12 @@ namespace DiscoveryTool
         string newAdminPassword = "";
         private static SemaphoreSlim mSem = new SemaphoreSlim(5);
         /// <summary>
+        /// Held by a device worker for its whole RunHttpRequest: the fields it uses (credentials,
+        /// motion detection counters, SD card state, result lists) are the form's, so one device of
+        /// this form runs at a time.
+        /// </summary>
+        readonly object deviceLock = new object();
+        /// <summary>
         /// Passed to every request except the one in GetHttpUpdateRequestDetailedResult. It becomes
         /// true only after enhanced security succeeds and is reset for each device in
         /// RunHttpRequest.
@@ -88,8 +94,7 @@ namespace DiscoveryTool
         int index = 0;
         /// <summary>
         /// numberOfActionEvents counts "Motion Detection" commands and currentMotionDetectionLoop
-        /// counts those handled. Both are form fields, not per device, and nothing shown resets
-        /// them.
+        /// counts those handled. QueryDevices resets both for each device.
         /// </summary>
         int numberOfActionEvents = 0;
         int currentMotionDetectionLoop = 0;
@@ -97,7 +102,8 @@ namespace DiscoveryTool
 
         /// <summary>
         /// checkIfSDCardExists covers one SetMotionDetectionSettingsViaAPI call. trickleStorCheck
-        /// is set once per form, after the first DevStatus read for Record commands.
+        /// is set after a device's first DevStatus read for Record commands, and cleared for each
+        /// device and whenever isSDCardAvailable is cleared.
         /// </summary>
         bool checkIfSDCardExists = false;
         bool isSDCardAvailable = false;
@@ -386,7 +392,8 @@ namespace DiscoveryTool
         {
             // mSem is static, so at most five device workers run past this point at once across
             // every instance of this form in the process. The others block here until a slot is
-            // released.
+            // released. Within one form the devices take turns (deviceLock).
+            Monitor.Enter(deviceLock);
             mSem.Wait();                    
             // These fields are reset for this device before its list is examined.
             // GetCorrectCredentails returns the enhanced credentials only while both
@@ -452,11 +459,19 @@ namespace DiscoveryTool
                 //End of Enhanced Security portion
 
                 QueryDevices(dev, cmdList);
-                mSem.Release();
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine("Exception Error: " + ex.ToString());
+            }
+            finally
+            {
+                // timer1_Tick treats the run as finished when this count reaches numberOfThreads,
+                // so a device counts as done even when its work ended in an exception. The devices'
+                // threads may end at once: the count rises atomically, or one is lost.
+                Interlocked.Increment(ref currentThreadNumber);
+                mSem.Release();
+                Monitor.Exit(deviceLock);
             }
         }
 
@@ -541,7 +556,7 @@ namespace DiscoveryTool
                 // The timer waits for this many completed QueryDevices calls.
                 numberOfThreads = supportedDeviceList.Count;
                 // Controls stay disabled until timer1_Tick enables them again.
-                SetUISettings(false);
+                this.Invoke(new Action(() => SetUISettings(false)));
 
                 foreach (iAPIDevice device in supportedDeviceList)
                 {
@@ -554,9 +569,9 @@ namespace DiscoveryTool
                     {
                         // Mono: on the UI thread, as the rows' later updates.
                         this.Invoke(new Action(() => AddDeviceToListView(device)));
-                        // One background thread per device. Each blocks on mSem in RunHttpRequest,
-                        // so they all start but at most five run at a time. IsBackground lets the
-                        // process exit while some are still waiting.
+                        // One background thread per device. Each blocks on deviceLock and mSem in
+                        // RunHttpRequest, so they all start but one runs at a time. IsBackground lets
+                        // the process exit while some are still waiting.
                         Thread t = new Thread(() => RunHttpRequest(tempList, device)) { IsBackground = true };
                         t.Start();                                    
                     }
@@ -726,8 +741,7 @@ namespace DiscoveryTool
             IAPIManager.CustomDigestAuth customDigestAuth = new IAPIManager.CustomDigestAuth(IAPIManager.CgiType.Element, IAPIManager.ActionType.Update, iAPIdevice, null);
 
             // This is null when no row has the device's id. The commands are still sent, but the
-            // first row update throws, so the device gets no DetailedResult and is not counted as
-            // finished.
+            // first row update throws, so the device gets no DetailedResult.
             ListViewItem item = FindListViewItem(iAPIdevice.UrnUuid);
 
             string adminPassword = "";
@@ -752,6 +766,10 @@ namespace DiscoveryTool
             actionEventEmail = false;
             actionEventFTP = false;
             actionEventCIFS = false;
+            numberOfActionEvents = 0;
+            currentMotionDetectionLoop = 0;
+            enabledActionEvents = new string[] { "0", "0", "0", "0" };
+            trickleStorCheck = false;
 
             try
             {
@@ -1018,9 +1036,9 @@ namespace DiscoveryTool
                     else if (cmdParam.Contains("Record.Enabled") || cmdParam.Contains("Record.StreamId"))
                     {
                         // DevStatus is read only the first time a Record.Enabled or
-                        // Record.StreamId command appears on this form. Later ones reuse
-                        // isSDCardAvailable, which SetMotionDetectionSettingsViaAPI also sets and
-                        // clears.
+                        // Record.StreamId command appears for this device, or after
+                        // SetMotionDetectionSettingsViaAPI cleared isSDCardAvailable. Later ones
+                        // reuse isSDCardAvailable.
                         if (!trickleStorCheck)
                         {
                             if (!GetHttpUpdateRequestResult(iAPIManager, iAPIdevice, "DevStatus", false))
@@ -1199,10 +1217,6 @@ namespace DiscoveryTool
                 // order as the results.
                 DetailedResult dResult = new DetailedResult(conversion.ConvertInToFriendlyKey(iAPIdevice, resultList), results, iAPIdevice);
                 detailedResultList.Add(dResult);
-                // timer1_Tick treats the run as finished when this count reaches numberOfThreads.
-                // The count only rises when QueryDevices gets to its end without an exception.
-                // The devices' threads may end at once: the count rises atomically, or one is lost.
-                Interlocked.Increment(ref currentThreadNumber);
             }
             catch (Exception ex)
             {
@@ -2423,8 +2437,9 @@ namespace DiscoveryTool
             }
 
             // Cleared after every call in both modes, so the next reader sees false until
-            // DevStatus is read again.
+            // DevStatus is read again, which the next Record command does.
             isSDCardAvailable = false;
+            trickleStorCheck = false;
 
             // In the first mode, isCMDsAccepted changes only through IGNORE, a missing card, NOT
             // SUPPORTED, or the finalResult checks above. An ordinary command's failure reaches it
@@ -3489,7 +3504,8 @@ namespace DiscoveryTool
             if (result)
             {
                 isEnhancedSecuritySuccessful = true;
-                enhancedSecurityCred_Username = credentials[0];  
+                // A flex camera in the adjusted case creates no user: the old one keeps its name.
+                enhancedSecurityCred_Username = (isAdjustedUseCase && IsFlexCamera(device.ProductCode)) ? username : credentials[0];
                 enhancedSecurityCred_Password = credentials[1];
                 // From here on this device's requests use the new credentials and digest
                 // authentication.

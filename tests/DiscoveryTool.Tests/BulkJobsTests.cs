@@ -324,6 +324,15 @@ namespace DiscoveryTool.Tests
                 Assert.Equal("40", Cameras.State(ip, "ImageSource.Sensor.Brightness"));
                 Assert.Equal("8554", Cameras.State(ip, "Network.Rtsp.Port"));
             }
+
+            // A camera without an id gets no row to report on: its run still ends, and the controls come back.
+            Ui.Answer = null;
+            var plain = new iAPIDevice(new Device { IpAddress = BulkJobsFixture.Stairs, DeviceName = "Stairs" });
+            var form = Open(() => new BulkConfigurationSummaryForm(new List<iAPIDevice>(), new List<iAPIDevice> { plain },
+                new List<List<string>> { new List<string> { "ImageSource.Sensor.Brightness=40" } }, new UsersStreamConfigurationSettings(), ""));
+            Assert.True(Ui.Until(() => Ui.Run(() => !Ui.Field<System.Windows.Forms.Timer>(form, "timer1").Enabled), 60), "the run ends");
+            Assert.True(Ui.Run(() => Ui.Field<Button>(form, "btn_Close").Enabled));
+            Ui.Run(() => form.Close());
         }
 
         [Fact]
@@ -357,6 +366,8 @@ namespace DiscoveryTool.Tests
             foreach (string ip in new[] { BulkJobsFixture.Lobby, BulkJobsFixture.Stairs, BulkJobsFixture.Gate })
             {
                 Assert.Equal(new[] { "1", "1" }, new[] { Cameras.State(ip, "Motion.Enabled"), Cameras.State(ip, "Motion.1.Enabled") });
+                // After its last group each camera gets the fault action pass: the action types not chosen are switched off.
+                Assert.Matches("iAPI update Action\\.\\d\\.Smtp\\.Enabled=0", Log(ip));
             }
         }
 
