@@ -695,7 +695,12 @@ namespace DiscoveryTool
                 if (setAllDevicesControl.Checked)
                     theList = allDevices;
                 else
-                    theList.Add(this.GetSelectedDevice());
+                {
+                    Device selectedDevice = this.GetSelectedDevice();
+                    if (null == selectedDevice)
+                        return;
+                    theList.Add(selectedDevice);
+                }
 
                 bool rebootingFlag = false;
                 if (SetNetwork(theList, out rebootingFlag))
@@ -788,7 +793,12 @@ namespace DiscoveryTool
                 if (this.ipv6SetAllDevicesControl.Checked)
                     theList = this.allDevices;
                 else
-                    theList.Add(this.GetSelectedDevice());
+                {
+                    Device selectedDevice = this.GetSelectedDevice();
+                    if (null == selectedDevice)
+                        return;
+                    theList.Add(selectedDevice);
+                }
 
                 bool rebootingFlag = false;
                 if (this.SetNetwork(theList, out rebootingFlag))
@@ -903,10 +913,12 @@ namespace DiscoveryTool
             Thread threadForUpgrade = new Thread(new ThreadStart(() =>
             {
                 string total_message = string.Empty;
-                if (this.uploadToSelected.Checked)
+                // The choice and the selection are read on the UI thread, which owns the controls.
+                bool toSelected = false;
+                Device selectedDevice = null;
+                this.Invoke(new Action(() => { toSelected = this.uploadToSelected.Checked; selectedDevice = toSelected ? this.GetSelectedDevice() : null; }));
+                if (toSelected)
                 {
-                    Device selectedDevice = this.GetSelectedDevice();
-
                     try
                     {
                         this.uploadToDevice(selectedDevice, true, out total_message);
@@ -1516,18 +1528,18 @@ namespace DiscoveryTool
 
             if (thereCanBeOnlyOne && (this.deviceListView.SelectedItems.Count > 1))
             {
-                DiagnosticHelper.DetailedWriteLine("{0}: debug: SelectedItems.Count = {2}", DiagnosticHelper.CurrentLocation, this.deviceListView.SelectedItems.Count);
+                DiagnosticHelper.DetailedWriteLine("{0}: debug: SelectedItems.Count = {1}", DiagnosticHelper.CurrentLocation, this.deviceListView.SelectedItems.Count);
 
                 int first = this.deviceListView.SelectedIndices[0];
 
-                DiagnosticHelper.DetailedWriteLine("{0}: debug: 1st index = {2}", DiagnosticHelper.CurrentLocation, first);
+                DiagnosticHelper.DetailedWriteLine("{0}: debug: 1st index = {1}", DiagnosticHelper.CurrentLocation, first);
 
                 // Clearing and reselecting raises SelectedIndexChanged, so UpdateTabControls runs
                 // again for the new single selection.
                 this.deviceListView.SelectedItems.Clear();
                 this.deviceListView.Items[first].Selected = true;
 
-                DiagnosticHelper.DetailedWriteLine("{0}: debug: 1st index ? {2}", DiagnosticHelper.CurrentLocation, this.deviceListView.SelectedIndices[0]);
+                DiagnosticHelper.DetailedWriteLine("{0}: debug: 1st index ? {1}", DiagnosticHelper.CurrentLocation, this.deviceListView.SelectedIndices[0]);
             }
 
             return this.deviceListView.SelectedItems[0].Tag as Device;
@@ -1815,6 +1827,12 @@ namespace DiscoveryTool
         /// </summary>
         private void SetListItemStatus(Device device, string status)
         {
+            // The firmware upload's worker thread hands the row to the UI thread, which owns it.
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new Action(() => this.SetListItemStatus(device, status)));
+                return;
+            }
             foreach (ListViewItem item in this.deviceListView.Items)
             {
                 if (item.Tag == device)

@@ -289,6 +289,21 @@ namespace DiscoveryTool.Tests
                 Click(form, "getSystemLogButton");
                 Assert.Contains("hostname set to gate-west", File.ReadAllText(log));
             });
+
+            // Two cameras, none selected, "selected" chosen: Apply asks for a camera instead of failing.
+            WithForm(() => new MaintenanceForm(new List<Device> { Find(A), Find(B) }), form =>
+            {
+                Ui.Run(() =>
+                {
+                    Ui.Field<TabControl>(form, "tabControl").SelectedTab = Ui.Field<TabPage>(form, "networkTab");
+                    Ui.Field<ListView>(form, "deviceListView").SelectedItems.Clear();
+                    Ui.Field<RadioButton>(form, "setSelectedControl").Checked = true;
+                    Ui.Field<Control>(form, "subnetMaskControl").Text = "255.255.255.0";
+                });
+                lock (Ui.Messages) Ui.Messages.Clear();
+                Click(form, "networkApplyButton");
+                Assert.Contains(Text("MAINTENANCE_NEED_DEVICE"), Ui.Messages);
+            });
         }
 
         /// <summary>Support information over the URI the camera gives, reboot, hard factory default.</summary>
