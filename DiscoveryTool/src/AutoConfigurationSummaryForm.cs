@@ -1839,15 +1839,18 @@ namespace DiscoveryTool
                     this.pingProcessDelay = PING_DELAY_NORMAL;
                 }
 
-                // Cleared before the semaphore is released so the next tick can start another
-                // pass.
-                this.busyThread_CheckCameraStatus = false;
-
-                mSem.Release();
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine("[AutoConfigurationSummaryForm:CheckCameraStatus] - Exception Error: " + ex);
+            }
+            finally
+            {
+                // Cleared before the semaphore is released so the next tick can start another
+                // pass, also after an exception.
+                this.busyThread_CheckCameraStatus = false;
+
+                mSem.Release();
             }
         }
 
@@ -1926,14 +1929,16 @@ namespace DiscoveryTool
                 // Finish is enabled when every camera went silent, even on an earlier step, since
                 // DefaultProperties would leave no camera for a later step.
                 this.CleanUp(allDevicesAreUnresponsive);
-
-                this.busyThread_SetCamerasAsUnresponsive = false;
-
-                mSem.Release();
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine("[AutoConfigurationSummaryForm:SetCamerasAsUnresponsive] - Exception Error: " + ex);
+            }
+            finally
+            {
+                this.busyThread_SetCamerasAsUnresponsive = false;
+
+                mSem.Release();
             }
         }
 
