@@ -951,7 +951,7 @@ namespace DiscoveryTool
             {
                 theDev.SecurityType = SecurityType.DefaultCredentials;
                 theDev.Username = DeviceControl.Instance.GetDefaultUsername(theDev);
-                theDev.Password = DeviceControl.Instance.GetDefaultUsername(theDev);
+                theDev.Password = DeviceControl.Instance.GetDefaultPassword(theDev);
             }
             // Like overrideButton_Click, this rebuild clears every check mark.
             UpdateDeviceList();
