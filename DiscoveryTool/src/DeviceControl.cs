@@ -1380,7 +1380,7 @@ namespace DiscoveryTool
                     return;
                 }
 
-                var subnet = tuple.Subnet.Trim();
+                var subnet = tuple.Subnet?.Trim();
                 Dbg.ThreadName = "refresh: " + subnet;
                 Dbg.DebugTrace("( {0}, {1}, ... )", subnet, tuple.Protocol);
 

@@ -548,8 +548,8 @@ namespace DiscoveryTool
 		public OnvifDevice(string serviceAddress, string macAddress = null)
 		{
             // Builds a device from a service address only, for example one typed in by hand. The
-            // card is found from the IP and hardware address, and GetNicInfoForNeighbor must
-            // return a card here.
+            // card is found from the IP and hardware address; where GetNicInfoForNeighbor finds
+            // none, SubnetIpAddress stays empty.
             string v4scoped = DiscoveryHelper.ExtractIPFromServiceAddress(serviceAddress);
 
             string useMac = (string.IsNullOrEmpty(macAddress))
@@ -557,7 +557,7 @@ namespace DiscoveryTool
                 : macAddress;
             NetUtilities.NicInfoSummary nis = NetUtilities.GetNicInfoForNeighbor(v4scoped, useMac, Program.SelectedSubnetList);
 
-            this.SubnetIpAddress = nis.IpAddress.ToString();
+            this.SubnetIpAddress = (null == nis) ? null : nis.IpAddress.ToString();
             this.IpAddress = Device.ScopedIPAddress(v4scoped, this.SubnetIpAddress);
             // If no hardware address was given or found by IP, try one more lookup from the full
             // service address.

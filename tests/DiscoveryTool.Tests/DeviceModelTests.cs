@@ -39,6 +39,16 @@ namespace DiscoveryTool.Tests
         }
 
         [Fact]
+        public void OnvifDevice_FromAServiceAddressNoCardNeighbours_KeepsTheAddress()
+        {
+            // OnvifDevice is internal: its constructor for a typed service address, through reflection.
+            var device = (Device)System.Activator.CreateInstance(typeof(Device).Assembly.GetType("DiscoveryTool.OnvifDevice"),
+                "http://192.0.2.10/onvif/device_service", "02:00:00:00:02:0a");
+            Assert.Equal("192.0.2.10", device.IpAddress);
+            Assert.Empty(device.SubnetIpAddress);
+        }
+
+        [Fact]
         public void SameDevice_MatchesByUrnIgnoringCase_OrByMac()
         {
             var a = new Device { UrnUuid = "urn:uuid:AAAA-0001" };
