@@ -119,5 +119,18 @@ namespace DiscoveryTool.Tests
             packet[19] = (byte)(crc & 0xFF);
             Assert.Equal(0xFFFF, NetUtilities.crc_update(packet));
         }
+
+        [Fact]
+        public void NeighborSolicitationChecksum_SumsToZeroOverThePseudoHeader()
+        {
+            IPAddress local = IPAddress.Parse("fe80::1"), remote = IPAddress.Parse("fe80::2");
+            byte[] packet = TORLEVO.Enterprise.OnvifClient.Discovery.NdpNeighborSolicitation.BuildPacket(remote, local, System.Net.NetworkInformation.PhysicalAddress.Parse("02-00-00-00-00-01"));
+            // RFC 4443 pseudo-header: source, destination, upper-layer length (32-bit, network order), 3 zeros, next header 58.
+            var data = new System.Collections.Generic.List<byte>(local.GetAddressBytes());
+            data.AddRange(remote.GetAddressBytes());
+            data.AddRange(new byte[] { 0, 0, 0, (byte)packet.Length, 0, 0, 0, 58 });
+            data.AddRange(packet);
+            Assert.Equal(0, TORLEVO.Enterprise.OnvifClient.Discovery.NdpMessage.ComputeChecksum(data.ToArray()));
+        }
     }
 }

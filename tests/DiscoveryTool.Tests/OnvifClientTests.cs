@@ -86,6 +86,15 @@ namespace DiscoveryTool.Tests
         }
 
         [Fact]
+        public void ServiceAddressWithoutPathOrNull_IsAnErrorCode()
+        {
+            string device, ptz, media;
+            // Nothing answers on 127.0.0.1:80; the call fails with a code instead of throwing.
+            Assert.NotEqual(0, onvifClient.FnGetServiceAddresses("127.0.0.1", "http://127.0.0.1", "admin", "admin", out device, out ptz, out media));
+            Assert.NotEqual(0, onvifClient.FnGetServiceAddresses("127.0.0.1", null, "admin", "admin", out device, out ptz, out media));
+        }
+
+        [Fact]
         public void BackupAndLogFiles_PackAndUnpackNonAsciiText()
         {
             var backup = new OnvifBackupFile { FileName = "sauvegarde-été.cfg", FileId = "cid:1", FileType = "application/octet-stream", FileData = new byte[] { 1, 2, 3 } };

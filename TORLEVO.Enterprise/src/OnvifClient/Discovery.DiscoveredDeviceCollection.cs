@@ -699,7 +699,7 @@ namespace TORLEVO.Enterprise.OnvifClient
                     if (null != _pendingResolveResults) { _pendingResolveResults.Clear(); _pendingResolveResults = null; }
                     if (null != _completedResolveResults) { _completedResolveResults.Clear(); _completedResolveResults = null; }
 
-                    // SINGLETON DISPOSAL HERE
+                    // SINGLETON DISPOSAL HERE: the lock object stays, so Instance can make a new one.
                     if (null != _syncInstance && this == _instance)
                     {
                         try
@@ -708,7 +708,6 @@ namespace TORLEVO.Enterprise.OnvifClient
                             {
                                 _instance = null;
                             }
-                            _syncInstance = null;
                         }
                         catch (Exception x)
                         {

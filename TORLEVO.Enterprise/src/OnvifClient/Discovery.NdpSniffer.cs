@@ -97,7 +97,7 @@ namespace TORLEVO.Enterprise.OnvifClient	/* Assembly "onvifClient" */
 
 				// Upper-layer length field of the pseudo-header; it carries ret.Length, which is
 				// 32 here.
-				b = BitConverter.GetBytes((NetUtilities.hton(IPAddress.HostToNetworkOrder((Int32)ret.Length))));
+				b = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((Int32)ret.Length));
 				Array.Copy(b, 0, chksumdata, pos, b.Length);
 				pos += b.Length;
 
@@ -111,7 +111,7 @@ namespace TORLEVO.Enterprise.OnvifClient	/* Assembly "onvifClient" */
 				// unchanged.
 				Array.Copy(ret, 0, chksumdata, pos, ret.Length);
 				pos += ret.Length;
-				b = BitConverter.GetBytes(NdpMessage.ComputeChecksum(chksumdata));
+				b = BitConverter.GetBytes(NetUtilities.hton(NdpMessage.ComputeChecksum(chksumdata)));
 				Array.Copy(b, 0, ret, 2, b.Length);							// .messageHeader.icmpv6Checksum   = to calculate;16b
 
 				return ret;
@@ -249,7 +249,7 @@ namespace TORLEVO.Enterprise.OnvifClient	/* Assembly "onvifClient" */
 				Array.Copy(dst, 0, chksumdata, pos, dst.Length);
 				pos += dst.Length;
 
-				b = BitConverter.GetBytes((NetUtilities.hton(IPAddress.HostToNetworkOrder((Int32)ret.Length))));
+				b = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((Int32)ret.Length));
 				Array.Copy(b, 0, chksumdata, pos, b.Length);
 				pos += b.Length;
 
@@ -260,7 +260,7 @@ namespace TORLEVO.Enterprise.OnvifClient	/* Assembly "onvifClient" */
 
 				Array.Copy(ret, 0, chksumdata, pos, ret.Length);
 				pos += ret.Length;
-				b = BitConverter.GetBytes(NdpMessage.ComputeChecksum(chksumdata));
+				b = BitConverter.GetBytes(NetUtilities.hton(NdpMessage.ComputeChecksum(chksumdata)));
 				Array.Copy(b, 0, ret, 2, b.Length);							// .messageHeader.icmpv6Checksum   = to calculate;16b
 
 				return ret;

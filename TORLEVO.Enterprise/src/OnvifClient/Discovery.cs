@@ -54,12 +54,12 @@ namespace TORLEVO.Enterprise.OnvifClient
             if (null != Type.GetType("Mono.Runtime"))
                 return ResolveUrnUuidByDeviceDiscovery(nicAddress, urnUuid);
 
+            // 3702 is the WS-Discovery port. The multicast host comes from NetUtilities for
+            // this NIC. With no NIC the URL stays empty and the default endpoint is built
+            // below.
+            string url = String.IsNullOrEmpty(nicAddress) ? String.Empty : "soap.udp://" + NetUtilities.MulticastFromAddress(nicAddress) + ":3702";
             try
             {
-                // 3702 is the WS-Discovery port. The multicast host comes from NetUtilities for
-                // this NIC. With no NIC the URL stays empty and the default endpoint is built
-                // below.
-                string url = String.IsNullOrEmpty(nicAddress) ? String.Empty : "soap.udp://" + NetUtilities.MulticastFromAddress(nicAddress) + ":3702";
                 if (!String.IsNullOrEmpty(nicAddress))
                 {
                     // UdpDiscoveryEndpoint doesn't allow you to specify an
@@ -135,14 +135,6 @@ namespace TORLEVO.Enterprise.OnvifClient
                 {
                     Dbg.AlwaysWriteLine("{0}: error: ResolveUrnUuid( {1}, {2} ) null ResolveResponse", Dbg.CurrentLocation, nicAddress, urnUuid);
                 }
-
-                // Runs only when a route was bound above, so Bind and UnBind pair up for the same
-                // NIC and URL.
-                if (!String.IsNullOrEmpty(nicAddress))
-                {
-                    // Set the default route back to normal.
-                    NetUtilities.UseIP.ForNIC(nicAddress, 0).UnBind(url);
-                }
             }
             catch (Exception e)
             {
@@ -151,6 +143,16 @@ namespace TORLEVO.Enterprise.OnvifClient
                 Dbg.ReportException(e, "ResolveUrnUuid( {0}, {1} )", nicAddress, urnUuid);
                 if (Dbg.ContainsThreadAbortException(e))
                     throw;
+            }
+            finally
+            {
+                // Runs only when a route was bound above, so Bind and UnBind pair up for the same
+                // NIC and URL, also when Resolve or the endpoint threw.
+                if (!String.IsNullOrEmpty(nicAddress))
+                {
+                    // Set the default route back to normal.
+                    NetUtilities.UseIP.ForNIC(nicAddress, 0).UnBind(url);
+                }
             }
 
             return xAddrs;

@@ -730,9 +730,9 @@ namespace TORLEVO.Enterprise.OnvifClient
             }
 
             HttpTransportBindingElement httpElement = null;
-            // CreateBindingElements returns the binding's elements. Changing the scheme here
-            // reaches the live channel only if the binding hands back its own element instances.
-            foreach (BindingElement be in ep.Binding.CreateBindingElements())
+            // Every endpoint here has a CustomBinding (see the client factories). Its Elements are
+            // the live instances; CreateBindingElements would hand back copies.
+            foreach (BindingElement be in ((CustomBinding)ep.Binding).Elements)
             {
                 if (be is HttpTransportBindingElement)
                 {

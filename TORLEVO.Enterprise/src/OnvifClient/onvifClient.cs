@@ -779,6 +779,10 @@ namespace TORLEVO.Enterprise.OnvifClient
         private static string InternalServiceIpFromServiceAddress(string serviceAddress)
         {
             string serviceIp = string.Empty;
+            if (null == serviceAddress)
+            {
+                return serviceIp;
+            }
             if (serviceAddress.Contains("://["))
             {
                 serviceIp = serviceAddress.Substring(serviceAddress.IndexOf("[") + 1);
@@ -787,7 +791,7 @@ namespace TORLEVO.Enterprise.OnvifClient
             else
             {
                 serviceIp = serviceAddress.Substring(serviceAddress.IndexOf("://") + 3);
-                serviceIp = serviceIp.Substring(0, serviceIp.IndexOfAny(new char[] { '/', ':' }));
+                serviceIp = serviceIp.Split('/', ':')[0];
             }
             return serviceIp;
         }
