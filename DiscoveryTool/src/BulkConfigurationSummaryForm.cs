@@ -553,7 +553,7 @@ namespace DiscoveryTool
         {
             try
             {
-                // The timer waits for this many completed QueryDevices calls.
+                // The timer waits for this many finished device runs (RunHttpRequest).
                 numberOfThreads = supportedDeviceList.Count;
                 // Controls stay disabled until timer1_Tick enables them again.
                 this.Invoke(new Action(() => SetUISettings(false)));

@@ -13,15 +13,17 @@ namespace DiscoveryTool.Tests
 {
     /// <summary>
     /// Two CGI cameras (iAPI3, Digest and Basic) and one ONVIF camera (iAPI3, Basic), found as Diagnostics > Add device finds a
-    /// camera (DeviceControl.GetDevice, then PopulateDevice as the main window does for a new device).
+    /// camera (DeviceControl.GetDevice, then PopulateDevice as the main window does for a new device); a flex CGI camera for
+    /// enhanced security alone.
     /// </summary>
     public sealed class BulkJobsFixture : IDisposable
     {
-        public const string Lobby = "10.77.0.170", Stairs = "10.77.0.172", Gate = "10.77.0.173";
+        public const string Lobby = "10.77.0.170", Stairs = "10.77.0.172", Gate = "10.77.0.173", Flex = "10.77.0.174";
         public readonly Cameras Cameras = new Cameras(
             "ip=" + Lobby + "/24 kind=onvif name=Lobby model=IPC-2000 mac=00:50:f9:00:01:70 productcode=IPS05-D serial=SN170 auth=basic",
             "ip=" + Stairs + "/24 kind=cgi name=Stairs model=CGI-1000 mac=00:50:f9:00:01:72 productcode=IPS02-D serial=SN172 auth=digest",
-            "ip=" + Gate + "/24 kind=cgi name=Gate model=CGI-1000 mac=00:50:f9:00:01:73 productcode=IPS08-B serial=SN173 auth=basic");
+            "ip=" + Gate + "/24 kind=cgi name=Gate model=CGI-1000 mac=00:50:f9:00:01:73 productcode=IPS08-B serial=SN173 auth=basic",
+            "ip=" + Flex + "/24 kind=cgi name=Flex model=CGI-1000 mac=00:50:f9:00:01:74 productcode=ADCi600F-D111 serial=SN174 auth=digest");
         public readonly Dictionary<string, Device> Devices = new Dictionary<string, Device>();
 
         public BulkJobsFixture()
@@ -409,6 +411,18 @@ namespace DiscoveryTool.Tests
             }
             Assert.Equal("Standard", Cameras.State(BulkJobsFixture.Stairs, "Security.Mode"));
             Assert.DoesNotContain("keeper", Log(BulkJobsFixture.Stairs));
+
+            // Past the dialog, a flex camera at iAPI 3.3 keeps its user with the new password, and the later settings use it.
+            Device found = DeviceControl.Instance.GetDevice(BulkJobsFixture.Flex, Cameras.State(BulkJobsFixture.Flex, "mac"), Cameras.Nic);
+            Assert.True(DeviceControl.Instance.PopulateDevice(found));
+            var flex = new iAPIDevice(found) { SpecificIAPIVer = SpecificIAPIVersion.Version3_3 };
+            var form = Open(() => new BulkConfigurationSummaryForm(new List<iAPIDevice>(), new List<iAPIDevice> { flex },
+                new List<List<string>> { new List<string> { "Security.Mode=Enhanced", "Admin Username=keeper", "Admin Password=Str0ng-Pass", "ImageSource.Sensor.Brightness=40" } },
+                new UsersStreamConfigurationSettings(), ""));
+            Assert.True(Ui.Until(() => Ui.Run(() => !Ui.Field<System.Windows.Forms.Timer>(form, "timer1").Enabled), 60), "the run ends");
+            Ui.Run(() => form.Close());
+            Assert.Equal("Enhanced", Cameras.State(BulkJobsFixture.Flex, "Security.Mode"));
+            Assert.Equal("40", Cameras.State(BulkJobsFixture.Flex, "ImageSource.Sensor.Brightness"));
         }
 
         [Fact]
