@@ -66,12 +66,15 @@ namespace DiscoveryTool.Tests
             Ui.Reply = null;
         }
 
-        /// <summary>Opens the form modally on the UI thread (as its opener does) and returns at once.</summary>
+        /// <summary>
+        /// Makes and opens the form modally in one step on the UI thread (as its opener does: what its constructor posts
+        /// runs inside its modal loop) and returns at once.
+        /// </summary>
         static T Open<T>(Func<T> make) where T : Form
         {
             T form = null;
-            Ui.Run(() => { form = make(); SynchronizationContext.Current.Post(_ => form.ShowDialog(), null); });
-            Assert.True(Ui.Until(() => Ui.Run(() => form.Visible), 20), typeof(T).Name + " opens");
+            Ui.Run(() => SynchronizationContext.Current.Post(_ => { form = make(); form.ShowDialog(); }, null));
+            Assert.True(Ui.Until(() => null != form && Ui.Run(() => form.Visible), 20), typeof(T).Name + " opens");
             return form;
         }
 
