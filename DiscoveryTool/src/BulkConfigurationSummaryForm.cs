@@ -467,8 +467,8 @@ namespace DiscoveryTool
             finally
             {
                 // timer1_Tick treats the run as finished when this count reaches numberOfThreads,
-                // so a device counts as done even when its work ended in an exception. The devices'
-                // threads may end at once: the count rises atomically, or one is lost.
+                // so a device counts as done even when its work ended in an exception. It is read on
+                // the UI thread.
                 Interlocked.Increment(ref currentThreadNumber);
                 mSem.Release();
                 Monitor.Exit(deviceLock);
