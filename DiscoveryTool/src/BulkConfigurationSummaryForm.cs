@@ -2842,15 +2842,28 @@ namespace DiscoveryTool
         }
 
         /// <summary>
+        /// True when the stored group is the one a detailed report line names. The line holds the
+        /// group's display text, as the detailed report converts it (the SMTP group reads
+        /// "Action Event: Email").
+        /// </summary>
+        private bool IsMotionDetectionGroupOfReportLine(string group, string detectedMDType, IAPIType iAPIVersion)
+        {
+            iAPIDevice device = new iAPIDevice();
+            device.IAPIVersion = iAPIVersion;
+            return new iAPICommandsConversion(streamConfigurationSettings).ConvertInToFriendlyKey(device, new List<string> { group }).Contains(detectedMDType);
+        }
+
+        /// <summary>
         /// Converts the Motion Detection Groups IAPI3 Calls into a TXT file report.
         /// </summary>
         /// <param name="detectedMDType"></param>
         /// <returns></returns>
         private string ConvertMotionDetectionGroupsToReport_IAPI3_Txt(string detectedMDType, string deviceIPAddress)
         {
-            // Finds the stored group whose title equals detectedMDType, the value text from the
-            // detailed report. The list holds groups from every device, so the first with that
-            // title is used; if none matches, the last entry is reported. Report lines call
+            // Finds the stored group whose display text equals detectedMDType, the value text from
+            // the detailed report. The list holds groups from every device; each device of this form
+            // was sent the same groups, so the first match is used. If none matches, the last entry
+            // is reported. Report lines call
             // GetCMDResultList in the same order SetMotionDetectionSettingsViaAPI added results
             // for the device, so adding, dropping or reordering a line here changes which result
             // later lines show.
@@ -2866,7 +2879,7 @@ namespace DiscoveryTool
                     temp = item;
                     position = temp.IndexOf("]");
                     determineActionEvent = temp.Substring(1, position - 1);
-                    if (determineActionEvent.Equals(detectedMDType))
+                    if (IsMotionDetectionGroupOfReportLine(item, detectedMDType, IAPIType.iAPI3))
                     {
                         break;
                     }
@@ -2963,7 +2976,7 @@ namespace DiscoveryTool
                     temp = temp.Substring(position + 1);
                     string[] iAPIParam = GetListOfParam(temp);
                     
-                    mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP_ENABLED + "=" + mDRT.GetCMDResultList().ToString() + "\r\n";
+                    mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP_ENABLED + "=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE + "\r\n";
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_MAIL_SERVER + "=" + iAPIParam[0] + "\r\n";
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SERVER_PORT + "=" + iAPIParam[1] + "\r\n";
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_FROM_ADDRESS + "=" + iAPIParam[2] + "\r\n";
@@ -2983,9 +2996,11 @@ namespace DiscoveryTool
                     string[] iAPIParam = GetListOfParam(temp);
 
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_FTP_ENABLED + "=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE + "\r\n";
+                    // Ftp.SecureEnabled is sent second; its line stays below the port line.
+                    bool secureFtpResult = mDRT.GetCMDResultList();
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_FTP_SERVER + "=" + iAPIParam[2] + "\r\n";
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_FTP_PORT + "=" + iAPIParam[3] + "\r\n";
-                    mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SECURE_FTP + "=" + ConvertIntValueToTrueFalse(iAPIParam[1]) + "\r\n";
+                    mDParams = mDParams + ConvertBoolToSucessOrFailureString(secureFtpResult) + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SECURE_FTP + "=" + ConvertIntValueToTrueFalse(iAPIParam[1]) + "\r\n";
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_USERNAME + "=" + iAPIParam[4] + "\r\n";
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_PASSWORD + "=" + iAPIParam[5] + "\r\n";
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_UPLOAD_PATH + "=" + iAPIParam[6] + "\r\n";
@@ -3043,7 +3058,7 @@ namespace DiscoveryTool
                     temp = item;
                     position = temp.IndexOf("]");
                     determineActionEvent = temp.Substring(1, position - 1);
-                    if (determineActionEvent.Equals(detectedMDType))
+                    if (IsMotionDetectionGroupOfReportLine(item, detectedMDType, IAPIType.iAPI2))
                     {
                         break;
                     }
@@ -3065,6 +3080,8 @@ namespace DiscoveryTool
                     temp = temp.Substring(0, position);
 
                     string[] iAPIParam = GetListOfParam(temp);
+                    // Motion.Block is sent first; its result goes on the area line below.
+                    bool motionAreaResult = mDRT.GetCMDResultList();
 
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList())  + DiscoveryTool.Properties.Resources.DISPLAYKEY_MOTION_DETECTION + "=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE + "\r\n";
 
@@ -3090,7 +3107,7 @@ namespace DiscoveryTool
                     }
 
                     mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_SENSITIVITY + "=" + iAPIParam[1].ToString() + "\r\n";
-                    mDParams = mDParams + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + DiscoveryTool.Properties.Resources.REPORT_MD_MOTION_AREA_SETTINGS + "=" + "xxxxx:xxxxx:xxxxx:xxxxx:xxxxx" + "\r\n";
+                    mDParams = mDParams + ConvertBoolToSucessOrFailureString(motionAreaResult) + DiscoveryTool.Properties.Resources.REPORT_MD_MOTION_AREA_SETTINGS + "=" + "xxxxx:xxxxx:xxxxx:xxxxx:xxxxx" + "\r\n";
                 }
                 else if (determineActionEvent.Equals("Motion Detection=Disabled")) //Example: "Motion Detection=Disabled|0"
                 {
@@ -3173,7 +3190,7 @@ namespace DiscoveryTool
                     temp = item;
                     position = temp.IndexOf("]");
                     determineActionEvent = temp.Substring(1, position - 1);
-                    if (determineActionEvent.Equals(detectedMDType))
+                    if (IsMotionDetectionGroupOfReportLine(item, detectedMDType, IAPIType.iAPI3))
                     {
                         break;
                     }
@@ -3259,7 +3276,7 @@ namespace DiscoveryTool
                     temp = temp.Substring(position + 1);
                     string[] iAPIParam = GetListOfParam(temp);
 
-                    mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP_ENABLED + "=" + mDRT.GetCMDResultList().ToString() + "\r\n";
+                    mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP_ENABLED + "=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE + "\r\n";
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_MAIL_SERVER + "=" + iAPIParam[0] + "\r\n";
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SERVER_PORT + "=" + iAPIParam[1] + "\r\n";
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_SMTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_FROM_ADDRESS + "=" + iAPIParam[2] + "\r\n";
@@ -3279,9 +3296,10 @@ namespace DiscoveryTool
                     string[] iAPIParam = GetListOfParam(temp);
 
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_FTP_ENABLED + "=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE + "\r\n";
+                    bool secureFtpResult = mDRT.GetCMDResultList();
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_FTP_SERVER + "=" + iAPIParam[2] + "\r\n";
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_FTP_PORT + "=" + iAPIParam[3] + "\r\n";
-                    mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SECURE_FTP + "=" + ConvertIntValueToTrueFalse(iAPIParam[1]) + "\r\n";
+                    mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(secureFtpResult) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_SECURE_FTP + "=" + ConvertIntValueToTrueFalse(iAPIParam[1]) + "\r\n";
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_USERNAME + "=" + iAPIParam[4] + "\r\n";
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_PASSWORD + "=" + iAPIParam[5] + "\r\n";
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_FTP + " " + DiscoveryTool.Properties.Resources.REPORT_MD_UPLOAD_PATH + "=" + iAPIParam[6] + "\r\n";
@@ -3336,7 +3354,7 @@ namespace DiscoveryTool
                     temp = item;
                     position = temp.IndexOf("]");
                     determineActionEvent = temp.Substring(1, position - 1);
-                    if (determineActionEvent.Equals(detectedMDType))
+                    if (IsMotionDetectionGroupOfReportLine(item, detectedMDType, IAPIType.iAPI2))
                     {
                         break;
                     }
@@ -3357,6 +3375,7 @@ namespace DiscoveryTool
                     temp = temp.Substring(0, position);
 
                     string[] iAPIParam = GetListOfParam(temp);
+                    bool motionAreaResult = mDRT.GetCMDResultList();
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.DISPLAYKEY_MOTION_DETECTION + "=" + DiscoveryTool.Properties.Resources.DISPLAYKEY_ENABLED_VALUE + "\r\n";
 
                     if (iAPIParam[1].Equals("Lowest"))
@@ -3381,7 +3400,7 @@ namespace DiscoveryTool
                     }
 
                     mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_SENSITIVITY + "=" + iAPIParam[1].ToString() + "\r\n";
-                    mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(mDRT.GetCMDResultList()) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_MOTION_AREA_SETTINGS + "=" + "xxxxx:xxxxx:xxxxx:xxxxx:xxxxx" + "\r\n";
+                    mDParams = mDParams + deviceName + "," + deviceIPAddress + "," + ConvertBoolToSucessOrFailureString(motionAreaResult) + "," + DiscoveryTool.Properties.Resources.REPORT_MD_MOTION_AREA_SETTINGS + "=" + "xxxxx:xxxxx:xxxxx:xxxxx:xxxxx" + "\r\n";
                 }
                 else if (determineActionEvent.Equals("Motion Detection=Disabled")) //Example: "Motion Detection=Disabled|0"
                 {

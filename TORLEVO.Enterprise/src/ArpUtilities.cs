@@ -2088,8 +2088,8 @@ namespace TORLEVO.Enterprise
                 }
 
                 // Retries until a mutex is held or recognised as already owned. An abandoned mutex
-                // is replaced and waited on again. Other exceptions, including a null result, loop
-                // with no delay.
+                // is replaced and waited on again, and a null result is tried again. Other
+                // exceptions are thrown to the caller.
                 do
                 {
                     try
@@ -2123,9 +2123,11 @@ namespace TORLEVO.Enterprise
                             _ourMutex = null;
                         }
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
-                        if (Dbg.ContainsThreadAbortException(e)) throw;
+                        // Any other failure, such as access denied on the named mutex, would come
+                        // again on every pass, so it ends the constructor instead of looping.
+                        throw;
                     }
                 }
                 while (null == _ourMutex);

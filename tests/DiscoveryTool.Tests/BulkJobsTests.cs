@@ -344,6 +344,7 @@ namespace DiscoveryTool.Tests
         public void BulkConfiguration_MotionDetectionFromItsDialogReachesTheCameras()
         {
             bool done = false;
+            string[] views = new string[2];
             string unsaved = Resources.GetString("MESSAGE_TEMPLATE_UNSAVED_CHANGES_DESCRIPTION");
             Ui.Reply = text => text == unsaved ? DialogResult.No : DialogResult.Yes;
             Ui.Answer = form =>
@@ -352,11 +353,22 @@ namespace DiscoveryTool.Tests
                 {
                     Ui.Field<CheckBox>(form, "enabledCheckBox").Checked = true;
                     Ui.Field<CheckBox>(form, "recordCheckBox").Checked = true;
+                    Ui.Field<CheckBox>(form, "emailCheckBox").Checked = true;
+                    Ui.Field<TextBox>(form, "mailServerTextBox").Text = "203.0.113.4";
+                    Ui.Field<TextBox>(form, "toAddressTextBox").Text = "to@mail.example";
+                    Ui.Field<CheckBox>(form, "ftpCheckBox").Checked = true;
+                    Ui.Field<TextBox>(form, "ftpServerTextBox").Text = "203.0.113.9";
                     Click(form, "okButton");
                     return true;
                 }
                 if (form is BulkConfigurationSummaryForm && !Ui.Field<System.Windows.Forms.Timer>(form, "timer1").Enabled)
                 {
+                    // The text report, viewed twice (View writes it where the viewer is handed it).
+                    for (int i = 0; i < 2; i++)
+                    {
+                        Ui.Field<Button>(form, "btn_ViewDetailedReport").PerformClick();
+                        views[i] = File.ReadAllText(Environment.GetEnvironmentVariable("TEMP") + "\\bulkConfigSettingsReport.txt");
+                    }
                     done = true;
                     form.Close();
                     return true;
@@ -372,8 +384,11 @@ namespace DiscoveryTool.Tests
             {
                 Assert.Equal(new[] { "1", "1" }, new[] { Cameras.State(ip, "Motion.Enabled"), Cameras.State(ip, "Motion.1.Enabled") });
                 // After its last group each camera gets the fault action pass: the action types not chosen are switched off.
-                Assert.Matches("iAPI update Action\\.\\d\\.Smtp\\.Enabled=0", Log(ip));
+                Assert.Matches("iAPI update Action\\.\\d\\.Cifs\\.Enabled=0", Log(ip));
             }
+            // Each action's report lines show its own settings, and a second view reads the same stored results.
+            Assert.Matches(@"Action Event: Email[^{}]*\{[^}]*Mail Server=203\.0\.113\.4", views[0]);
+            Assert.Equal(views[0], views[1]);
         }
 
         [Fact]
